@@ -1,0 +1,24 @@
+using System.Net.Http;
+using FFImageLoading.Forms;
+using Rg.Plugins.Popup.Services;
+using SmartCheck.Behaviors;
+using SmartCheck.Constants;
+using SmartCheck.Controls.Popups;
+using SmartCheck.Helpers.Data;
+using SmartCheck.Models.FormFilling;
+using SmartCheck.Resx;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SmartCheck.Controls.ItemTypesChecklist
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TypeHeaderTwoOptions : ContentView
+    {
+        public TypeHeaderTwoOptions()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using SmartCheck.Services.CharacterData;
+using Xamarin.Forms;
+
+namespace SmartCheck.Controls.ItemTypesChecklist
+{
+	public partial class TypeNumeric : ContentView
+	{
+		public TypeNumeric()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace SmartCheck.Controls {
+    public class BorderlessEditor : Editor {
+        public BorderlessEditor () {
+        }
+    }
+}

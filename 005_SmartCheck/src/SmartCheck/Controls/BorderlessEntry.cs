@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace SmartCheck.Controls
+{
+    public class BorderLessEntry : Entry
+    {
+        public BorderLessEntry()
+        {
+
+        }
+    }
+}

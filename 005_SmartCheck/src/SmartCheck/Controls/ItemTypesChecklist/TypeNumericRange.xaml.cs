@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace SmartCheck.Controls.ItemTypesChecklist
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TypeNumericRange : ContentView
+    {
+        public TypeNumericRange()
+        {
+            InitializeComponent();
+        }
+    }
+}

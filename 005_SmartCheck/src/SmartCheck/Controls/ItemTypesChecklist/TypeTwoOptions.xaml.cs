@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace SmartCheck.Controls.ItemTypesChecklist
+{
+    public partial class TypeTwoOptions : ContentView
+    {
+        public TypeTwoOptions()
+        {
+            InitializeComponent();
+        }
+    }
+}

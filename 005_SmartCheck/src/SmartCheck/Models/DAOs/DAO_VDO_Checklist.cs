@@ -1,0 +1,6 @@
+namespace SmartCheck.Models.DAOs
+{
+    public class DAO_VDO_Checklist
+    {
+    }
+}

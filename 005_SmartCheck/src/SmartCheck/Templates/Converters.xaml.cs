@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SmartCheck.Templates
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Converters : ResourceDictionary
+    {
+        public Converters()
+        {
+            InitializeComponent();
+        }
+    }
+}
