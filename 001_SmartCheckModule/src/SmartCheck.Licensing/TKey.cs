@@ -8,6 +8,7 @@ namespace Licensing
 {
   public class TKey
   {
+    private byte[] _Data;
 
     public byte[] Data => _Data;
 

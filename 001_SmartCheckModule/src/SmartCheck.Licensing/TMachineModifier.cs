@@ -7,6 +7,7 @@ namespace Licensing
 {
   public class TMachineModifier
   {
+    private byte[] _Data;
     public byte[] Data => _Data;
 
     public bool UseMacAddress { get; set; }

@@ -201,12 +201,12 @@ namespace SmartCheck
 
     public static double ReadDouble(string strNode, string strKey, double dblDefaultValue)
     {
-      return Convert.ToDouble(ReadString(strNode, strKey, dblDefaultValue.ToString()));
+      return Convert.ToDouble(ReadString(strNode, strKey, dblDefaultValue.ToString(System.Globalization.CultureInfo.InvariantCulture)), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public static void WriteDouble(string strNode, string strKey, double dbltValue)
     {
-      WriteString(strNode, strKey, dbltValue.ToString());
+      WriteString(strNode, strKey, dbltValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public static string AdminPassword
@@ -241,11 +241,11 @@ namespace SmartCheck
     {
       get
       {
-        return ReadString("Passwords", "Admin", "controls");
+        return ReadString("Passwords", "Override", "controls");
       }
       set
       {
-        WriteString("Passwords", "Admin", value);
+        WriteString("Passwords", "Override", value);
       }
     }
 

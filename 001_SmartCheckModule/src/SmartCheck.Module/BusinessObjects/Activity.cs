@@ -24,7 +24,7 @@ public class Activity : DevExpress.Persistent.BaseImpl.BaseObject {
 	private double _Actual;
 	public double Actual {
 		get => _Actual;
-		set => SetPropertyValue("ActualWeight", ref _Actual, value);
+		set => SetPropertyValue("Actual", ref _Actual, value);
 	}
 
 	private string _Comments;
@@ -49,7 +49,7 @@ public class Activity : DevExpress.Persistent.BaseImpl.BaseObject {
 	private double _Maximum;
 	public double Maximum {
 		get => _Maximum;
-		set => SetPropertyValue("HighTolerance", ref _Maximum, value);
+		set => SetPropertyValue("Maximum", ref _Maximum, value);
 	}
 
 	private double _Minimum;
