@@ -1,6 +1,7 @@
 // Stands in for the SmartCheck servers (checklist, identity, library, blueprint): their data.
 // One JSON file per table in the data folder ({Table}.json, an array of rows), uploaded file
-// contents under files/, settings.json. An empty data folder is filled from the embedded seed.
+// contents under files/, settings.json. Files missing from the data folder are written from the embedded seed,
+// so a test can place its own settings.json or table file in an empty folder and get the seed for the rest.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,7 +34,7 @@ namespace SmartCheckServer
         {
             Folder = folder;
             Directory.CreateDirectory(Path.Combine(folder, "files"));
-            if (!Directory.EnumerateFiles(folder, "*.json").Any()) Seed();
+            Seed();
             Settings = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")), null, ReadOptions);
             foreach (var file in Directory.EnumerateFiles(folder, "*.json").Where(f => Path.GetFileName(f) != "settings.json"))
                 tables[Path.GetFileNameWithoutExtension(file)] = JsonNode.Parse(File.ReadAllText(file), null, ReadOptions).AsArray().Select(n => (JsonObject)n.DeepClone()).ToList();
@@ -125,7 +126,7 @@ namespace SmartCheckServer
         private void Save(string table) =>
             File.WriteAllText(Path.Combine(Folder, table + ".json"), new JsonArray(Rows(table).Select(r => (JsonNode)r.DeepClone()).ToArray()).ToJsonString(WriteOptions));
 
-        /// <summary>Writes the embedded seed (one file per server, each an object of tables) as table files; rows get the DOBase defaults.</summary>
+        /// <summary>Writes the missing files from the embedded seed (one file per server, each an object of tables); rows get the DOBase defaults.</summary>
         private void Seed()
         {
             var assembly = typeof(DataStore).Assembly;
@@ -135,11 +136,12 @@ namespace SmartCheckServer
                 var seed = JsonNode.Parse(reader.ReadToEnd(), null, ReadOptions).AsObject();
                 if (name == "Seed.settings.json")
                 {
-                    File.WriteAllText(Path.Combine(Folder, "settings.json"), seed.ToJsonString(WriteOptions));
+                    if (!File.Exists(Path.Combine(Folder, "settings.json"))) File.WriteAllText(Path.Combine(Folder, "settings.json"), seed.ToJsonString(WriteOptions));
                     continue;
                 }
                 foreach (var (table, rows) in seed)
                 {
+                    if (File.Exists(Path.Combine(Folder, table + ".json"))) continue;
                     foreach (JsonObject row in rows.AsArray())
                     {
                         if (row["Enabled"] == null) row["Enabled"] = true;
