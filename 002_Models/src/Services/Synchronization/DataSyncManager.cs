@@ -405,7 +405,7 @@ namespace weldeLix.Services.Synchronization
 			{
 				var stringWebRequest = new StringWebRequest(masterBuildRequest.HttpClient,
 					masterBuildRequest.HttpMethod,
-					masterBuildRequest.CountURL ?? "")
+					masterBuildRequest.CountURL ?? "", "")
 				{
 					OnOK = (requestExecuted, requestResult) => OnCountOK(currentType, requestResult),
 					OnFailed = (requestErrorType, requestExecuted, errorGiven) =>

@@ -1,4 +1,3 @@
-using weldeLix.Models.Exceptions;
 using weldeLix.Models.Requests;
 using System;
 using System.Collections.Generic;

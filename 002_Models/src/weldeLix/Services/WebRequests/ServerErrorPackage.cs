@@ -1,4 +1,3 @@
-using weldeLix.Utility;
 using Xamarin.Forms;
 
 namespace weldeLix.Services.WebRequests

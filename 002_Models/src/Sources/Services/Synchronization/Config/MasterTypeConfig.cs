@@ -1,6 +1,4 @@
-using weldeLix.Models.Entities;
 using weldeLix.Models.Requests;
-using weldeLix.Models.TimeoutAttempts;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

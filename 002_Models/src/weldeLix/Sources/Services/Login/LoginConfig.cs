@@ -134,8 +134,8 @@ namespace weldeLix.Services.Login
         }
 
         var validity = log.User.Equals(user)
-          ? LoginManager.LoginCheckResult.UserOkPassIsWrong
-          : LoginManager.LoginCheckResult.WrongUser;
+          ? LoginManager.LoginCheckResult.PassChanged
+          : LoginManager.LoginCheckResult.UserChanged;
 
         return (validity, null);
       }

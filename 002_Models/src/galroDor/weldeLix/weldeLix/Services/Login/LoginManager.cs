@@ -3,7 +3,6 @@ using AsyncAwaitBestPractices;
 using weldeLix.Models.DOs;
 using weldeLix.Models.Requests;
 using weldeLix.Services.InternetConnection;
-using weldeLix.Services.Networkin;
 using System;
 using System.Threading.Tasks;
 

@@ -1,7 +1,6 @@
 using System;
 
 using weldeLix.Models.DOs;
-using weldeLix.Services.Networkin;
 using System.Threading.Tasks;
 
 namespace weldeLix.Services.Login.LoginRalsaren
@@ -26,7 +25,7 @@ namespace weldeLix.Services.Login.LoginRalsaren
 			return "";
         }
 
-        public override Task<(bool result, string error)> CheckUserValidity()
+        public override Task<(bool isValid, string errorMessage)> CheckUserValidity()
         {
 			parsedServerResponse.CodDirectorioActivo = user;
             return base.CheckUserValidity();

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 
 using weldeLix.Models.DOs;
-using weldeLix.Services.Networkin;
 using weldeLix.Services.AppVersion;
 using Newtonsoft.Json;
 using weldeLix.Tools;

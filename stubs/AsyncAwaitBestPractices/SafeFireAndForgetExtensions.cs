@@ -1,0 +1,19 @@
+// Stand-in for AsyncAwaitBestPractices.SafeFireAndForget: runs a task without awaiting it and hands
+// its exception, if any, to the given handler.
+using System;
+using System.Threading.Tasks;
+
+namespace AsyncAwaitBestPractices
+{
+    public static class SafeFireAndForgetExtensions
+    {
+        public static async void SafeFireAndForget(this Task task, Action<Exception> onException = null, bool continueOnCapturedContext = false)
+        {
+            try { await task.ConfigureAwait(continueOnCapturedContext); }
+            catch (Exception ex) { onException?.Invoke(ex); }
+        }
+
+        public static void SafeFireAndForget(this ValueTask task, Action<Exception> onException = null, bool continueOnCapturedContext = false) =>
+            task.AsTask().SafeFireAndForget(onException, continueOnCapturedContext);
+    }
+}
