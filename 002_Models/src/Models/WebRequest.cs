@@ -33,7 +33,7 @@ namespace weldeLix.Models {
 
         public OnError OnFailed { get; set; }
 
-        SemaphoreSlim IWebRequestData.RequestSemaphore { get; set; }
+        SemaphoreSlim IWebRequestData.RequestSemaphore { get; set; } = new SemaphoreSlim(1, 1);
 
         [Obsolete("IgnoreFields is deprecated")]
         public bool IgnoreFields { get; set; } 
@@ -100,6 +100,7 @@ namespace weldeLix.Models {
         async Task<bool> IWebRequestData.TryParseData(MemoryStream stream) {
             var clone = new MemoryStream();
             await stream.CopyToAsync(clone).ConfigureAwait(false);
+            clone.Seek(0, SeekOrigin.Begin);
             try {
                 await this.ParseData(clone).ConfigureAwait(false);
                 return true;
@@ -112,6 +113,7 @@ namespace weldeLix.Models {
         IWebRequestData IWebRequestData.Clone() {
             var retRequest = (WebRequest<T>)this.MemberwiseClone();
             retRequest.BlockingRequests = new List<string>();
+            ((IWebRequestData)retRequest).RequestSemaphore = new SemaphoreSlim(1, 1);
             foreach (var innerID in BlockingRequests) {
                 retRequest.BlockingRequests.Add(innerID);
             }

@@ -263,7 +263,11 @@ namespace weldeLix.Services.Synchronization
 			None,
 			NotConnected,
 			AlreadyRunning,
-			AutomaticEnabled
+			AutomaticEnabled,
+			// Names the SmartCheck app uses
+			NoError = None,
+			NoInternetConnection = NotConnected,
+			InternetConnectionError = NotConnected
 		}
 
 		public enum SyncProcessStatus
@@ -624,9 +628,9 @@ namespace weldeLix.Services.Synchronization
 			{
 				if (failedMasterWebRequests.TryRemove(masterType, out var webRequest))
 				{
-					var removed = await RequestManager.Instance.RemoveBlockedBy(masterTypeGuid).ConfigureAwait(false);
+					var removed = await RequestManager.Instance.RemoveBlockedBy(webRequest.ID).ConfigureAwait(false);
 					await checkMastersSemaphore.WaitAsync().ConfigureAwait(false);
-					mastersRequestsLeft -= removed.Count + 1;
+					mastersRequestsLeft -= removed.Count;
 					checkMastersSemaphore.Release();
 					await CheckMastersEnded();
 				}
@@ -654,6 +658,9 @@ namespace weldeLix.Services.Synchronization
 				.OrderByDescending(x => x.Item1.BlockingRequests?.Count ?? 0).ToList();
 
 			mastersRequestsLeft = webRequests.Count;
+
+			foreach (var (webRequestData, _) in webRequests)
+				await RequestManager.Instance.ForgetExecuted(webRequestData.ID);
 
 			foreach (var (webRequestData, jsonGeneratorFunc) in webRequests)
 			{
@@ -719,7 +726,7 @@ namespace weldeLix.Services.Synchronization
 			onRequestError?.OnNext((SyncProcess.Masters, requestErrorType, webRequestData, errorGiven));
 			if (webRequestData is IRetryable retryableRequest)
 			{
-				if (retryableRequest.CurrentRetry++ < retryableRequest.MaxRetry)
+				if (retryableRequest.CurrentRetry++ < MaxRetries(retryableRequest))
 				{
 					await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
 				}
@@ -728,12 +735,13 @@ namespace weldeLix.Services.Synchronization
 					retryableRequest.CurrentRetry = 0;
 					failedMasterWebRequests.TryAdd(requestType, webRequestData);
 
-					onTypeRetriesFailed?.OnNext((SyncProcess.Masters, requestType, retryableRequest.MaxRetry));
+					onTypeRetriesFailed?.OnNext((SyncProcess.Masters, requestType, MaxRetries(retryableRequest)));
 				}
 			}
 			else
 			{
-				await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
+				failedMasterWebRequests.TryAdd(requestType, webRequestData);
+				onTypeRetriesFailed?.OnNext((SyncProcess.Masters, requestType, 0));
 			}
 		}
 
@@ -743,7 +751,7 @@ namespace weldeLix.Services.Synchronization
 			onRequestError?.OnNext((SyncProcess.Counts, requestErrorType, webRequestData, errorGiven));
 			if (webRequestData is IRetryable retryableRequest)
 			{
-				if (retryableRequest.CurrentRetry++ < retryableRequest.MaxRetry)
+				if (retryableRequest.CurrentRetry++ < MaxRetries(retryableRequest))
 				{
 					await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
 				}
@@ -752,16 +760,17 @@ namespace weldeLix.Services.Synchronization
 					retryableRequest.CurrentRetry = 0;
 					failedMasterWebRequests.TryAdd(requestType, webRequestData);
 
-					onTypeRetriesFailed?.OnNext((SyncProcess.Counts, requestType, retryableRequest.MaxRetry));
+					onTypeRetriesFailed?.OnNext((SyncProcess.Counts, requestType, MaxRetries(retryableRequest)));
 				}
 			}
 			else
 			{
-				await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
+				failedMasterWebRequests.TryAdd(requestType, webRequestData);
+				onTypeRetriesFailed?.OnNext((SyncProcess.Counts, requestType, 0));
 			}
 		}
 
-		private Task OnCountOK(Type t, string count)
+		private async Task OnCountOK(Type t, string count)
 		{
 			var total = JObject.Parse(count).GetValue("total", StringComparison.OrdinalIgnoreCase)?.Value<string>();
 			if (int.TryParse(total, out var intCount))
@@ -773,8 +782,15 @@ namespace weldeLix.Services.Synchronization
 				onCountExecuted.OnNext((t, 0));
 			}
 
-			return Task.CompletedTask;
+			await CheckMastersEnded();
 		}
+
+		/// <summary>
+		/// Retries of a type that gave no max retry
+		/// </summary>
+		private const int DefaultMaxRetry = 3;
+
+		private static int MaxRetries(IRetryable request) => request.MaxRetry < 0 ? DefaultMaxRetry : request.MaxRetry;
 
 		//--- end Master methods
 
@@ -873,7 +889,7 @@ namespace weldeLix.Services.Synchronization
 				{
 					var removed = await RequestManager.Instance.RemoveBlockedBy(syncTypeGuid).ConfigureAwait(false);
 					await checkSyncSemaphore.WaitAsync().ConfigureAwait(false);
-					syncRequestsLeft -= (removed.Count + 1);
+					syncRequestsLeft -= removed.Count;
 					checkSyncSemaphore.Release();
 					await CheckSyncEnded();
 				}
@@ -894,7 +910,7 @@ namespace weldeLix.Services.Synchronization
 			onRequestError?.OnNext((SyncProcess.Sync, requestErrorType, webRequestData, errorGiven));
 			if (webRequestData is IRetryable retryableRequest)
 			{
-				if (retryableRequest.CurrentRetry++ < retryableRequest.MaxRetry)
+				if (retryableRequest.CurrentRetry++ < MaxRetries(retryableRequest))
 				{
 					await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
 				}
@@ -903,12 +919,13 @@ namespace weldeLix.Services.Synchronization
 					retryableRequest.CurrentRetry = 0;
 					failedSyncWebRequests.TryAdd(requestType, webRequestData);
 
-					onTypeRetriesFailed?.OnNext((SyncProcess.Sync, requestType, retryableRequest.MaxRetry));
+					onTypeRetriesFailed?.OnNext((SyncProcess.Sync, requestType, MaxRetries(retryableRequest)));
 				}
 			}
 			else
 			{
-				await RequestManager.Instance.CreateRequest(webRequestData).ConfigureAwait(false);
+				failedSyncWebRequests.TryAdd(requestType, webRequestData);
+				onTypeRetriesFailed?.OnNext((SyncProcess.Sync, requestType, 0));
 			}
 		}
 
@@ -975,6 +992,9 @@ namespace weldeLix.Services.Synchronization
 					from x in syncWebRequestList
 					orderby x.Value.data.BlockingRequests?.Count ?? 0 descending
 					select x;
+
+				foreach (var (webRequestData, _) in webRequests.Select(x => x.Value))
+					await RequestManager.Instance.ForgetExecuted(webRequestData.ID).ConfigureAwait(false);
 
 				foreach (var (webRequestData, jsonGeneratorFunc) in webRequests.Select(x => x.Value))
 				{

@@ -126,6 +126,11 @@ namespace weldeLix.Services.WebRequests
         }
 
         /// <summary>
+        /// Forgets that the request with this id was executed, so that the requests it blocks wait for its next execution
+        /// </summary>
+        public Task ForgetExecuted(string uid) => databaseConnection.DeleteAsync<ExecutedWebRequest>(uid);
+
+        /// <summary>
         /// Make a request
         /// </summary>
         /// <param name="request"></param>
@@ -219,7 +224,7 @@ namespace weldeLix.Services.WebRequests
             var processRequests = new TransformManyBlock<(IWebRequestData request, bool parseOK, MemoryStream stream), IWebRequestData>(UnlockRequests, notParallelDataFlowOption);
             var executeDataOk = new ActionBlock<(IWebRequestData request, bool parseOK, MemoryStream stream)>(ProcessExecutionOK);
 
-            enqueueRequestBlock.LinkTo(executeAction, x => x.Status == RequestStatus.Created && Connectivity.NetworkAccess == NetworkAccess.Internet);
+            enqueueRequestBlock.LinkTo(executeAction, x => x.Status == RequestStatus.Waiting && Connectivity.NetworkAccess == NetworkAccess.Internet);
             enqueueRequestBlock.LinkTo(DataflowBlock.NullTarget<IWebRequestData>());
 
 
@@ -383,7 +388,8 @@ namespace weldeLix.Services.WebRequests
                                 {
                                     request.RequestSemaphore.Release();
 
-                                    request.TokenJwt = response.Headers.GetValues("TokenJwt").FirstOrDefault();
+                                    if (response.Headers.TryGetValues("TokenJwt", out var tokenJwt))
+                                        request.TokenJwt = tokenJwt.FirstOrDefault();
 
                                     return (request, memoryStreamtoSend, RequestErrorType.None, null);
                                 }

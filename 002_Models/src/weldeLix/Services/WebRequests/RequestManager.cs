@@ -100,6 +100,8 @@ namespace weldeLix.Services.WebRequests
 
         public Task<List<IWebRequestData>> RemoveBlockedBy(string uid) => requestExecutor?.RemoveBlockedBy(uid);
 
+        public Task ForgetExecuted(string uid) => requestExecutor.ForgetExecuted(uid);
+
         public List<IWebRequestData> GetRequests() => requestExecutor?.GetRequests();
 
         public IWebRequestData GetRequest(string uid) => requestExecutor?.GetRequest(uid);

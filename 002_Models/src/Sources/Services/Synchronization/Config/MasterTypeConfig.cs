@@ -84,6 +84,7 @@ namespace weldeLix.Services.Synchronization
       {
         throw new NotSupportedException("Can not use null or empty URL on " + typeof(T).Name);
       }
+      this.HasCountPhase = true;
       this.CountURL = url;
       return this;
     }

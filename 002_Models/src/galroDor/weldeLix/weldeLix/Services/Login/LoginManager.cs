@@ -184,6 +184,12 @@ namespace weldeLix.Services.Login
             UserChanged,
             PassChanged,
             SavedLoginExpired,
+            // Names the SmartCheck app uses
+            OK = Ok, AreValid = Ok,
+            NEED_LOGIN = NoLoginSaved, AreUninitialized = NoLoginSaved,
+            USER_NOT_FOUND = UserChanged, FailedUser = UserChanged,
+            PASS_INCORRECT = PassChanged, FailedPassword = PassChanged,
+            LOGIN_EXPIRED = SavedLoginExpired,
         }
 
         public enum LoginErrorType
@@ -195,6 +201,12 @@ namespace weldeLix.Services.Login
             SavedLoginExpired,
             LoginCheckValidityFailure,
             LoginImproperlyUsed,
+            // Names the SmartCheck app uses
+            loginError = ServerLoginError,
+            needOnlineLogin = InetIssues,
+            wrongUserOrPass = UserPass,
+            loginExpired = SavedLoginExpired,
+            notPermision = LoginCheckValidityFailure,
         }
     }
 }

@@ -1,0 +1,114 @@
+// Test-only platform side of weldeLix (what 003's Android classes do on the phone), handed in through
+// DependencyService as the library's caller does, plus a small loopback HTTP server.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using SQLite;
+using weldeLix.Services.DatabaseConnection;
+using weldeLix.Services.FileStorage;
+using weldeLix.Services.Logger;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace SmartCheck.Tests.WeldeLix
+{
+    public static class TestPlatform
+    {
+        static readonly Lazy<bool> ready = new Lazy<bool>(() =>
+        {
+            var data = Path.Combine(Path.GetTempPath(), "smartcheck-weldelix-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("SMARTCHECK_DATA", data);
+            DependencyService.Register<IDBInterface, FolderDatabase>();
+            DependencyService.Register<IFileManager, FolderFileManager>();
+            DependencyService.Register<IDomainExceptionRegister, RaisedExceptions>();
+            return true;
+        });
+
+        public static void Init() { _ = ready.Value; }
+
+        /// <summary>Runs after everything posted to the main thread so far.</summary>
+        public static Task MainThreadDone() => Device.InvokeOnMainThreadAsync(() => { });
+    }
+
+    public class FolderDatabase : IDBInterface
+    {
+        public static int Opened;
+        public SQLiteAsyncConnection CreateConnection(string db, bool copyFromAssets)
+        {
+            Opened++;
+            return new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, db), false);
+        }
+    }
+
+    public class FolderFileManager : IFileManager
+    {
+        public string GetPlatformDefaultPassphrase() => "com.smartcheck.tests";
+        public string GetPlatformFilePath(string filename) => filename == null ? FileSystem.AppDataDirectory : Path.Combine(FileSystem.AppDataDirectory, filename);
+        public string GetPlatformAbsoluteFilePath() => FileSystem.AppDataDirectory;
+        public Task<string> ReadAsString(string filename) => File.ReadAllTextAsync(GetPlatformFilePath(filename));
+        public Task<string> ReadFromAssets(string filename) => File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, filename));
+    }
+
+    public class RaisedExceptions : IDomainExceptionRegister
+    {
+        public event IDomainExceptionRegister.OnExceptionThrownEventHandler OnExceptionThrown;
+        public void Raise(Exception e) => OnExceptionThrown?.Invoke(e);
+    }
+
+    /// <summary>HTTP server on 127.0.0.1: answers each request with Handle(path, body) and a TokenJwt header (none under /notoken); logs "&gt;path" on arrival and "&lt;path" when answered.</summary>
+    public sealed class LoopbackServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly string Url;
+        public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+        public readonly ConcurrentDictionary<string, string> LastBody = new ConcurrentDictionary<string, string>();
+        public Func<string, string, Task<(int status, string body)>> Handle;
+
+        public LoopbackServer(Func<string, string, Task<(int status, string body)>> handle)
+        {
+            Handle = handle;
+            Url = "http://127.0.0.1:" + FreePort() + "/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            _ = Task.Run(Serve);
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        async Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await listener.GetContextAsync(); } catch { return; }
+                _ = Task.Run(async () =>
+                {
+                    string path = ctx.Request.Url.AbsolutePath.TrimStart('/');
+                    string body = await new StreamReader(ctx.Request.InputStream).ReadToEndAsync();
+                    Log.Enqueue(">" + path);
+                    LastBody[path] = body;
+                    var (status, text) = await Handle(path, body);
+                    ctx.Response.StatusCode = status;
+                    if (!path.StartsWith("notoken")) ctx.Response.Headers["TokenJwt"] = "jwt-" + path;
+                    byte[] bytes = Encoding.UTF8.GetBytes(text);
+                    Log.Enqueue("<" + path);
+                    await ctx.Response.OutputStream.WriteAsync(bytes);
+                    ctx.Response.Close();
+                });
+            }
+        }
+
+        public void Dispose() => listener.Close();
+    }
+}
