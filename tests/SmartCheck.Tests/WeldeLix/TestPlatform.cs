@@ -36,10 +36,10 @@ namespace SmartCheck.Tests.WeldeLix
 
     public class FolderDatabase : IDBInterface
     {
-        public static int Opened;
+        public static readonly ConcurrentDictionary<string, int> Opened = new ConcurrentDictionary<string, int>();
         public SQLiteAsyncConnection CreateConnection(string db, bool copyFromAssets)
         {
-            Opened++;
+            Opened.AddOrUpdate(db, 1, (_, n) => n + 1);
             return new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, db), false);
         }
     }
