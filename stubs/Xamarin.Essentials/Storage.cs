@@ -22,8 +22,6 @@ namespace Xamarin.Essentials
                 return dir;
             }
         }
-
-        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, "cache")).FullName;
     }
 
     /// <summary>A string dictionary kept in one JSON file of the app data folder.</summary>

@@ -5,7 +5,6 @@ using SQLite;
 using weldeLix.Services.DatabaseConnection;
 using weldeLix.Services.FileStorage;
 using weldeLix.Services.Logger;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,7 +26,7 @@ namespace SmartCheck.Tests.WeldeLix
             var files = FileManager.Instance;
             await files.WriteToFile(new Note { Id = 7, Text = "secreto" }, "note.gd");
 
-            string onDisk = File.ReadAllText(Path.Combine(FileSystem.AppDataDirectory, "note.gd"));
+            string onDisk = File.ReadAllText(Path.Combine(TestPlatform.Data, "note.gd"));
             Assert.DoesNotContain("secreto", onDisk);
             Assert.Equal("secreto", (await files.ReadAsType<Note>("note.gd")).Text);
             await Assert.ThrowsAnyAsync<Exception>(() => files.ReadAsString("note.gd", true, "another passphrase"));
@@ -45,10 +44,10 @@ namespace SmartCheck.Tests.WeldeLix
             await TestPlatform.MainThreadDone();
 
             string day = DateTime.Now.ToString("dd-MM-yyyy");
-            string log = File.ReadAllText(Path.Combine(FileSystem.AppDataDirectory, $"weldelix-log_{day}.txt"));
+            string log = File.ReadAllText(Path.Combine(TestPlatform.Data, $"weldelix-log_{day}.txt"));
             Assert.Matches(@"\d\d/\d\d/\d{4} \d\d:\d\d:\d\d -- sync started", log);
             Assert.Contains("EXCEPTION THROWN: disk full", log);
-            Assert.Contains("disk full", File.ReadAllText(Path.Combine(FileSystem.AppDataDirectory, $"weldelix-log_fatal_{day}.txt")));
+            Assert.Contains("disk full", File.ReadAllText(Path.Combine(TestPlatform.Data, $"weldelix-log_fatal_{day}.txt")));
         }
 
         [Fact]
@@ -63,7 +62,7 @@ namespace SmartCheck.Tests.WeldeLix
             await DatabaseManager.InsertAsync("notes.db", new Note { Id = 2, Text = "b2" });
             Assert.Equal("b2", await DatabaseManager.GetQueryResult("notes.db", "SELECT Text FROM Note WHERE Id = 2"));
             Assert.Equal(2, (await DatabaseManager.GetAllAsync<Note>("notes.db")).Count);
-            Assert.True(File.Exists(Path.Combine(FileSystem.AppDataDirectory, "notes.db")));
+            Assert.True(File.Exists(Path.Combine(TestPlatform.Data, "notes.db")));
         }
     }
 }

@@ -11,17 +11,21 @@ using SQLite;
 using weldeLix.Services.DatabaseConnection;
 using weldeLix.Services.FileStorage;
 using weldeLix.Services.Logger;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace SmartCheck.Tests.WeldeLix
 {
     public static class TestPlatform
     {
+        /// <summary>This run's app data folder (SMARTCHECK_DATA, or a new temporary folder).</summary>
+        public static string Data { get; private set; }
+
         static readonly Lazy<bool> ready = new Lazy<bool>(() =>
         {
-            var data = Path.Combine(Path.GetTempPath(), "smartcheck-weldelix-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("SMARTCHECK_DATA", data);
+            Data = Environment.GetEnvironmentVariable("SMARTCHECK_DATA");
+            if (string.IsNullOrWhiteSpace(Data))
+                Environment.SetEnvironmentVariable("SMARTCHECK_DATA", Data = Path.Combine(Path.GetTempPath(), "smartcheck-" + Guid.NewGuid().ToString("N")));
+            Directory.CreateDirectory(Data);
             DependencyService.Register<IDBInterface, FolderDatabase>();
             DependencyService.Register<IFileManager, FolderFileManager>();
             DependencyService.Register<IDomainExceptionRegister, RaisedExceptions>();
@@ -40,15 +44,15 @@ namespace SmartCheck.Tests.WeldeLix
         public SQLiteAsyncConnection CreateConnection(string db, bool copyFromAssets)
         {
             Opened.AddOrUpdate(db, 1, (_, n) => n + 1);
-            return new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, db), false);
+            return new SQLiteAsyncConnection(Path.Combine(TestPlatform.Data, db), false);
         }
     }
 
     public class FolderFileManager : IFileManager
     {
         public string GetPlatformDefaultPassphrase() => "com.smartcheck.tests";
-        public string GetPlatformFilePath(string filename) => filename == null ? FileSystem.AppDataDirectory : Path.Combine(FileSystem.AppDataDirectory, filename);
-        public string GetPlatformAbsoluteFilePath() => FileSystem.AppDataDirectory;
+        public string GetPlatformFilePath(string filename) => filename == null ? TestPlatform.Data : Path.Combine(TestPlatform.Data, filename);
+        public string GetPlatformAbsoluteFilePath() => TestPlatform.Data;
         public Task<string> ReadAsString(string filename) => File.ReadAllTextAsync(GetPlatformFilePath(filename));
         public Task<string> ReadFromAssets(string filename) => File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, filename));
     }
