@@ -12,8 +12,5 @@ namespace AsyncAwaitBestPractices
             try { await task.ConfigureAwait(continueOnCapturedContext); }
             catch (Exception ex) { onException?.Invoke(ex); }
         }
-
-        public static void SafeFireAndForget(this ValueTask task, Action<Exception> onException = null, bool continueOnCapturedContext = false) =>
-            task.AsTask().SafeFireAndForget(onException, continueOnCapturedContext);
     }
 }
