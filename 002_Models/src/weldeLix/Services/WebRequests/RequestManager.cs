@@ -31,6 +31,8 @@ namespace weldeLix.Services.WebRequests
 
         public void SetParallelPool(int parallelPool) => requestExecutor = new HttpClientRequestExecutor(parallelPool);
 
+        public void SetServerConfig(ServerConfig serverConfig) => _serverConfig = serverConfig;
+
         public Task DownloadFileAsync(HttpClient httpClient, string url, string filepath, string filename)
         {
             if (string.IsNullOrWhiteSpace(filepath))

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using weldeLix.Models.Requests;
 using weldeLix.Services.FileStorage;
@@ -147,9 +148,12 @@ namespace weldeLix.Services.Registration
 
     #region Web Response Handlers
 
-    private Task _Request_Register(string uid)
+    private async Task _Request_Register(string uid)
     {
-       return Task.CompletedTask;
+      Registering = RequestManager.Instance.Registering = true;
+      RequestManager.Instance.RegisterRequestUID = uid;
+      var json = JsonConvert.SerializeObject(new RegistrationPackage { Device_Language = System.Globalization.CultureInfo.CurrentCulture.Name });
+      await RequestManager.Instance.CreateRequest(new BasicWebRequest<RegistrationResponse>(RequestManager.Instance.GetServerConfig<ServerConfig>().HttpClient, HttpMethod.Post, RequestManager.Instance.GetRegistrationUrl(), json, OnRegistrationOK, OnRegistrationError) { ID = uid });
     }
 
     // llama al callback definido con la respuesta ok del server

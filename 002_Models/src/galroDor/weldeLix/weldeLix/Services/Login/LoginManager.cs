@@ -3,7 +3,9 @@ using AsyncAwaitBestPractices;
 using weldeLix.Models.DOs;
 using weldeLix.Models.Requests;
 using weldeLix.Services.InternetConnection;
+using weldeLix.Services.WebRequests;
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace weldeLix.Services.Login
@@ -99,7 +101,7 @@ namespace weldeLix.Services.Login
         /// </summary>
         public async Task<SavedLogin> GetLastLogin()
         {
-            return await (loginConfig?.GetLastLogin());
+            return loginConfig == null ? null : await loginConfig.GetLastLogin();
         }
 
         /// <summary>
@@ -126,6 +128,8 @@ namespace weldeLix.Services.Login
 
         private async Task RequestLogin()
         {
+            var request = new StringWebRequest(RequestManager.Instance.GetServerConfig<ServerConfig>().HttpClient, HttpMethod.Post, RequestManager.Instance.GetLoginUrl(), loginConfig.GetLoginJson(user, password), OnLoginOK, OnLoginError);
+            await RequestManager.Instance.CreateRequest(request);
         }
         #endregion
 
