@@ -1,4 +1,3 @@
-using weldeLix.Models.Exceptions;
 using weldeLix.Models.Requests;
 using System;
 using System.Collections.Generic;
@@ -100,6 +99,8 @@ namespace weldeLix.Services.WebRequests
         public Task<(bool Result, List<IWebRequestData> Users)> TryDeleteRequest(string uid) => requestExecutor?.TryRemoveRequest(uid);
 
         public Task<List<IWebRequestData>> RemoveBlockedBy(string uid) => requestExecutor?.RemoveBlockedBy(uid);
+
+        public Task ForgetExecuted(string uid) => requestExecutor.ForgetExecuted(uid);
 
         public List<IWebRequestData> GetRequests() => requestExecutor?.GetRequests();
 
