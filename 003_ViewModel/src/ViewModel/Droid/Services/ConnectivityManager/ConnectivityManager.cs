@@ -6,6 +6,7 @@ using Android.Net;
 using Android.OS;
 using static weldeLix.Services.InternetConnection.InternetConnectionManager;
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.ConnectivityManager.ConnectionManager))]
 namespace weldeLix.Droid.Services.ConnectivityManager
 {
     public class ConnectionManager : weldeLix.Services.InternetConnection.IConnectionManager

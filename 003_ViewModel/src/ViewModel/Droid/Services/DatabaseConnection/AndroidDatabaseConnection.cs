@@ -4,6 +4,7 @@ using weldeLix.Services.DatabaseConnection;
 using weldeLix.Services.FileStorage;
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.DatabaseConnection.AndroidDatabaseConnection))]
 namespace weldeLix.Droid.Services.DatabaseConnection
 {
     public class AndroidDatabaseConnection : IDBInterface

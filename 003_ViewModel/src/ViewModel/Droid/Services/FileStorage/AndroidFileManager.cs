@@ -6,6 +6,7 @@ using Android.Content;
 using weldeLix.Services.FileStorage;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.FileStorage.AndroidFileManager))]
 namespace weldeLix.Droid.Services.FileStorage
 {
     public class AndroidFileManager : IFileManager

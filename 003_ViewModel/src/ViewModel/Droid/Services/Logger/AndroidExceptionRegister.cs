@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.Runtime;
 using weldeLix.Services.Logger;
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.Logger.AndroidExceptionRegister))]
 namespace weldeLix.Droid.Services.Logger
 {
     public class AndroidExceptionRegister : IDomainExceptionRegister

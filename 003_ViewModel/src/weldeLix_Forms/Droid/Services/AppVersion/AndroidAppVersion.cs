@@ -1,6 +1,7 @@
 using Android.Content;
 using weldeLix.Services.AppVersion;
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.AppVersion.AndroidAppVersion))]
 namespace weldeLix.Droid.Services.AppVersion
 {
     public class AndroidAppVersion : weldeLix.Services.AppVersion.IAppVersion

@@ -2,6 +2,7 @@ using Android.App;
 using weldeLix.Services.Language;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(weldeLix.Droid.Services.Language.AndroidLanguageManager))]
 namespace weldeLix.Droid.Services.Language
 {
     public class AndroidLanguageManager : ILanguageChanger
