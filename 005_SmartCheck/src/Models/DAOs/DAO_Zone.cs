@@ -1,6 +1,5 @@
 using SmartCheck.Common;
 using SmartCheck.Models.DOs;
-using SmartCheck.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Reactive.Linq;
 using SmartCheck.Models.DAOs;
-using SmartCheck.Services.Permissions;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using SmartCheck.ServerConfigs;

@@ -50,7 +50,7 @@ namespace SmartCheck.Models.VDOs
                     QR_Reader.DisplayAlertErrorQRIsNotSameType("typeTexto");
                 }
                 else
-                if (readQR.resultRead == QR_Reader.QRResultRead.ErrorNoPermissions)
+                if (readQR.resultRead == QR_Reader.QRResultRead.ErrorNoCameraPermission)
                 {
                     QR_Reader.DisplayAlertErrorQR_NoPermissions();
                 }

@@ -1,8 +1,7 @@
 using weldeLix.Models.Requests;
 using weldeLix.Services.WebRequests;
 using Newtonsoft.Json;
-using SmartCheck.Common.GlobalKeys;
-using SmartCheck.Controls.RecoverReportPopup;
+using static SmartCheck.Common.GlobalKeys;
 using SmartCheck.Models.DAOs;
 using SmartCheck.Models.DOs;
 using SmartCheck.ServerConfigs;

@@ -1,5 +1,4 @@
-using weldeLix.Services.DataBases;
-using SmartCheck.Common.GlobalKeys;
+using static SmartCheck.Common.GlobalKeys;
 
 using System;
 using System.Linq;

@@ -3,7 +3,7 @@ using weldeLix.Services.WebRequests;
 using weldeLix.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using SmartCheck.Common.GlobalKeys;
+using static SmartCheck.Common.GlobalKeys;
 using SmartCheck.Models.DAOs;
 using SmartCheck.Models.DOs;
 using SmartCheck.ServerConfigs;

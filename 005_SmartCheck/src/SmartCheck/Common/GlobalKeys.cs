@@ -25,10 +25,10 @@ namespace SmartCheck.Common
         public static readonly NumberStyles NumericStyles = NumberStyles.Float;
         public static readonly CultureInfo EnUsCulture = new CultureInfo("en-US");
 
-        /* OperatorUid de DO_Operator */
-        public const string MoreThan = "7A3C1E10-1873-EA11-80F9-0050562E716F";
-        public const string LessThan = "7A3C1E11-1873-EA11-80F9-0050562E716F";
-        public const string Distinct = "7A3C1E12-1873-EA11-80F9-0050562E716F";
+        /* OperatorUid de DO_Operator (los del servidor) */
+        public const string MoreThan = "4A7D2F10-EC74-EA11-80F9-0050562E716F";
+        public const string LessThan = "4A7D2F11-EC74-EA11-80F9-0050562E716F";
+        public const string Distinct = "4A7D2F12-EC74-EA11-80F9-0050562E716F";
 
         public static string DateLastSync { get; set; }
         public static bool Online { get; set; } = true;

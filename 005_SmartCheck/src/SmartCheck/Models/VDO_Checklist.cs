@@ -1,6 +1,6 @@
 using AsyncAwaitBestPractices.MVVM;
 using MvvmHelpers;
-using SmartCheck.Common.GlobalKeys;
+using static SmartCheck.Common.GlobalKeys;
 using SmartCheck.Features.PopupInformation;
 using SmartCheck.Localization;
 using SmartCheck.Models.DAOs;

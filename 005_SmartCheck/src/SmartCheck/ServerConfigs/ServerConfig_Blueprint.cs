@@ -76,6 +76,8 @@ namespace SmartCheck.ServerConfigs
 
         public override string GetCurrentServerUrl()
         {
+            /* SMARTCHECK_SERVER_URL apunta la app a esta maquina */
+            if (Environment.GetEnvironmentVariable("SMARTCHECK_SERVER_URL") is string localUrl && localUrl != "") return localUrl.TrimEnd('/') + "/blueprint";
             var currentUrl = "";
 
             switch (AppSettings.CurrentEnviroment)

@@ -82,6 +82,8 @@ namespace SmartCheck.ServerConfigs
 
         public override string GetCurrentServerUrl()
         {
+            /* SMARTCHECK_SERVER_URL apunta la app a esta maquina */
+            if (Environment.GetEnvironmentVariable("SMARTCHECK_SERVER_URL") is string localUrl && localUrl != "") return localUrl.TrimEnd('/') + "/identity";
             var currentUrl = "";
 
             switch (AppSettings.CurrentEnviroment)

@@ -17,7 +17,6 @@ using SmartCheck.Services.DeleteDataFromDB;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.IO;
-using SmartCheck.Services.CheckDBRelation;
 using SQLite;
 using System.Reactive.Linq;
 using SmartCheck.Localization;

@@ -44,9 +44,9 @@ namespace SmartCheck.Models.DAOs {
 
             return await GlobalKeys.ReportsDatabase.QueryAsync<VDOs.VDO_ChecklistEnded>(query, zoneUid);
         }
-        public static async Task<List<VDOs.Report>> GetTemplateHeader(string TemplateUid) {
+        public static async Task<List<Report>> GetTemplateHeader(string TemplateUid) {
             string query = "SELECT DO_TemplateHeaderItem.TemplateHeaderItemUid, DO_Item.ItemName FROM DO_TemplateHeaderItem JOIN DO_Item ON (DO_TemplateHeaderItem.ItemUid = DO_Item.ItemUid) WHERE TemplateUid =? ";
-            return await GlobalKeys.SyncDatabase.QueryAsync<VDOs.Report>(query, TemplateUid);
+            return await GlobalKeys.SyncDatabase.QueryAsync<Report>(query, TemplateUid);
         }
     }
 }

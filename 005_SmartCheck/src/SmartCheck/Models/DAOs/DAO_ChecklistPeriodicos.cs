@@ -10,11 +10,11 @@ using Xamarin.Forms;
 
 namespace SmartCheck.Models.DAOs {
     public class DAO_ChecklistPeriodicos {
-        public static Task<List<VDOs.Report>> GetReportHeader(string reportUid) {
+        public static Task<List<Report>> GetReportHeader(string reportUid) {
             string query = $"SELECT * FROM DO_ReportHeaderItem " +
                 $"JOIN DO_TemplateHeaderItem ON (DO_ReportHeaderItem.TemplateHeaderItemUid = DO_TemplateHeaderItem.TemplateHeaderItemUid) " +
                 $"JOIN DO_Item ON (DO_TemplateHeaderItem.ItemUid = DO_Item.ItemUid) WHERE ReportUid =?";
-            return GlobalKeys.SyncDatabase.QueryAsync<VDOs.Report>(query, reportUid);
+            return GlobalKeys.SyncDatabase.QueryAsync<Report>(query, reportUid);
         }
 
         public static async Task<List<VDO_PeriodicChecklist>> GetPeriodicosList(string zoneUid) {

@@ -67,7 +67,7 @@ namespace SmartCheck.Models.VDOs
 				{
 					QR_Reader.DisplayAlertErrorQRIsNotSameType("typeNumeric");
 				}
-				else if (result == Error_NoPermissions)
+				else if (result == ErrorNoCameraPermission)
 				{
 					QR_Reader.DisplayAlertErrorQR_NoPermissions();
 				}

@@ -45,13 +45,13 @@ namespace SmartCheck.Services.Login
             };
 
             string json = JsonConvert.SerializeObject(loginData);
+            if (taskCompletionSource == null) taskCompletionSource = new TaskCompletionSource<(Dictionary<string, string>, SavedLoginServicios_Mod)>();
 
             await LoginInBluePrintServer(json);
             await LoginInChecklistServer(json);
             await LoginInIdentityServer(json);
             await LoginInLibraryServer(json);
 
-            if (taskCompletionSource == null) taskCompletionSource = new TaskCompletionSource<(Dictionary<string, string>, SavedLoginServicios_Mod)>();
             return await taskCompletionSource.Task;
         }
 

@@ -10,7 +10,7 @@ namespace SmartCheck
     public static class Requester
     {
         private static int TimeOut = 60000;
-        public static async Task<(HttpStatusCode, T, string)> GetHttpAsync<T>(
+        public static async Task<(HttpStatusCode StatusCode, T Response, string Error)> GetHttpAsync<T>(
                                                                           string url,
                                                                           Dictionary<string, string> headers = null
                                                                          )
