@@ -45,14 +45,14 @@ namespace SmartCheck.Services.Login
             };
 
             string json = JsonConvert.SerializeObject(loginData);
-            if (taskCompletionSource == null) taskCompletionSource = new TaskCompletionSource<(Dictionary<string, string>, SavedLoginServicios_Mod)>();
+            var loginCompletion = taskCompletionSource ??= new TaskCompletionSource<(Dictionary<string, string>, SavedLoginServicios_Mod)>();
 
             await LoginInBluePrintServer(json);
             await LoginInChecklistServer(json);
             await LoginInIdentityServer(json);
             await LoginInLibraryServer(json);
 
-            return await taskCompletionSource.Task;
+            return await loginCompletion.Task;
         }
 
         private static async Task LoginInBluePrintServer(string json)
