@@ -114,6 +114,7 @@ namespace Xamarin.Forms
         {
             if (appeared) return;
             appeared = true;
+            BeforeAppearing();
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
             ShownChild?.SendAppearing();
@@ -128,6 +129,7 @@ namespace Xamarin.Forms
             Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
+        internal virtual void BeforeAppearing() { }
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => ShownChild?.SendBackButtonPressed() ?? false;

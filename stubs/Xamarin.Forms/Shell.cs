@@ -241,6 +241,15 @@ namespace Xamarin.Forms
             return false;
         }
 
+        bool started;
+        internal override void BeforeAppearing()
+        {
+            if (started || CurrentItem == null) return;
+            started = true;   // the first item is shown: as XF, this is a navigation from nowhere
+            OnNavigating(new ShellNavigatingEventArgs(null, CurrentState, ShellNavigationSource.ShellItemChanged, false));
+            OnNavigated(new ShellNavigatedEventArgs(null, CurrentState, ShellNavigationSource.ShellItemChanged));
+        }
+
         protected virtual void OnNavigating(ShellNavigatingEventArgs args) => Navigating?.Invoke(this, args);
         protected virtual void OnNavigated(ShellNavigatedEventArgs args) => Navigated?.Invoke(this, args);
 

@@ -315,7 +315,7 @@ namespace Xamarin.Forms.Xaml
 
         void Assign(XElement e, object o, Member m, object v, Ctx ctx, IXmlLineInfo li)
         {
-            if (v is BindingBase binding)
+            if (v is BindingBase binding && !typeof(BindingBase).IsAssignableFrom(m.Type))
             {
                 if (m.Bp == null || !(o is BindableObject bb)) throw Err($"Cannot bind {m.Name}: it is not a bindable property", li);
                 bb.SetBinding(m.Bp, binding);
