@@ -1,6 +1,4 @@
-using weldeLix.Models.Entities;
 using weldeLix.Models.Requests;
-using weldeLix.Models.TimeoutAttempts;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -86,6 +84,7 @@ namespace weldeLix.Services.Synchronization
       {
         throw new NotSupportedException("Can not use null or empty URL on " + typeof(T).Name);
       }
+      this.HasCountPhase = true;
       this.CountURL = url;
       return this;
     }
