@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials VersionTracking, Permissions, Launcher, DeviceDisplay, Geolocation and
+// Stand-in for Xamarin.Essentials VersionTracking, Permissions, Launcher, DeviceInfo, DeviceDisplay, Geolocation and
 // FilePicker (members the SmartCheck app calls; written by the app developer until the Essentials stand-in has them).
 // Permissions are granted; Launcher records what it was asked to open; the display is a portrait phone;
 // Geolocation has no position on this machine; FilePicker answers through a handler a test or driver sets
@@ -50,16 +50,39 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
     }
 
-    public class ReadOnlyFile
+    public abstract class FileBase
     {
-        public ReadOnlyFile(string fullPath) { FullPath = fullPath; }
+        protected FileBase(string fullPath) { FullPath = fullPath; }
         public string FullPath { get; }
+    }
+
+    public class ReadOnlyFile : FileBase
+    {
+        public ReadOnlyFile(string fullPath) : base(fullPath) { }
+    }
+
+    public class ShareFile : FileBase
+    {
+        public ShareFile(string fullPath) : base(fullPath) { }
     }
 
     public class OpenFileRequest
     {
+        public OpenFileRequest() { }
+        public OpenFileRequest(string title, FileBase file) { Title = title; File = new ReadOnlyFile(file.FullPath); }
         public string Title { get; set; }
         public ReadOnlyFile File { get; set; }
+    }
+
+    public static class ExperimentalFeatures
+    {
+        public static void Enable(params string[] featureNames) { }
+    }
+
+    public static class DeviceInfo
+    {
+        /* Este equipo hace de telefono Android */
+        public static DevicePlatform Platform => DevicePlatform.Android;
     }
 
     public static class Launcher

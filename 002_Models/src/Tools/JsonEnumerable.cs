@@ -9,7 +9,7 @@ namespace weldeLix.Tools {
     /// <summary>
     /// Reads a JSON array of T from a stream item by item, each time it is enumerated
     /// </summary>
-    public sealed class JsonEnumerable<T> : IEnumerable<T>, IDisposable {
+    public class JsonEnumerable<T> : IEnumerable<T>, IDisposable {
         private readonly MemoryStream _stream;
 
         public JsonEnumerable(MemoryStream stream) {

@@ -2,6 +2,7 @@ using SQLite;
 using SmartCheck.Common;
 using SmartCheck.Features.Popups;
 using SmartCheck.Models.VDOs;
+using SmartCheck.Models.DOs;
 using System;
 using Xamarin.Forms;
 using System.Reactive.Linq;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using SmartCheck.Base;
 using SmartCheck.Common;
-using SmartCheck.Embedded;
 using SmartCheck.Features.Popups;
 using SmartCheck.Helpers;
 using SmartCheck.Localization;

@@ -42,7 +42,7 @@ namespace SmartCheck.Models.VDOs
             if (!isBusy)
             {
                 isBusy = true;
-                var ans = await QuestionTextPopup.GetAnswerTextQuestion(ItemName, Answer, isEditable: true);
+                var ans = await QuestionTextPopup.GetAnswerTextQuestion(ItemName, Answer, enabled: true);
                 if (ans != null)
                 {
                     Answer = ans;
