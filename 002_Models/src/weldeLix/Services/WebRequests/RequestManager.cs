@@ -53,6 +53,8 @@ namespace weldeLix.Services.WebRequests
         }
 
 
+        public void SetServerConfig(ServerConfig serverConfig) => _serverConfig = serverConfig;
+
         public TServerConfig GetServerConfig<TServerConfig>()
             where TServerConfig : ServerConfig
         {

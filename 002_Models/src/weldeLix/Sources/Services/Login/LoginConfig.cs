@@ -94,7 +94,7 @@ namespace weldeLix.Services.Login
 
     public async Task LoginExecutionOK()
     {
-      if (!this.parsedServerResponse.Equals(default(K)))
+      if (!Equals(this.parsedServerResponse, default(K)))
       {
         this.UserLogged = this.GetDataToSave(parsedServerResponse);
         DeleteSavedLogin();

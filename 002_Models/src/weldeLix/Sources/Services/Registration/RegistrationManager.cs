@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
+using weldeLix.Models;
 using weldeLix.Models.Requests;
 using weldeLix.Services.FileStorage;
 using weldeLix.Services.InternetConnection;
@@ -147,9 +150,22 @@ namespace weldeLix.Services.Registration
 
     #region Web Response Handlers
 
-    private Task _Request_Register(string uid)
+    private async Task _Request_Register(string uid)
     {
-       return Task.CompletedTask;
+      Registering = true;
+      RequestManager.Instance.Registering = true;
+      RequestManager.Instance.RegisterRequestUID = uid;
+      var request = new WebRequest<RegistrationResponse>
+      {
+        ID = uid,
+        HttpClient = RequestManager.Instance.GetServerConfig<ServerConfig>()?.HttpClient,
+        HttpMethod = HttpMethod.Post,
+        URL = RequestManager.Instance.GetRegistrationUrl(),
+        JSON = JsonConvert.SerializeObject(new RegistrationPackage { Device_Language = CultureInfo.CurrentUICulture.Name }),
+        OnOK = OnRegistrationOK,
+        OnFailed = OnRegistrationError,
+      };
+      await RequestManager.Instance.CreateRequest(request);
     }
 
     // llama al callback definido con la respuesta ok del server

@@ -3,6 +3,8 @@ using AsyncAwaitBestPractices;
 using weldeLix.Models.DOs;
 using weldeLix.Models.Requests;
 using weldeLix.Services.InternetConnection;
+using weldeLix.Services.WebRequests;
+using System.Net.Http;
 using System;
 using System.Threading.Tasks;
 
@@ -99,7 +101,7 @@ namespace weldeLix.Services.Login
         /// </summary>
         public async Task<SavedLogin> GetLastLogin()
         {
-            return await (loginConfig?.GetLastLogin());
+            return loginConfig == null ? null : await loginConfig.GetLastLogin();
         }
 
         /// <summary>
@@ -126,6 +128,9 @@ namespace weldeLix.Services.Login
 
         private async Task RequestLogin()
         {
+            var serverConfig = RequestManager.Instance.GetServerConfig<ServerConfig>();
+            var request = new StringWebRequest(serverConfig?.HttpClient, HttpMethod.Post, RequestManager.Instance.GetLoginUrl(), loginConfig.GetLoginJson(user, password), OnLoginOK, OnLoginError);
+            await RequestManager.Instance.CreateRequest(request);
         }
         #endregion
 
