@@ -69,16 +69,22 @@ namespace SmartCheck.Tests.App
             Assert.NotNull(await reports.FindAsync<DO_Version>(VersionTracking.CurrentVersion));
         }
 
-        [Fact]
-        public async Task ServerConfigs_log_in_to_the_four_servers_and_keep_each_token_apart()
+        /// <summary>The servers stand-in on a loopback port, the app pointed at it through SMARTCHECK_SERVER_URL.</summary>
+        static readonly Lazy<string> server = new Lazy<string>(() =>
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            await using var server = SmartCheckServer.Program.Start(url, null);
+            SmartCheckServer.Program.Start(url, null);
             Environment.SetEnvironmentVariable("SMARTCHECK_SERVER_URL", url);
+            return url;
+        });
 
+        [Fact]
+        public async Task ServerConfigs_log_in_to_the_four_servers_and_keep_each_token_apart()
+        {
+            _ = server.Value;
             var (results, user) = await LoginModularization.MakeLoginModularizated("inspector", "SmartCheck#2026").WaitAsync(TimeSpan.FromSeconds(60));
 
             Assert.Equal(new[] { "blueprint", "checklist", "identity", "library" }.Select(s => (s, "correct")),
@@ -97,6 +103,18 @@ namespace SmartCheck.Tests.App
             var refused = await clients["checklist"].GetStringAsync(ServerConfig_Blueprint.Instance.GetCurrentServerUrl() + "/api/zone");
             Assert.Contains("D1000000-0000-4000-8000-000000000001", zones);
             Assert.Contains("\"Error\"", refused);
+        }
+    
+
+        [Fact]
+        public async Task A_wrong_password_answers_each_server_with_its_error_and_no_user()
+        {
+            _ = server.Value;
+            var (results, user) = await LoginModularization.MakeLoginModularizated("inspector", "wrong").WaitAsync(TimeSpan.FromSeconds(60));
+
+            Assert.Null(user);
+            Assert.Equal(new[] { "blueprint", "checklist", "identity", "library" }, results.Keys.OrderBy(k => k));
+            Assert.All(results.Values, error => Assert.NotEqual("correct", error));
         }
     }
 }
