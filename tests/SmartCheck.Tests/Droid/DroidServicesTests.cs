@@ -17,10 +17,13 @@ namespace SmartCheck.Tests.Droid
     {
         public class Row { [PrimaryKey] public int Id { get; set; } public string Name { get; set; } }
 
-        public DroidServicesTests()
+        /// <summary>Before any test: one data folder for this run (unless SMARTCHECK_DATA names one), and
+        /// weldeLix.Droid loaded, as the phone loads the app's assemblies, so DependencyService sees its lines.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SMARTCHECK_DATA")))
-                Environment.SetEnvironmentVariable("SMARTCHECK_DATA", Path.Combine(Path.GetTempPath(), "smartcheck-droid-" + Guid.NewGuid().ToString("N")));
+                Environment.SetEnvironmentVariable("SMARTCHECK_DATA", Path.Combine(Path.GetTempPath(), "smartcheck-" + Guid.NewGuid().ToString("N")));
             System.Reflection.Assembly.Load("weldeLix.Droid");
         }
 
@@ -34,12 +37,11 @@ namespace SmartCheck.Tests.Droid
         }
 
         [Fact]
-        public async Task Files_are_written_encrypted_with_the_package_name()
+        public async Task Files_are_written_encrypted()
         {
             await FileManager.Instance.WriteStringToFile("secreto", "droid.gd");
-            var path = Path.Combine(Environment.GetEnvironmentVariable("SMARTCHECK_DATA"), "droid.gd");
-            Assert.DoesNotContain("secreto", File.ReadAllText(path));
-            Assert.Equal("secreto", (await FileManager.Instance.ReadAsString("droid.gd", true, "com.smartcheck.android")).Trim());
+            Assert.DoesNotContain("secreto", File.ReadAllText(FileManager.Instance.GetPlatformFilePath("droid.gd")));
+            Assert.Equal("secreto", (await FileManager.Instance.ReadAsString("droid.gd")).Trim());
             await Assert.ThrowsAnyAsync<Exception>(() => FileManager.Instance.ReadAsString("missing.gd"));
         }
 

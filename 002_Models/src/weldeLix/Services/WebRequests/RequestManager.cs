@@ -53,6 +53,8 @@ namespace weldeLix.Services.WebRequests
         }
 
 
+        public void SetServerConfig(ServerConfig serverConfig) => _serverConfig = serverConfig;
+
         public TServerConfig GetServerConfig<TServerConfig>()
             where TServerConfig : ServerConfig
         {
@@ -99,6 +101,8 @@ namespace weldeLix.Services.WebRequests
         public Task<(bool Result, List<IWebRequestData> Users)> TryDeleteRequest(string uid) => requestExecutor?.TryRemoveRequest(uid);
 
         public Task<List<IWebRequestData>> RemoveBlockedBy(string uid) => requestExecutor?.RemoveBlockedBy(uid);
+
+        public Task ForgetExecuted(string uid) => requestExecutor.ForgetExecuted(uid);
 
         public List<IWebRequestData> GetRequests() => requestExecutor?.GetRequests();
 
