@@ -73,6 +73,7 @@ namespace AndroidHost
                 ?? throw new InvalidOperationException("No [Activity(MainLauncher = true)] in " + app.GetName().Name);
             App = app;
             Crash = null;
+            Preload(app);
             stopped.Reset();
             await Device.InvokeOnMainThreadAsync(() => Launch(main));
             await Device.InvokeOnMainThreadAsync(() => { });
@@ -101,6 +102,14 @@ namespace AndroidHost
 
         /// <summary>Blocks until the app has stopped, or the timeout passes.</summary>
         public static bool WaitForStop(TimeSpan timeout) => stopped.Wait(timeout);
+
+        /// <summary>Loads every assembly beside the app, as Xamarin.Android preloads the APK's assemblies
+        /// (so DependencyService finds the [assembly: Dependency] lines of those the code never names).</summary>
+        static void Preload(Assembly app)
+        {
+            foreach (var dll in Directory.GetFiles(Path.GetDirectoryName(app.Location), "*.dll"))
+                try { Assembly.LoadFrom(dll); } catch (BadImageFormatException) { } catch (FileLoadException) { }
+        }
 
         internal static void Launch(Type type)
         {
