@@ -114,10 +114,14 @@ namespace AndroidHost
         internal static void Launch(Type type)
         {
             var before = Current;
-            var activity = (Activity)Activator.CreateInstance(type);
-            lock (stack) stack.Add(activity);
-            Console.WriteLine("Activity: " + type.FullName);
-            if (Guard(() => activity.Create(null)) && before?.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+            bool created = Guard(() =>
+            {
+                var activity = (Activity)Activator.CreateInstance(type);
+                lock (stack) stack.Add(activity);
+                Console.WriteLine("Activity: " + type.FullName);
+                activity.Create(null);
+            });
+            if (created && before?.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
                 Finish(before);
         }
 
