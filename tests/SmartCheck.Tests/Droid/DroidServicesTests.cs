@@ -13,6 +13,10 @@ using Xunit;
 
 namespace SmartCheck.Tests.Droid
 {
+    /// <summary>They switch the phone's network and locale: run alone, after the others.</summary>
+    [CollectionDefinition("Droid", DisableParallelization = true)] public class DroidCollection { }
+
+    [Collection("Droid")]
     public class DroidServicesTests
     {
         public class Row { [PrimaryKey] public int Id { get; set; } public string Name { get; set; } }
