@@ -298,7 +298,8 @@ namespace weldeLix.Services.Login.Control
             registerLayout.IsVisible = false;
             mainLayout.IsVisible = true;
 
-            _LoadLastLogin().SafeFireAndForget();
+            // after the properties the page is given on creation (registration may answer at once)
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _LoadLastLogin().SafeFireAndForget());
         }
 
         async Task _LoadLastLogin()
