@@ -218,6 +218,12 @@ namespace Xamarin.Forms
             }
             if (type == typeof(Thickness))
             {
+                if (!s.Contains(',') && s.Contains(' '))
+                {   // CSS order: top right bottom left
+                    var c = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+                    return c.Length == 2 ? new Thickness(c[1], c[0]) : c.Length == 3 ? new Thickness(c[1], c[0], c[1], c[2])
+                        : c.Length == 4 ? new Thickness(c[3], c[0], c[1], c[2]) : throw new FormatException($"Cannot convert \"{s}\" into Thickness");
+                }
                 var n = s.Split(',').Select(Number).ToArray();
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1]) : n.Length == 4 ? new Thickness(n[0], n[1], n[2], n[3])
                     : throw new FormatException($"Cannot convert \"{s}\" into Thickness");

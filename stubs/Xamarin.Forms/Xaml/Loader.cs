@@ -371,6 +371,8 @@ namespace Xamarin.Forms.Xaml
             return null;
         }
 
+        static IEnumerable<Type> Bases(Type t) { for (; t != null; t = t.BaseType) yield return t; }
+
         static BindableProperty BpField(Type t, string name)
         {
             for (var x = t; x != null; x = x.BaseType)
@@ -390,7 +392,8 @@ namespace Xamarin.Forms.Xaml
                 var owner = ownerPrefixFrom != null
                     ? ResolveType(ownerPrefixFrom.Name.NamespaceName, ownerName, li, null, false)
                     : ResolveTypeName(ownerName, e, li);
-                if (owner.IsAssignableFrom(t)) return FindMember(e, t, prop, li);
+                if (owner.IsAssignableFrom(t) || (owner.IsGenericTypeDefinition && Bases(t).Any(b => b.IsGenericType && b.GetGenericTypeDefinition() == owner)))
+                    return FindMember(e, t, prop, li);
                 var bp = BpField(owner, prop) ?? throw Err($"No attached property {prop} on {owner.Name}", li);
                 return new Member { Name = name, Bp = bp };
             }
@@ -511,6 +514,10 @@ namespace Xamarin.Forms.Xaml
                     }
                     var t = a.GetType(ns + "." + n);
                     if (t != null) return t;
+                    // a generic type named without x:TypeArguments (the owner of a property element)
+                    if (!extension && args == null && n == name)
+                        for (int k = 1; k <= 3; k++)
+                            if (a.GetType(ns + "." + name + "`" + k) is Type open) return open;
                 }
             throw Err($"Type {name} not found in xmlns {xmlns}", li);
         }

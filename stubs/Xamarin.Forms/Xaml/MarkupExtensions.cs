@@ -195,7 +195,7 @@ namespace Xamarin.Forms
         {
             var on = Platforms.FirstOrDefault(p => p.Platform?.Contains(Device.RuntimePlatform) == true);
             if (on == null) return Default;
-            return Conversion.TryTo(on.Value, typeof(T), out var v) ? v : throw new XamlParseException($"Cannot convert {on.Value} into {typeof(T)}", Services.Line(serviceProvider));
+            return Conversion.TryTo(on.Value, typeof(T), out var v) ? v : on.Value;   // the target property converts it, or refuses it
         }
         public static implicit operator T(OnPlatform<T> onPlatform) => (T)((IMarkupExtension)onPlatform).ProvideValue(null);
     }
