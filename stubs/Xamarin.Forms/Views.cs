@@ -165,6 +165,7 @@ namespace Xamarin.Forms
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = t => Task.FromResult(stream()) };
         public static ImageSource FromStream(Func<CancellationToken, Task<Stream>> stream) => new StreamImageSource { Stream = stream };
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)
         {
             sourceAssembly ??= Assembly.GetCallingAssembly();

@@ -78,7 +78,7 @@ namespace Xamarin.Forms.Xaml
     {
         internal const string XF = "http://xamarin.com/schemas/2014/forms";
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2009/xaml";
-        static readonly string[] Ignored = { "Name", "Key", "Class", "DataType", "TypeArguments", "FieldModifier", "Uid", "Arguments", "FactoryMethod" };
+        static readonly string[] Ignored = { "Name", "Key", "Class", "DataType", "TypeArguments", "FieldModifier" };
         static readonly Dictionary<string, Type> XTypes = new Dictionary<string, Type>
         {
             ["Static"] = typeof(StaticExtension), ["Type"] = typeof(TypeExtension), ["Reference"] = typeof(ReferenceExtension), ["Null"] = typeof(NullExtension),
