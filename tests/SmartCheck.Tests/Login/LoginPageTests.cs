@@ -188,5 +188,14 @@ namespace SmartCheck.Tests.Login
             Assert.Equal(devices[0]["ApiToken"].ToString(), await RegistrationManager.Instance.GetApiToken());
             Assert.Null(await RegistrationManager.Instance.Register(null, null));
         }
+
+        [Fact]
+        public async Task OkWithoutAServerAnswerSavesNothingAndStillCallsOk()
+        {
+            SavedLogin given = new SavedLogin("u", "p", DateTime.Now);
+            var config = new LoginConfigServicios(auth => Task.FromResult((true, "")), login => given = login, (type, error) => { }, "SmartCheck");
+            await config.LoginExecutionOK();
+            Assert.Null(given);
+        }
     }
 }
