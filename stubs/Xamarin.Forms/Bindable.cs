@@ -35,8 +35,9 @@ namespace Xamarin.Forms
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
-                defaultValue = Activator.CreateInstance(returnType);
+            if ((defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null) || (defaultValue != null && !returnType.IsInstanceOfType(defaultValue)))
+                if (!Conversion.TryTo(defaultValue, returnType, out defaultValue))
+                    throw new ArgumentException($"Default value did not match return type. Property: {returnType} {declaringType?.Name}.{propertyName}", nameof(defaultValue));
             return new BindableProperty
             {
                 PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,

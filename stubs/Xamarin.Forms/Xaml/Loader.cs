@@ -408,7 +408,7 @@ namespace Xamarin.Forms.Xaml
         }
 
         // ---------- values ----------
-        static bool IsMarkup(string s) => s.StartsWith("{") && !s.StartsWith("{}");
+        static bool IsMarkup(string s) => s.TrimStart().StartsWith("{") && !s.TrimStart().StartsWith("{}");
         static string Literal(string s) => s.StartsWith("{}") ? s.Substring(2) : s;
 
         object ConvertLiteral(string s, Type type, XElement e, IXmlLineInfo li)
