@@ -78,7 +78,7 @@ namespace Xamarin.Forms
         public object BindingContext
         {
             get => GetValue(BindingContextProperty);
-            set { contextSetLocally = true; SetValue(BindingContextProperty, value); }
+            set => SetValue(BindingContextProperty, value);
         }
 
         Slot Get(BindableProperty p, bool create)
@@ -107,6 +107,7 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value)
         {
+            if (property == BindingContextProperty) contextSetLocally = true;
             var s = Get(property, false);
             var mode = s?.Binding?.Mode(property);
             if (s?.Binding != null && (mode == BindingMode.OneWay || mode == BindingMode.OneTime)) RemoveBinding(property);
