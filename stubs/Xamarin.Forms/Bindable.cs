@@ -35,8 +35,9 @@ namespace Xamarin.Forms
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
-                defaultValue = Activator.CreateInstance(returnType);
+            if ((defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null) || (defaultValue != null && !returnType.IsInstanceOfType(defaultValue)))
+                if (!Conversion.TryTo(defaultValue, returnType, out defaultValue))
+                    throw new ArgumentException($"Default value did not match return type. Property: {returnType} {declaringType?.Name}.{propertyName}", nameof(defaultValue));
             return new BindableProperty
             {
                 PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
@@ -77,7 +78,7 @@ namespace Xamarin.Forms
         public object BindingContext
         {
             get => GetValue(BindingContextProperty);
-            set { contextSetLocally = true; SetValue(BindingContextProperty, value); }
+            set => SetValue(BindingContextProperty, value);
         }
 
         Slot Get(BindableProperty p, bool create)
@@ -106,6 +107,7 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value)
         {
+            if (property == BindingContextProperty) contextSetLocally = true;
             var s = Get(property, false);
             var mode = s?.Binding?.Mode(property);
             if (s?.Binding != null && (mode == BindingMode.OneWay || mode == BindingMode.OneTime)) RemoveBinding(property);
