@@ -9,6 +9,7 @@ namespace SmartCheck.Features.ListadoAcciones
         public ListadoAccionesView()
         {
             InitializeComponent();
+            ListViewActions.ItemTemplate = CreateActionItemTemplate();
         }
 
         protected override void OnAppearing()

@@ -3,13 +3,7 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using SmartCheck.Base;
 using SmartCheck.Controls;
-using SmartCheck.Controls.PopUps;
-using SmartCheck.Domain.Entities;
-using SmartCheck.Domain.Enums;
 using SmartCheck.Helpers;
-using SmartCheck.Helpers.Services;
-using SmartCheck.Helpers.Services.Zxing;
-using SmartCheck.ServiceReferenceiAR_QA;
 using System;
 using System.Reactive.Linq;
 using Xamarin.Essentials;
@@ -30,18 +24,16 @@ namespace SmartCheck.Features.Acciones
 
         protected override void OnAppearing()
         {
+            headerShellTitleView.Appearing(false);
             base.OnAppearing();
 
-            headerShellTitleView.OnClickOpenMenu += (object sender, EventArgs e) =>
-            {
-                OpenMenuAction();
-            };
-
             BindingContext = ViewModel;
+        }
 
-            ViewModel.OnSaveCommand = new AsyncCommand(ViewModel.OnSave);
-            ViewModel.OnDeleteCommand = new AsyncCommand(ViewModel.OnDelete);
-            ViewModel.OnCancelCommand = new AsyncCommand(ViewModel.OnCancel);
+        protected override void OnDisappearing()
+        {
+            headerShellTitleView.Disappearing(false);
+            base.OnDisappearing();
         }
 
         private void InitializeComponent()
@@ -69,9 +61,9 @@ namespace SmartCheck.Features.Acciones
                 Orientation = StackOrientation.Horizontal,
                 Children =
                 {
-                    CreateStatusButton(nameof(ActionViewModel.OpenedIcon), "Opened"),
-                    CreateStatusButton(nameof(ActionViewModel.ExecutingIcon), "Executing"),
-                    CreateStatusButton(nameof(ActionViewModel.ClosedIcon), "Closed")
+                    CreateStatusButton(nameof(ActionViewModel.OpenedIcon), "DB9DEC25-EB74-EA11-80F9-0050562E716F"),
+                    CreateStatusButton(nameof(ActionViewModel.ExecutingIcon), "93BAEF72-93D9-EB11-80FB-0050562E716F"),
+                    CreateStatusButton(nameof(ActionViewModel.ClosedIcon), "209104F5-FB85-EA11-80F9-0050562E716F")
                 }
             };
 

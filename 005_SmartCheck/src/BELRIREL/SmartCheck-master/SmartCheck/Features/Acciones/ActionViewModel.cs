@@ -2,9 +2,7 @@ using AsyncAwaitBestPractices.MVVM;
 using Rg.Plugins.Popup.Services;
 using SmartCheck.Base;
 using SmartCheck.Common;
-using SmartCheck.Components.CustomElements;
 using SmartCheck.Features.DocumentsPopup;
-using SmartCheck.Features.ImagePicker;
 using SmartCheck.Features.Popups;
 using SmartCheck.Helpers;
 using SmartCheck.Localization;
@@ -13,7 +11,6 @@ using SmartCheck.Models.DOs;
 using SmartCheck.Models.VDOs;
 using SmartCheck.Services;
 using SmartCheck.Services.Files;
-using SmartCheck.Services.FTP;
 using SmartCheck.Services.QR_Reader;
 using SmartCheck.Services.Syncronization;
 using System;
@@ -776,7 +773,7 @@ namespace SmartCheck.Features.Acciones
                 Console.WriteLine("Excepción controlada en Acciones/ActionView: " + e.Message);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, AppResources.txt_ErroSavingAction, AppResources.txt_Accept);
+                    await Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, AppResources.txt_ErrorSavingAction, AppResources.txt_Accept);
                 });
             }
         }
