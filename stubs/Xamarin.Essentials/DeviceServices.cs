@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials VersionTracking, Permissions, Launcher, DeviceInfo, DeviceDisplay, Geolocation and
-// FilePicker (members the SmartCheck app calls; written by the app developer until the Essentials stand-in has them).
+// FilePicker (the members the SmartCheck app calls).
 // Permissions are granted; Launcher records what it was asked to open; the display is a portrait phone;
 // Geolocation has no position on this machine; FilePicker answers through a handler a test or driver sets
 // (none: the user cancelled).

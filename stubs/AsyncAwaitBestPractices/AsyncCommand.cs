@@ -1,5 +1,4 @@
-// Stand-in for AsyncAwaitBestPractices.MVVM AsyncCommand / AsyncCommand<T> (members the SmartCheck app calls;
-// written by the app developer until the AsyncAwaitBestPractices stand-in has them): an ICommand that runs
+// Stand-in for AsyncAwaitBestPractices.MVVM AsyncCommand / AsyncCommand<T> (the members the SmartCheck app calls):
 // an async method without awaiting it (SafeFireAndForget) and can be awaited through ExecuteAsync.
 using System;
 using System.Threading.Tasks;
