@@ -1,5 +1,5 @@
 // Stand-in for AsyncAwaitBestPractices.MVVM AsyncCommand / AsyncCommand<T> (the members the SmartCheck app calls):
-// an async method without awaiting it (SafeFireAndForget) and can be awaited through ExecuteAsync.
+// an ICommand that runs an async method without awaiting it (SafeFireAndForget) and can be awaited through ExecuteAsync.
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
