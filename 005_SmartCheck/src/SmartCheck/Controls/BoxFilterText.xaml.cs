@@ -12,7 +12,7 @@ namespace SmartCheck.Controls
 		public event EventHandler TextFilterCompleted;
 
 		public static readonly BindableProperty TextFilterProperty =
-			BindableProperty.Create("TextFilter", typeof(string), typeof(BoxFilterText), defaultValue: null, propertyChanged: OnTextFilterPropertyChanged);
+			BindableProperty.Create("TextFilter", typeof(string), typeof(BoxFilterText), defaultValue: null, defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnTextFilterPropertyChanged);
 		private static void OnTextFilterPropertyChanged(BindableObject bindable, object oldValue, object newValue)
 		{
 			var TextFilterControl = (BoxFilterText)bindable;
