@@ -109,7 +109,7 @@ namespace SmartCheck.Controls.ShellControls
 
         private async void OnTapAcciones(object sender, EventArgs e)
         {
-            await Shell.Current.GoToAsync(@"//ListAcciones", false);
+            await Shell.Current.GoToAsync(@"//ContentApp/ListActions", false);
         }
     }
 }

@@ -10,10 +10,9 @@ using Xamarin.Forms.Xaml;
 namespace SmartCheck.Features.ListadoZonas {
 	public partial class ListadoZonasView : BaseContentPage<ListadoZonasViewModel> {
 
-		private sealed partial class ZoneItemTemplate {
-			internal object LoadDataTemplate() {
-				var page = parentValues.OfType<ListadoZonasView>().FirstOrDefault();
-				var zonesCollectionView = page?.FindByName("ZonesCollectionViewPhone");
+			/* Tarjeta de zona: ItemTemplate de ZonesCollectionViewPhone */
+			private object CreateZoneItem() {
+				var zonesCollectionView = ZonesCollectionViewPhone;
 
 				var root = new StackLayout();
 				CompressedLayout.SetIsHeadless(root, true);
@@ -145,10 +144,8 @@ namespace SmartCheck.Features.ListadoZonas {
 			}
 
 			private object FindResource(string key) {
-				foreach (var value in parentValues) {
-					if (value is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var resource))
-						return resource;
-				}
+				if (Resources != null && Resources.TryGetValue(key, out var resource))
+					return resource;
 				return Application.Current.Resources[key];
 			}
 
@@ -212,6 +209,5 @@ namespace SmartCheck.Features.ListadoZonas {
 					Style = (Style)FindResource("TextInformationTarget")
 				};
 			}
-		}
 	}
 }

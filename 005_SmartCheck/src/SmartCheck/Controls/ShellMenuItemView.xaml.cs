@@ -49,6 +49,8 @@ namespace SmartCheck.Controls
 
         string profile = string.Empty;
 
+        Shell shell = Shell.Current;
+
         #region Constructor
 
         public ShellMenuItemView()
@@ -74,6 +76,7 @@ namespace SmartCheck.Controls
 
         private async void UpdateDataFromUI(bool isCompletedSyncProcces)
         {
+            if (DisposeIfOldShell()) return;
             if (isCompletedSyncProcces)
             {
                 zoneTapped.TextItem = newZone?.ZoneName ?? "";
@@ -98,8 +101,17 @@ namespace SmartCheck.Controls
             }
         }
 
+        private bool DisposeIfOldShell() //Menú del shell de una sesión ya cerrada
+        {
+            if (shell == null || Application.Current.MainPage == shell) return false;
+            completedAllSyncProcess?.Dispose();
+            OnTypeContentMenuToShow?.Dispose();
+            return true;
+        }
+
         private void OnMenuContentChange(Shared.OnTypeContent typeContent)
         {
+            if (DisposeIfOldShell()) return;
             switch (typeContent)
             {
                 case Shared.OnTypeContent.ZoneList:

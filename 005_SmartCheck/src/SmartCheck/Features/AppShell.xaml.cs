@@ -3,13 +3,8 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using SmartCheck.Common;
 using SmartCheck.Controls;
-using SmartCheck.Features.AppSettings;
 using SmartCheck.Features.DocumentsPopup;
-using SmartCheck.Features.TemplateCheckList;
-using SmartCheck.Services.Database;
-using SmartCheck.Services.DependencyServices;
 using SmartCheck.Services.QR_Reader;
-using SmartCheck.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AppSettingsPage = SmartCheck.Common.AppSettings;
@@ -42,6 +37,12 @@ namespace SmartCheck.Features
                 
         private async void OnSelectedMenuItem(Tuple<string, string> selectedValues)
         {
+            if (Application.Current.MainPage != this) //Shell de una sesión ya cerrada
+            {
+                selectedItemSubscription.Dispose();
+                onOnlineModeSync.Dispose();
+                return;
+            }
             Shared.Instance.OnCloseReport_Subject.OnNext(true);
             Shared.Instance.OnCloseAction_Subject.OnNext(true);
 

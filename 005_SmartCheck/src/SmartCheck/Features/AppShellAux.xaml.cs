@@ -2,15 +2,12 @@ using System;
 using FFImageLoading.Forms;
 using SmartCheck.Common;
 using SmartCheck.Controls;
-using SmartCheck.Features.Acciones;
 using SmartCheck.Features.CheckListEnCurso;
 using SmartCheck.Features.CheckListEnviados;
 using SmartCheck.Features.CheckListPeriodicos;
 using SmartCheck.Features.DocumentsPopup;
-using SmartCheck.Features.ListadoAcciones;
 using SmartCheck.Features.ListadoCheckList;
 using SmartCheck.Features.ListadoZonas;
-using SmartCheck.Features.TemplateCheckList;
 using SmartCheck.Localization;
 using SmartCheck.Services.QR_Reader;
 using Xamarin.Forms;
@@ -52,6 +49,12 @@ namespace SmartCheck.Features
 
         async void OnSelectedMenuItem(Tuple<string, string> selectedValues)
         {
+            if (Application.Current.MainPage != this) //Shell de una sesión ya cerrada
+            {
+                selectedItemSubscription.Dispose();
+                onOnlineModeSync.Dispose();
+                return;
+            }
             Shared.Instance.OnCloseReport_Subject.OnNext(true);
             Shared.Instance.OnCloseAction_Subject.OnNext(true);
 

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using SmartCheck.Base;
 using SmartCheck.Common;
 using SmartCheck.Localization;
-using SmartCheck.Services.Authentication;
 using weldeLix.Services.Synchronization;
 
 namespace SmartCheck.Controls.ShellControls

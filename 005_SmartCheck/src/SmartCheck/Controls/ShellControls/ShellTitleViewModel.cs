@@ -11,7 +11,6 @@ using SmartCheck.Services.Syncronization;
 using SmartCheck.Services.ConfigurationServer;
 using weldeLix.Services.Synchronization;
 using SmartCheck.Services;
-using SmartCheck.Services.SqlServices;
 
 namespace SmartCheck.Controls.ShellControls
 {
@@ -121,7 +120,8 @@ namespace SmartCheck.Controls.ShellControls
             //La primera vez que se navega a esta página, no se ha suscrito a estos eventos, por lo que son vacíos y no se deben llamar a Dispose()
             typeDownloadedSubscription?.Dispose();
             errorDownload?.Dispose();
-            completedAllSyncProcess.Dispose();
+            completedAllSyncProcess?.Dispose();
+            onOnlineModeSync?.Dispose();
         }
 
         private async void OnRetryFailed((DataSyncManager.SyncProcess process, Type typeFailed, int RetryCount) obj)

@@ -1,7 +1,6 @@
 using SmartCheck.Base;
 using SmartCheck.Common;
 using static SmartCheck.Common.Shared;
-using SmartCheck.Features.ChecKlist;
 using SmartCheck.Features.Popups;
 using SmartCheck.Localization;
 using SmartCheck.Models;
@@ -257,7 +256,7 @@ namespace SmartCheck.Features.CheckListEnCurso
 		{
 			if (PopupNavigation.Instance.PopupStack.Count == 0)
 			{
-				menuListChangedSubscription.Dispose();
+				menuListChangedSubscription?.Dispose();
                 SyncEndSubcription?.Dispose();
 			}
 		}

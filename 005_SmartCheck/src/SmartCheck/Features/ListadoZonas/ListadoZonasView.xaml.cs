@@ -10,6 +10,7 @@ namespace SmartCheck.Features.ListadoZonas
         public ListadoZonasView()
         {
             InitializeComponent();
+            ZonesCollectionViewPhone.ItemTemplate = new DataTemplate(CreateZoneItem);
         }
 
         protected override void OnAppearing()

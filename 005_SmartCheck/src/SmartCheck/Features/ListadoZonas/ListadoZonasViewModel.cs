@@ -12,7 +12,6 @@ using SmartCheck.Features.Popups;
 using Rg.Plugins.Popup.Services;
 using SmartCheck.Services.Syncronization;
 using System.Reactive.Linq;
-using SmartCheck.Managers.Settings;
 using SmartCheck.Localization;
 using SmartCheck.Services.ExpiredToken;
 using SmartCheck.Common;

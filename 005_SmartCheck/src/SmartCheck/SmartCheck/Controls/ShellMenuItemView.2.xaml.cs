@@ -3,14 +3,12 @@ using SmartCheck.Common;
 using SmartCheck.Helpers;
 using SmartCheck.Helpers.Extensions;
 using SmartCheck.Models;
-using SmartCheck.ViewModels.SettingViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace SmartCheck.Controls
 {
-    [XamlFilePath("Controls/ShellMenuItemView.xaml")]
     public partial class ShellMenuItemView : ContentView
     {
         #region Methods

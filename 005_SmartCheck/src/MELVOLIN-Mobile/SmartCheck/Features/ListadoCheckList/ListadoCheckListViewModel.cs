@@ -1,5 +1,4 @@
 using AsyncAwaitBestPractices;
-using MvvmHelpers;
 using Rg.Plugins.Popup.Services;
 using SmartCheck.Base;
 using SmartCheck.Common;

@@ -1,6 +1,7 @@
 using SmartCheck.Base;
 using SmartCheck.Models;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace SmartCheck.Features.ListadoCheckList
 {
