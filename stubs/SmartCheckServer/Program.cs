@@ -90,10 +90,17 @@ namespace SmartCheckServer
         {
             private readonly WebApplication app;
             private readonly DataStore store;
-            private readonly byte[] signingKey = RandomNumberGenerator.GetBytes(32);
+            private readonly byte[] signingKey;
             private readonly HashSet<string> revoked = new HashSet<string>();
 
-            public Servers(WebApplication app, DataStore store) { this.app = app; this.store = store; }
+            /// <summary>The signing key is kept in the data folder, so tokens outlive a restart on the same data.</summary>
+            public Servers(WebApplication app, DataStore store)
+            {
+                this.app = app; this.store = store;
+                var keyFile = Path.Combine(store.Folder, "signing.key");
+                if (!File.Exists(keyFile)) File.WriteAllBytes(keyFile, RandomNumberGenerator.GetBytes(32));
+                signingKey = File.ReadAllBytes(keyFile);
+            }
 
             public void MapAll()
             {

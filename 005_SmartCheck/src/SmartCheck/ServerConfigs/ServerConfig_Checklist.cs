@@ -61,7 +61,7 @@ namespace SmartCheck.ServerConfigs
         public readonly string GetDelTemplateBinary = "/api/template_binary/del";
         public readonly string GetDelTemplateItem = "/api/template_item/del";
         public readonly string GetDelTemplateHeaderItem = "/api/template_header_item/del";
-        public readonly string GetDelItemBinary = "/api/template_header_item/del";
+        public readonly string GetDelItemBinary = "/api/item_binary/del";
         public readonly string GetDelItem = "/api/item/del";
         public readonly string GetDelReport = "/api/report/del";
         public readonly string GetDelReportHeaderItem = "/api/report_header_item/del";

@@ -399,9 +399,9 @@ namespace SmartCheck.Services
                     {
                         var serializerSettings = new JsonSerializerSettings();
                         serializerSettings.DateFormatString = "yyy-MM-dd HH:mm:ss.fff";
-                        string json = JsonConvert.SerializeObject(currentBinary.BinaryUid, serializerSettings);
+                        string json = JsonConvert.SerializeObject(new DownloadActBinaries.DownloadBinaries.BinaryJSON { Enabled = true, BinaryUid = new List<string> { currentBinary.BinaryUid } }, serializerSettings);
 
-                        var getActionsBinary = new BinaryActionCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Get,
+                        var getActionsBinary = new BinaryActionCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Post,
                             ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.GetActionBinaries, json)
                         {
                             OnOK = OnSendBinaryActionOK,

@@ -128,7 +128,7 @@ namespace SmartCheck.Services.ConfigurationServer
 				await InsertData(requestExecuted, requestResult);
 
 				string json = "{\"BinaryUid\":[\"" + string.Join("\",\"", requestResult.Select(x => x.BinaryUid)) + "\"]}";
-				BasicWebRequest<List<DO_Binary>> binaryRequest = new BasicWebRequest<List<DO_Binary>>(ServerConfig_Checklist.Instance.HttpClient, HttpMethod.Get, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.GetAllBinaries, json, InsertData, OnFail);
+				BasicWebRequest<List<DO_Binary>> binaryRequest = new BasicWebRequest<List<DO_Binary>>(ServerConfig_Library.Instance.HttpClient, HttpMethod.Get, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.GetAllBinaries, json, InsertData, OnFail);
 
 				await RequestManager.Instance.CreateRequest(binaryRequest);
 			}

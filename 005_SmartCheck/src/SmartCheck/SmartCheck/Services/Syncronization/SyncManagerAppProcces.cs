@@ -94,7 +94,7 @@ namespace SmartCheck.Services.Syncronization
             {
                 return;
             }
-            syncCancelation = true;
+            syncCancelation = !connected;
             if (!connected && syncCancelation)
             {
                 Device.BeginInvokeOnMainThread(async () =>
