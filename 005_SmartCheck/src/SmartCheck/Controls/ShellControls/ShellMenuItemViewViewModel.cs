@@ -19,7 +19,7 @@ namespace SmartCheck.Controls.ShellControls
 
             OnlineLoginActivated = GlobalKeys.Online;
 
-            rowIndex = new string[] { "3", "5", "6", "7", "7", "8" };
+            rowIndex = new string[] { "3", "5", "6", "7", "7", "8", "9" };
         }
 
 
