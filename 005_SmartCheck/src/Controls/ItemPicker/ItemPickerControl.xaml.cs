@@ -1,7 +1,5 @@
 using Rg.Plugins.Popup.Services;
-using SmartCheck.Extentions;
 using SmartCheck.Models.VDOs;
-using SmartCheck.Resources;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -2,9 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using SmartCheck.Services.Animations;
-using SmartCheck.PopUp;
 using Rg.Plugins.Popup.Services;
-using SmartCheck.PopUp.ChecklistConfigurationPopUp;
 
 namespace SmartCheck.Controls.ItemTypesChecklist
 {

@@ -1,4 +1,3 @@
-using SmartCheck.Services.CharacterData;
 using Xamarin.Forms;
 
 namespace SmartCheck.Controls.ItemTypesChecklist

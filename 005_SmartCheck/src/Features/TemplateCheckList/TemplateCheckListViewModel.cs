@@ -9,7 +9,6 @@ using SmartCheck.Models.DOs;
 using SmartCheck.Models.VDOs;
 using SmartCheck.Services;
 using SmartCheck.Services.DeleteDataFromDB;
-using SmartCheck.Services.EndExecutionReport;
 using SmartCheck.Services.Files;
 using SmartCheck.Services.Syncronization;
 using System;

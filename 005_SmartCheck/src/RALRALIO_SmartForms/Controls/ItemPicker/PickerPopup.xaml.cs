@@ -1,4 +1,3 @@
-using SmartCheck.Models.DTOs.SFormsDTO.BaseParameter;
 using SmartCheck.Models.VDOs;
 using System.Collections.Generic;
 using System.Threading.Tasks;

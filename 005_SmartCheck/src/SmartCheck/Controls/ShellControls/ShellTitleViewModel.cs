@@ -11,7 +11,6 @@ using SmartCheck.Services.Syncronization;
 using SmartCheck.Services.ConfigurationServer;
 using weldeLix.Services.Synchronization;
 using SmartCheck.Services;
-using SmartCheck.Services.SqlServices;
 
 namespace SmartCheck.Controls.ShellControls
 {

@@ -14,6 +14,7 @@ namespace SmartCheck.Features.DocumentsPopup
 
         public DocumentsListPopup()
         {
+            InitializeComponent();
             viewModel = new DocumentsListPopupViewModel();
             BindingContext = viewModel;
         }
@@ -25,6 +26,13 @@ namespace SmartCheck.Features.DocumentsPopup
             var result = popup.viewModel.ManageDocuments(binaryList, reportItemUid, previousComment, isAnswered, hasAction);
             await PopupNavigation.Instance.PushAsync(popup);
             return await result;
+        }
+
+        /* Atras: cierra devolviendo los cambios, como el boton */
+        protected override bool OnBackButtonPressed()
+        {
+            viewModel.CerrarPopup();
+            return true;
         }
 
         /* Abre el popup con los documentos de la accion y devuelve los añadidos y los quitados */

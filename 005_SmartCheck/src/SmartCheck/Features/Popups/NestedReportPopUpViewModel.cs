@@ -10,9 +10,6 @@ using SmartCheck.Base;
 using SmartCheck.Common;
 using System.Reactive.Subjects;
 using System.Reactive;
-using SmartCheck.Models.Constants;
-using SmartCheck.Extensions;
-using SmartCheck.Features.User;
 using SmartCheck.Services.QR_Reader;
 
 namespace SmartCheck.Features.Popups
@@ -49,7 +46,7 @@ namespace SmartCheck.Features.Popups
                 {
                     ReportRelatedElement = r.Item2;
                 }
-                else if (r.Item1 == QR_Reader.QRResultRead.Incorrect) QR_Reader.DisplayAlertErrorQR_NoPermissions();
+                else if (r.Item1 == QR_Reader.QRResultRead.ErrorNoCameraPermission) QR_Reader.DisplayAlertErrorQR_NoPermissions();
                 else if (r.Item1 == QR_Reader.QRResultRead.Error) QR_Reader.DisplayAlertErrorOnReadingQR();
             }
         }
