@@ -176,6 +176,7 @@ namespace SmartCheck.Controls
                 {
                     FilterTapCommand.Execute(FilterTapCommandParameter);
                 }
+                ItemFilterSelected?.Invoke(this, EventArgs.Empty);
             }
         }
 

@@ -259,14 +259,14 @@ namespace SmartCheck.Models.VDOs
                 if (binaryUid == null)
                 {
                     await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                     $"    ReportItemBinaryImageUid= NULL" +
                     $" WHERE ReportItemUid=?", ReportItemUid).ConfigureAwait(false);
                 }
                 else
                 {
                     await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                     $"    ReportItemBinaryImageUid=?" +
                     $" WHERE ReportItemUid=?", binaryUid, ReportItemUid).ConfigureAwait(false);
                 }

@@ -161,7 +161,7 @@ namespace SmartCheck.Models.VDOs
                 if (binaryUid == null)
                 {
                     await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                     $"    ReportItemBinaryImageUid= NULL," +
                     $"    AnswerValue = ?" +
                     $" WHERE ReportItemUid=?", SignatureName ?? "", ReportItemUid).ConfigureAwait(false);
@@ -169,7 +169,7 @@ namespace SmartCheck.Models.VDOs
                 else
                 {
                     await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                    $"    {nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                     $"    ReportItemBinaryImageUid=?," +
                     $"    AnswerValue = ?" +
                     $" WHERE ReportItemUid=?", binaryUid, SignatureName ?? "", ReportItemUid).ConfigureAwait(false);

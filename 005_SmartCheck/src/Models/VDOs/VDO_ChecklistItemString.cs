@@ -28,6 +28,7 @@ namespace SmartCheck.Models.VDOs
         {
             Answer = string.Empty;
             OnAnswered?.Invoke(TemplateItemUid, string.Empty);
+            await SaveData();
             base.ClearAnswer();
         }
 
@@ -106,7 +107,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                $"{nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}',{nameof(DO_ReportItem.AnswerValue)}= ? " +
+                $"{nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}',{nameof(DO_ReportItem.AnswerValue)}= ? " +
                 $"WHERE ReportItemUid=?", Answer, ReportItemUid).ConfigureAwait(false);
             }
         }

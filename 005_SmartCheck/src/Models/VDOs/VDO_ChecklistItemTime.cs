@@ -28,6 +28,7 @@ namespace SmartCheck.Models.VDOs
         public async void OnDateChangedCommand(DateTime? date)
         {
             DateTimeAnswer = date;
+            OnAnswered?.Invoke(TemplateItemUid, date?.ToString("HH:mm:ss.fff") ?? "");
             await SaveData();
         }
 
@@ -37,7 +38,7 @@ namespace SmartCheck.Models.VDOs
 
             if (ReportItemUid == null)
             {
-                ReportItemUid = Guid.NewGuid().ToString();
+                ReportItemUid = temporalReportItemUID ?? Guid.NewGuid().ToString();
 
                 await GlobalKeys.ReportsDatabase.InsertOrReplaceAsync(new DO_ReportItem
                 {
@@ -50,13 +51,16 @@ namespace SmartCheck.Models.VDOs
                     ReportUid = this.ReportUid,
                     TemplateItemUid = this.TemplateItemUid,
                     ScoreUid = "F95A91CD-EC74-EA11-80F9-0050562E716F",
-                    AnswerValue = DateTimeAnswer.HasValue ? DateTimeAnswer.Value.ToString("HH:mm:ss.fff") : ""
+                    AnswerValue = DateTimeAnswer.HasValue ? DateTimeAnswer.Value.ToString("HH:mm:ss.fff") : "",
+                    IsConditional = IsConditional,
+                    ConditionalParentUID = ConditionalParentUID,
+                    ConditionalParentValue = ConditionalParentValue
                 }).ConfigureAwait(false);
             }
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync($"UPDATE DO_ReportItem SET " +
-                $"{nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                $"{nameof(DO_ReportItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                 $"{nameof(DO_ReportItem.AnswerValue)}=? " +
                 $"WHERE ReportItemUid=?", DateTimeAnswer.HasValue ? DateTimeAnswer.Value.ToString("HH:mm:ss.fff") : "", ReportItemUid).ConfigureAwait(false);
             }

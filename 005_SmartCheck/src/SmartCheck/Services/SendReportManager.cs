@@ -175,8 +175,6 @@ namespace SmartCheck.Services
                         }
                     }
                 }
-                
-                reportCompleted.ReportItems.Add(reportItem);
             }
 
             if (reportCompleted.IsAction)
@@ -724,6 +722,14 @@ namespace SmartCheck.Services
                             {
                                 itemBinary.BinaryUid = binaries[0].BinaryUid;
                                 GlobalKeys.ReportsDatabase.UpdateAsync(itemBinary);
+                            }
+                        }
+                        foreach (var reportItem in binaryRequest.ReportCompleted.ReportItems)
+                        {
+                            if (reportItem.ReportItemBinaryImageUid == binaryRequest.Binary.BinaryUid)
+                            {
+                                reportItem.ReportItemBinaryImageUid = binaries[0].BinaryUid;
+                                GlobalKeys.ReportsDatabase.UpdateAsync(reportItem);
                             }
                         }
                         foreach (var reportBinary in binaryRequest.ReportCompleted.ReportBinarys)

@@ -120,7 +120,7 @@ namespace SmartCheck.Models.DAOs
                     $@"{nameof(DO_Report.ReportEndDate)} = ? " +
                     $@"WHERE ReportUid = ? ";
 
-            return await GlobalKeys.ReportsDatabase.ExecuteAsync(query, DateTime.UtcNow.ToString(), reportUid);
+            return await GlobalKeys.ReportsDatabase.ExecuteAsync(query, DateTime.UtcNow, reportUid);
         }
 
         public static async Task<Boolean> CheckIfTemplateHasReportInCourse(string templateUID)

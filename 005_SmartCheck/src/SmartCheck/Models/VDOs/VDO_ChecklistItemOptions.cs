@@ -28,6 +28,7 @@ namespace SmartCheck.Models.VDOs
         {
             AnswerOption = string.Empty;
             OnAnswered?.Invoke(TemplateItemUid, string.Empty);
+            await SaveData();
 
             base.ClearAnswer();
         }

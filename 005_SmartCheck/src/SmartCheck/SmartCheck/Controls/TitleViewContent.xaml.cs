@@ -23,7 +23,7 @@ namespace SmartCheck.Controls
                 typeof(ICommand),
                 typeof(TitleViewContent),
                 default(ICommand),
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public ICommand DeleteCommand
         {
@@ -37,7 +37,7 @@ namespace SmartCheck.Controls
                 typeof(ICommand),
                 typeof(TitleViewContent),
                 default(ICommand),
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public ICommand OpenNestedCommand
         {
@@ -54,7 +54,7 @@ namespace SmartCheck.Controls
             BindableProperty.Create(nameof(TitleText),
                 typeof(String), typeof(TitleViewContent),
                 default(String),
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 propertyChanged: OnPlaceholderFilterPropertyChanged);
 
         public string TitleText
@@ -91,7 +91,7 @@ namespace SmartCheck.Controls
                 typeof(Command),
                 typeof(TitleViewContent),
                 default(Command),
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public Command ExecuteCommand
         {
@@ -104,7 +104,7 @@ namespace SmartCheck.Controls
                 typeof(ICommand),
                 typeof(TitleViewContent),
                 null,
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public ICommand FirstValueCommand
         {
@@ -116,7 +116,7 @@ namespace SmartCheck.Controls
             BindableProperty.Create(nameof(IsFirstValueActivated),
                 typeof(bool),
                 typeof(TitleViewContent),
-                null,
+                false,
                 BindingMode.TwoWay);
 
         public bool IsFirstValueActivated

@@ -89,7 +89,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync(
-                        $"UPDATE {nameof(DO_ReportHeaderItem)} SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow}',{nameof(DO_ReportHeaderItem.AnswerValue)}=? " +
+                        $"UPDATE {nameof(DO_ReportHeaderItem)} SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow:s}',{nameof(DO_ReportHeaderItem.AnswerValue)}=? " +
                         $"WHERE ReportHeaderItemUid=?",
                         DateTimeAnswer?.ToString("yyyy-MM-dd HH:mm:ss.fff") ?? "", ReportHeaderItemUid ?? "").ConfigureAwait(false);
             }

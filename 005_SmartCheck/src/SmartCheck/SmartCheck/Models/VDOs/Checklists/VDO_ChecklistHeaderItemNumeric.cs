@@ -201,7 +201,7 @@ namespace SmartCheck.Models.VDOs
                 else
                 {
                     string updateSql = "UPDATE DO_ReportHeaderItem " +
-                    $"SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                    $"SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                     $"{nameof(DO_ReportHeaderItem.AnswerValue)}=?, ";
 
                     updateSql += "    ScoreUid = ? WHERE ReportHeaderItemUid=?";

@@ -253,7 +253,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 string textUpdate = "UPDATE DO_ReportHeaderItem " +
-                $"SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow}'," +
+                $"SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow:s}'," +
                 $"{nameof(DO_ReportHeaderItem.AnswerValue)}=?,";
 
                 textUpdate += "    ScoreUid = ? WHERE ReportHeaderItemUid=?";

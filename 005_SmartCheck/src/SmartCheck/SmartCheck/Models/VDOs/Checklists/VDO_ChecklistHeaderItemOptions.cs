@@ -112,7 +112,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync(
-               $"UPDATE {nameof(DO_ReportHeaderItem)} SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow}',{nameof(DO_ReportHeaderItem.QuestionOptionUid)}=?," +
+               $"UPDATE {nameof(DO_ReportHeaderItem)} SET {nameof(DO_ReportHeaderItem.ChangedAt)}='{DateTime.UtcNow:s}',{nameof(DO_ReportHeaderItem.QuestionOptionUid)}=?," +
                $"{nameof(DO_ReportHeaderItem.ScoreUid)}=? " +
                $"WHERE ReportHeaderItemUid=?",
                AnswerOption ?? "", ScoreUid ?? "", ReportHeaderItemUid ?? "").ConfigureAwait(false);

@@ -68,7 +68,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync("UPDATE " + nameof(DO_ReportItem) +
-                                                          String.Format(" SET {0}='{1}',{2}=? ", "ChangedAt", DateTime.UtcNow, nameof(DO_ReportItem.AnswerValue)) +
+                                                          String.Format(" SET {0}='{1}',{2}=? ", "ChangedAt", DateTime.UtcNow.ToString("s"), nameof(DO_ReportItem.AnswerValue)) +
                                                           "WHERE ReportItemUid=?", DateTimeAnswer?.ToString("yyyy-MM-dd HH:mm:ss.fff")??"", ReportItemUid)
                     .ConfigureAwait(false);
             }
