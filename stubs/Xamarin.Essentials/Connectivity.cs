@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Essentials.Connectivity: the network state is Internet unless a test or a
-// driver sets it; setting a new value raises ConnectivityChanged as the phone would.
+// Stand-in for Xamarin.Essentials.Connectivity and Platform (Android): the network state follows the
+// phone's network (AndroidHost.Phone.Online) and a test or driver may set it; either switch drives the
+// other, and a new value raises ConnectivityChanged as the phone would.
 using System;
 
 namespace Xamarin.Essentials
@@ -14,7 +15,9 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        static NetworkAccess access = NetworkAccess.Internet;
+        static NetworkAccess access = AndroidHost.Phone.Online ? NetworkAccess.Internet : NetworkAccess.None;
+
+        static Connectivity() => AndroidHost.Phone.OnlineChanged += online => SetNetworkAccess(online ? NetworkAccess.Internet : NetworkAccess.None);
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
@@ -25,7 +28,15 @@ namespace Xamarin.Essentials
         {
             if (access == value) return;
             access = value;
+            AndroidHost.Phone.Online = value == NetworkAccess.Internet;
             ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(value));
         }
+    }
+
+    public static class Platform
+    {
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) { }
+
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
     }
 }

@@ -41,3 +41,11 @@ namespace ZXing.Net.Mobile.Forms
         }
     }
 }
+
+namespace ZXing.Net.Mobile.Forms.Android
+{
+    public static class Platform
+    {
+        public static void Init() { }
+    }
+}

@@ -524,6 +524,8 @@ namespace Xamarin.Forms.Xaml
 
         static Assembly FindAssembly(string name)
         {
+            // the copy the app's own load context gives (an app loaded in its own context sees its own assemblies)
+            try { return System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Element).Assembly).LoadFromAssemblyName(new AssemblyName(name)); } catch { }
             var a = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => x.GetName().Name == name);
             if (a != null) return a;
             try { return Assembly.Load(new AssemblyName(name)); } catch { return null; }

@@ -12,7 +12,8 @@ namespace SmartCheck.Tests.App
     public sealed class IsolatedApp : AssemblyLoadContext
     {
         static readonly string[] Own = { "SmartCheck", "weldeLix", "weldeLix.Droid", "SQLite-net", "Mono.Android", "Xamarin.Forms", "Xamarin.Essentials",
-            "AsyncAwaitBestPractices", "Plugin.Media", "Plugin.DeviceInfo", "Rg.Plugins.Popup", "FFImageLoading", "SignaturePad.Forms", "ZXing.Net.Mobile.Forms" };
+            "AsyncAwaitBestPractices", "Plugin.Media", "Plugin.DeviceInfo", "Rg.Plugins.Popup", "FFImageLoading.Forms", "SignaturePad.Forms", "ZXing.Net.Mobile.Forms",
+            "SmartCheck.Android", "Xamarin.Forms.Platform.Android", "Plugin.CurrentActivity" };
 
         public Assembly SmartCheck { get; }
 

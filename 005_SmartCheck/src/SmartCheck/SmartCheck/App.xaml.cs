@@ -1,19 +1,16 @@
 using SmartCheck.Common;
 using SmartCheck.Features.Login;
-using SmartCheck.Features.Settings;
 using SmartCheck.Helpers;
 using SmartCheck.Localization;
 using SmartCheck.Services;
 using SmartCheck.Services.Migration;
-using SmartCheck.Services.ProgressBarService;
 using System;
 using System.Globalization;
+using AsyncAwaitBestPractices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using weldeLix.Models;
 using weldeLix.Services.Navigation;
-using weldeLix.Services.Network;
-using weldeLix.Services.Popups;
 using weldeLix.Services.Logger;
 
 namespace SmartCheck

@@ -10,28 +10,16 @@ using SmartCheck.Helpers;
 using Rg.Plugins.Popup.Extensions;
 using FFImageLoading;
 using Rg.Plugins.Popup.Pages;
-using SmartCheck.Features.Saving;
 using Xamarin.Essentials;
-using System.Windows;
 using NCrontab;
-using SmartCheck.Features.General;
-using System.Security.Policy;
 
 using weldeLix.Services;
-using weldeLix.Helpers;
-using weldeLix.Services.General;
-using weldeLix.Models.General;
 using weldeLix.Services.Login;
-using weldeLix.Services.Login.ControlMantenimiento;
 using weldeLix.Services.Login.Control;
-using weldeLix.Services.General.Versiones;
 using weldeLix.Models.DOs;
-using weldeLix.Services.Login.GeneralLoginFENROTOR;
-using weldeLix.Models.DTOs.Maestros;
 using ZXing;
-using weldeLix.Helpers.Configuration;
 using weldeLix.Services.Login.LoginServicios;
-using weldeLix.Services.Login.LoginManager;
+using static weldeLix.Services.Login.LoginManager;
 
 namespace SmartCheck.Features.Login
 {
@@ -49,6 +37,26 @@ namespace SmartCheck.Features.Login
         public static readonly BindableProperty LoginTypeProperty =
             BindableProperty.Create(nameof(LoginType), typeof(LoginTypes), typeof(LoginView), LoginTypes.Online, BindingMode.TwoWay);
 
+        /// <summary>
+        /// Compara el usuario y la contraseña con el último login guardado, que vale durante savedLoginTimeValidity.
+        /// </summary>
+        public async Task<(LoginCheckResult loginResult, SavedLoginServicios_Mod savedLogin)> CheckLogin(string user, string password, TimeSpan? savedLoginTimeValidity = null)
+        {
+            var lastLogin = await LoginHelper.GetLastLogin();
+
+            if (string.IsNullOrWhiteSpace(lastLogin.User))
+                return (LoginCheckResult.NEED_LOGIN, null);
+            else if (lastLogin.User != user)
+                return (LoginCheckResult.USER_NOT_FOUND, null);
+            else if (lastLogin.Pass != password)
+                return (LoginCheckResult.PASS_INCORRECT, null);
+            else if (savedLoginTimeValidity != null && DateTime.Now - lastLogin.Date > savedLoginTimeValidity.Value)
+                return (LoginCheckResult.LOGIN_EXPIRED, null);
+            else
+                return (LoginCheckResult.OK, lastLogin);
+        }
+
+#if LOGINVIEW_2_COPY // The page's own copy (LoginView.xaml.cs) of these checks is built; this one stays out.
         public async Task<(LoginCheckResult loginResult, SavedLoginServicios_Mod savedLogin)> CheckLoginServicios(string user, string password)
         {
             var lastLogin = await LoginHelper.GetLastLogin();
@@ -75,5 +83,6 @@ namespace SmartCheck.Features.Login
 
             return res;
         }
+#endif
     }
 }

@@ -1,10 +1,9 @@
 using weldeLix.Models.DOs;
 using weldeLix.Services.Login.Control;
-using weldeLix.Services.Login.LoginManager;
+using static weldeLix.Services.Login.LoginManager;
 using weldeLix.Services.Login.LoginServicios;
 using SmartCheck.Common;
 using SmartCheck.Localization;
-using SmartCheck.Models.D_Services.Servicios;
 using SmartCheck.Services.Login;
 using SmartCheck.ServerConfigs;
 using System;
@@ -172,6 +171,7 @@ namespace SmartCheck.Features.Login
 
         private async Task<(LoginCheckResult, SavedLoginServicios_Mod)> CheckOfflineLogin()
         {
+            checkedOfflineLogin = true;
             var user = _RegexReplaceWhite.Replace(userEntry.Text ?? "", "");
             var password = passEntry.Text ?? "";
             var savedLoginTimeValidity = TimeSpan.FromDays(15);

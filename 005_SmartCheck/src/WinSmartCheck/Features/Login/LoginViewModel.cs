@@ -17,7 +17,6 @@ using SmartCheck.Base;
 using weldeLix.Services.Synchronization;
 using SmartCheck.Services;
 using SmartCheck.Services.ExpiredToken;
-using weldeLix.Services.Synchronization.DTOs;
 using SmartCheck.Services.DownloadFile;
 using SmartCheck.Services.Files;
 using SmartCheck.Helpers;
