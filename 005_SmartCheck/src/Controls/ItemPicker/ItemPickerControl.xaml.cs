@@ -1,7 +1,5 @@
 using Rg.Plugins.Popup.Services;
-using SmartCheck.Extentions;
 using SmartCheck.Models.VDOs;
-using SmartCheck.Resources;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
@@ -178,6 +176,7 @@ namespace SmartCheck.Controls
                 {
                     FilterTapCommand.Execute(FilterTapCommandParameter);
                 }
+                ItemFilterSelected?.Invoke(this, EventArgs.Empty);
             }
         }
 
