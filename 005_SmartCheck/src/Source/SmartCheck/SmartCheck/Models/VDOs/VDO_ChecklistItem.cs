@@ -191,6 +191,7 @@ namespace SmartCheck.Models.VDOs
             foreach (var binary in added)
             {
                 AgregateIcon = ImageResourceExtension.GetStreamForResource("SmartCheck.Resources.Images.agregarDark.png");
+                await GlobalKeys.ReportsDatabase.InsertOrReplaceAsync(binary.Value); //the gallery image is not saved by the popup
                 if (ReportItemUid == null)
                 {
                     ReportItemUid = temporalReportItemUID ?? Guid.NewGuid().ToString();
@@ -286,7 +287,7 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync("UPDATE " + nameof(DO_ReportItem) +
-                                                          String.Format(" SET {0}='{1}',{2}=? ", "ChangedAt", DateTime.UtcNow, nameof(DO_ReportItem.ReportItemComment)) +
+                                                          String.Format(" SET {0}='{1}',{2}=? ", "ChangedAt", DateTime.UtcNow.ToString("s"), nameof(DO_ReportItem.ReportItemComment)) +
                                                           "WHERE ReportItemUid=?", comment ?? "", ReportItemUid)
                     .ConfigureAwait(false);
             }
