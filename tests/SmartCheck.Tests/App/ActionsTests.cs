@@ -1,9 +1,13 @@
 // Issue 10: the actions list and the action page (each job from the start, through the launcher).
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
+using SmartCheck.Common;
 using SmartCheck.Controls;
+using SmartCheck.Models.DOs;
 using SmartCheck.Features.Acciones;
 using SmartCheck.Features.ListadoAcciones;
 using Xamarin.Forms;
@@ -16,6 +20,8 @@ namespace SmartCheck.Tests.App
     public class ActionsTests
     {
         const string GuardRail = "AC000000-0000-4000-8000-000000000001";
+        const string NameItem = "CC79E7F2-A3E4-4597-AE15-A0CB32ECBC10", StateItem = "D44BAA48-BC5E-49B2-801C-5803733AE1BF";
+        const string Executing = "93BAEF72-93D9-EB11-80FB-0050562E716F", Closed = "209104F5-FB85-EA11-80F9-0050562E716F";
 
         /// <summary>Taps a view (its first tap recognizer, as the app's TapAnimCommandBehavior adds one).</summary>
         static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
@@ -32,6 +38,33 @@ namespace SmartCheck.Tests.App
             });
             await WaitUntil(() => OnScreen is ListadoAccionesView page && page.ViewModel.ActionsList?.Count > 0, what: "the actions list");
             return (ListadoAccionesView)OnScreen;
+        }
+
+        /// <summary>Taps the first card of the list and waits for the action page with the action loaded.</summary>
+        static async Task<ActionView> OpenFirstAction(ListadoAccionesView list)
+        {
+            await OnMain(() => Tap(list.FindByName<CollectionView>("ListViewActions").ItemViews[0].Descendants().OfType<Frame>().First()));
+            await WaitUntil(() => OnScreen is ActionView page && page.ViewModel.ActionName != null, what: "the action page");
+            return (ActionView)OnScreen;
+        }
+
+        static Task Press(Page page, string text) => OnMain(() => page.Descendants().OfType<Button>().First(b => b.Text == text).SendClicked());
+
+        /// <summary>What the server stand-in keeps: a row of one of its tables (files in its data folder beside the app's).</summary>
+        static JsonObject ServerRow(string table, Func<JsonObject, bool> match)
+        {
+            var file = Path.Combine(Path.GetDirectoryName(DataFolder), "server", table + ".json");
+            return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray().OfType<JsonObject>().FirstOrDefault(match) : null;
+        }
+
+        static string ServerAnswer(string templateItemUid) =>
+            ServerRow("DO_ReportItem", r => (string)r["ReportUid"] == GuardRail && (string)r["TemplateItemUid"] == templateItemUid)?["AnswerValue"]?.ToString();
+
+        /// <summary>Waits until the app has sent the action and cleared it from its write database.</summary>
+        static async Task Sent(Func<bool> onServer)
+        {
+            await WaitUntil(onServer, what: "the action on the server");
+            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(GuardRail) != null; i++) await Task.Delay(50);
         }
 
         static string[] CardTexts(Page page) =>
@@ -76,6 +109,47 @@ namespace SmartCheck.Tests.App
             Assert.Equal((1, 0, 1), (await Type(responsible, "ines"), await Type(executor, "nobody"), await Clear(executor)));
             Assert.Equal((1, 0, 1), (await Pick("EDES_Picker", new DateTime(2026, 1, 15)), await Pick("SDES_Picker", new DateTime(2026, 1, 20)), await Clear(page.FindByName<View>("SDES_Picker"))));
             Assert.Equal(0, await Pick("SDE_Picker", new DateTime(2026, 1, 1))); // no execution date yet
+        }
+    
+        [Fact]
+        public Task An_action_opened_from_the_list_is_edited_and_saved_cancelled_and_deleted() => Run(EditAction);
+
+        static async Task EditAction()
+        {
+            var list = await OpenActionsList();
+            var page = await OpenFirstAction(list);
+            Assert.Equal(("Repair guard rail", "Ines Inspector", "Maintenance team", new DateTime(2026, 2, 1)),
+                (page.ViewModel.ActionName, page.ViewModel.Responsible, page.ViewModel.Executor, page.ViewModel.ActionEstimatedDate));
+            await OnMain(() =>
+            {
+                var entries = page.Descendants().OfType<Entry>().ToArray();
+                (entries[0].Text, entries[1].Text, entries[2].Text) = ("Repair guard rail today", "Ana Boss", "Welders");
+                page.Descendants().OfType<Editor>().First().Text = "Weld the rail";
+                var dates = page.Descendants().OfType<DatePicker>().ToArray();
+                (dates[0].Date, dates[1].Date) = (new DateTime(2026, 3, 1), new DateTime(2026, 3, 5));
+                page.Descendants().OfType<ImageButton>().First(b => (string)b.CommandParameter == Executing).SendClicked();
+            });
+            await Press(page, "Guardar");
+            await Sent(() => ServerAnswer(NameItem) == "Repair guard rail today");
+            Assert.Equal(new[] { "Weld the rail", "2026-03-01", "2026-03-05", "Welders", "Ana Boss", Executing },
+                new[] { "DB2FD5DF-2F66-4F04-92B1-171D5BCA44DC", "C02244EF-1FA8-4C5A-A53D-E82EE8B5C9D3", "45BD6B96-FF85-4A9B-9C8A-92EAB8C8986A",
+                    "9544A27D-DCE2-4B80-82B6-624E042F5667", "D6A6312A-D0AB-43AE-AFDB-817EA179ABBA", StateItem }.Select(ServerAnswer).Select(a => a.Length > 10 && a[4] == '-' ? a.Substring(0, 10) : a));
+            await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.FirstOrDefault()?.ActionName == "Repair guard rail today", what: "the list with the saved name");
+
+            // Cancel: the typed name is dropped (the view model's cancel closes the action: state Closed).
+            page = await OpenFirstAction(list);
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "Something else");
+            await Press(page, "Cancelar");
+            await Sent(() => ServerAnswer(StateItem) == Closed);
+            await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.FirstOrDefault()?.State == Closed, what: "the list after cancel");
+            Assert.Equal(("Repair guard rail today", "Repair guard rail today"), (ServerAnswer(NameItem), list.ViewModel.ActionsList[0].ActionName));
+
+            // Delete, confirmed: gone from the list, disabled on the server.
+            page = await OpenFirstAction(list);
+            Page.DialogHandler = d => d.Message == "Delete action";
+            await Press(page, "Eliminar");
+            await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.Count == 0, what: "the empty list after delete");
+            await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == GuardRail)?["Enabled"]?.GetValue<bool>() == false, what: "the action disabled on the server");
         }
     }
 }
