@@ -3,6 +3,11 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
+    public static class Environment
+    {
+        public static readonly string DirectoryPictures = "Pictures";
+    }
+
     public class Bundle : Java.Lang.Object
     {
         readonly Dictionary<string, Java.Lang.Object> values = new Dictionary<string, Java.Lang.Object>();

@@ -29,7 +29,8 @@ namespace Xamarin.Essentials
     {
         readonly string name;
         public FileStore(string name) { this.name = name; }
-        string Path => System.IO.Path.Combine(FileSystem.AppDataDirectory, name);
+        // in shared_prefs/ as on Android, apart from the files the app keeps (and clears) in its folder
+        string Path => System.IO.Path.Combine(Directory.CreateDirectory(System.IO.Path.Combine(FileSystem.AppDataDirectory, "shared_prefs")).FullName, name);
 
         public Dictionary<string, string> Load() =>
             File.Exists(Path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path)) : new Dictionary<string, string>();

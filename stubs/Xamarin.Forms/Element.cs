@@ -350,8 +350,9 @@ namespace Xamarin.Forms
             active = on;
             foreach (var s in Setters)
             {
-                if (on) { saved[s.Property] = Element.GetValue(s.Property); Element.SetValueCore(s.Property, s.Value, true); }
-                else if (saved.TryGetValue(s.Property, out var old)) Element.SetValueCore(s.Property, old, true);
+                // set as a local value would be: a TwoWay binding hands it on to its source
+                if (on) { saved[s.Property] = Element.GetValue(s.Property); Element.SetValueCore(s.Property, s.Value, false); }
+                else if (saved.TryGetValue(s.Property, out var old)) Element.SetValueCore(s.Property, old, false);
             }
         }
     }

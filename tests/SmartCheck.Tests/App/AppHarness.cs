@@ -3,16 +3,29 @@
 // data folder. A scenario is a static async method of a test class; AppHarness.Run loads this test assembly
 // anew in the isolated context and calls it there, so the scenario's code sees the fresh app's types.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("SmartCheck.Tests.App.CollectionsByName", "SmartCheck.Tests")]
 
 namespace SmartCheck.Tests.App
 {
+    /// <summary>Collections run in the order of their names, the same in every run (the process-wide singletons
+    /// that a collection sets up first, e.g. weldeLix's AppVersionManager, then do not depend on chance).</summary>
+    public class CollectionsByName : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
+    }
+
     /// <summary>App tests share process-wide settings (environment) and run alone, after the others.</summary>
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection { }
@@ -74,11 +87,15 @@ namespace SmartCheck.Tests.App
             Assert.Null(AndroidHost.Launcher.Crash);
         }
 
-        /// <summary>Starts the app as the phone does (SplashActivity, MainActivity, App) and waits for its first page.</summary>
+        /// <summary>Starts the app as the phone does (SplashActivity, MainActivity, App) and waits until its first page has
+        /// appeared and its start work is done.</summary>
         public static async Task<Android.App.Activity> StartAsync()
         {
             var activity = await AndroidHost.Launcher.StartAsync(typeof(SmartCheck.Droid.MainActivity).Assembly);
-            await WaitUntil(() => Application.Current?.VisiblePage != null);
+            await WaitUntil(() => Application.Current?.VisiblePage?.HasAppeared == true, what: "the first page");
+            // App's constructor configures the sync database in the background (a user takes longer to type)
+            var configured = typeof(weldeLix.Services.Synchronization.DataSyncManager).GetField("configured", BindingFlags.Instance | BindingFlags.NonPublic);
+            await WaitUntil(() => (bool)configured.GetValue(weldeLix.Services.Synchronization.DataSyncManager.Instance), what: "the sync database");
             return activity;
         }
 
@@ -96,7 +113,7 @@ namespace SmartCheck.Tests.App
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!await OnMain(condition))
             {
-                if (AndroidHost.Launcher.Crash != null) throw new InvalidOperationException("The app crashed", AndroidHost.Launcher.Crash);
+                if (AndroidHost.Launcher.Crash != null || !AndroidHost.Launcher.Running) throw new InvalidOperationException("The app stopped (see its output)", AndroidHost.Launcher.Crash);
                 if (DateTime.UtcNow > end) throw new TimeoutException($"Not met in {seconds}s: {what ?? "condition"} (page on screen: {OnScreen?.GetType().Name})");
                 await Task.Delay(50);
             }

@@ -58,7 +58,7 @@ namespace SmartCheck.Features.Login
                 }
                 else
                 {
-                    await _OnLoginError(LoginErrorType.wrongUserOrPass, AppResources.ResourceManager.GetString("txt_UserOrPassEmpty"));
+                    errorLabel.Text = AppResources.ResourceManager.GetString("txt_UserOrPassEmpty");
                 }
             });
 
