@@ -8,8 +8,16 @@ using FFImageLoading.Forms;
 using SmartCheck.Common;
 using SmartCheck.Controls;
 using SmartCheck.Models.DOs;
+using Rg.Plugins.Popup.Services;
 using SmartCheck.Features.Acciones;
+using SmartCheck.Features.DocumentsPopup;
 using SmartCheck.Features.ListadoAcciones;
+using SmartCheck.Features.ListadoCheckList;
+using SmartCheck.Features.ListadoZonas;
+using SmartCheck.Features.TemplateCheckList;
+using SmartCheck.Models;
+using SmartCheck.Models.VDOs;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using static SmartCheck.Tests.App.AppHarness;
@@ -66,6 +74,8 @@ namespace SmartCheck.Tests.App
             await WaitUntil(onServer, what: "the action on the server");
             for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(GuardRail) != null; i++) await Task.Delay(50);
         }
+
+        static DocumentsListPopup Popup() => PopupNavigation.Instance.PopupStack.LastOrDefault() as DocumentsListPopup;
 
         static string[] CardTexts(Page page) =>
             page.FindByName<CollectionView>("ListViewActions").ItemViews.SelectMany(v => v.Descendants()).OfType<Label>().Select(l => l.Text).ToArray();
@@ -150,6 +160,29 @@ namespace SmartCheck.Tests.App
             await Press(page, "Eliminar");
             await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.Count == 0, what: "the empty list after delete");
             await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == GuardRail)?["Enabled"]?.GetValue<bool>() == false, what: "the action disabled on the server");
+        }
+    
+        [Fact]
+        public Task An_actions_documents_are_opened_and_a_photo_is_attached() => Run(ActionDocuments);
+
+        static async Task ActionDocuments()
+        {
+            var page = await OpenFirstAction(await OpenActionsList());
+            await OnMain(() => page.Descendants().OfType<ImageButton>().First(b => b.Command == page.ViewModel.AgregateDocumentsCommand).SendClicked());
+            await WaitUntil(() => Popup()?.FindByName<CollectionView>("DocumentsList").ItemViews.Count == 1, what: "the documents popup with the action's photo");
+            var popup = Popup();
+            await OnMain(() => Tap(popup.FindByName<CollectionView>("DocumentsList").ItemViews[0]));
+            await WaitUntil(() => Browser.Opened.Concat(Launcher.Opened).Any(f => f.Contains("E9000000-0000-4000-8000-000000000004")), what: "the photo opened");
+
+            Plugin.Media.CrossMedia.Current.Camera = () => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+            await OnMain(() => Tap(popup.FindByName<View>("takePhoto")));
+            await WaitUntil(() => popup.FindByName<CollectionView>("DocumentsList").ItemViews.Count == 2, what: "the photo taken");
+            await OnMain(() => popup.FindByName<Button>("closeButton").SendClicked());
+            await WaitUntil(() => Popup() == null, what: "the popup closed");
+            await Press(page, "Guardar");
+            await Sent(() => ServerRow("DO_ReportBinary", r => (string)r["ReportUid"] == GuardRail && (string)r["ReportBinaryName"] == "Foto.jpg") != null);
+            var binaryUid = (string)ServerRow("DO_ReportBinary", r => (string)r["ReportBinaryName"] == "Foto.jpg")["BinaryUid"];
+            await WaitUntil(() => File.Exists(Path.Combine(Path.GetDirectoryName(DataFolder), "server", "files", binaryUid)), what: "the photo's bytes on the server");
         }
     }
 }
