@@ -130,6 +130,11 @@ namespace SmartCheck.Tests.App
             var page = await OpenFirstAction(list);
             Assert.Equal(("Repair guard rail", "Ines Inspector", "Maintenance team", new DateTime(2026, 2, 1)),
                 (page.ViewModel.ActionName, page.ViewModel.Responsible, page.ViewModel.Executor, page.ViewModel.ActionEstimatedDate));
+            // No name: refused with an alert, nothing sent, still on the page.
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "");
+            await Press(page, "Guardar");
+            Assert.Equal(("You must enter the action name", "Repair guard rail"), (Page.Dialogs.Last().Message, ServerAnswer(NameItem)));
+            Assert.IsType<ActionView>(OnScreen);
             await OnMain(() =>
             {
                 var entries = page.Descendants().OfType<Entry>().ToArray();
