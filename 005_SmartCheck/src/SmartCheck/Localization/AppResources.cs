@@ -62,7 +62,6 @@ namespace SmartCheck.Localization
         public static string txt_Error_No_Code => ResourceManager.GetString("txt_Error_No_Code", Culture);
         public static string txt_Error_No_GPS => ResourceManager.GetString("txt_Error_No_GPS", Culture);
         public static string txt_ErrorClosingAction => ResourceManager.GetString("txt_ErrorClosingAction", Culture);
-        public static string txt_ErrorDeleteAction => ResourceManager.GetString("txt_ErrorDeleteAction", Culture);
         public static string txt_ErrorDeletingAction => ResourceManager.GetString("txt_ErrorDeletingAction", Culture);
         public static string txt_ErrorDownloading => ResourceManager.GetString("txt_ErrorDownloading", Culture);
         public static string txt_ErrorDownloadPhotosPopup => ResourceManager.GetString("txt_ErrorDownloadPhotosPopup", Culture);

@@ -402,7 +402,7 @@ namespace SmartCheck.Features.Acciones
                 Console.WriteLine("Excepción controlada en Acciones/ActionView: " + e.Message);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, AppResources.txt_ErrorDeleteAction, AppResources.txt_Accept);
+                    await Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, AppResources.txt_ErrorDeletingAction, AppResources.txt_Accept);
                 });
             }
 
