@@ -1,9 +1,10 @@
 // Stand-in for Android.Provider.MediaStore, Android.Database.ICursor and Android.Graphics.Bitmap
-// (Mono.Android): the media content URIs and columns, a one-row cursor, and a bitmap that holds an
-// encoded image (one made from pixels is encoded as a PNG).
+// (Mono.Android): the media content URIs and columns, a one-row cursor, and Bitmap, Canvas, Paint, Color
+// (an image kept encoded; pixels, drawing and encoding by SkiaSharp).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using SkiaSharp;
 
 namespace Android.Provider
 {
@@ -54,60 +55,37 @@ namespace Android.Database
 
 namespace Android.Graphics
 {
-    /// <summary>An image as its encoded bytes (PNG or JPEG); this stand-in does not re-encode.</summary>
+    /// <summary>An image, kept encoded (PNG or JPEG) and drawn on with SkiaSharp; Compress writes it in the format asked.</summary>
     public class Bitmap : Java.Lang.Object
     {
-        readonly byte[] encoded;
+        internal byte[] encoded;
         internal Bitmap(byte[] encoded) { this.encoded = encoded; }
 
         public enum CompressFormat { Jpeg, Png, Webp }
         public enum Config { Argb8888 }
 
-        /// <summary>A bitmap of the given ARGB pixels (row by row), kept encoded as a PNG.</summary>
+        public int Width => Decode().Width;
+        public int Height => Decode().Height;
+
+        internal SKBitmap Decode() => SKBitmap.Decode(encoded) ?? throw new System.ArgumentException("Not an image");
+        internal static byte[] Encode(SKBitmap bitmap, SKEncodedImageFormat format, int quality) => SKImage.FromBitmap(bitmap).Encode(format, quality).ToArray();
+
+        /// <summary>A bitmap of the given ARGB pixels (row by row).</summary>
         public static Bitmap CreateBitmap(int[] colors, int width, int height, Config config)
         {
-            var raw = new MemoryStream();
+            var bitmap = new SKBitmap(width, height);
             for (int y = 0; y < height; y++)
-            {
-                raw.WriteByte(0); // no filter
                 for (int x = 0; x < width; x++)
-                {
-                    int c = colors[y * width + x];
-                    raw.Write(new[] { (byte)(c >> 16), (byte)(c >> 8), (byte)c, (byte)(c >> 24) }, 0, 4);
-                }
-            }
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-            var header = new MemoryStream();
-            header.Write(BigEndian(width), 0, 4); header.Write(BigEndian(height), 0, 4);
-            header.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5); // 8 bits, RGBA
-            Chunk(png, "IHDR", header.ToArray());
-            var data = new MemoryStream();
-            using (var z = new System.IO.Compression.ZLibStream(data, System.IO.Compression.CompressionLevel.Optimal, true)) raw.WriteTo(z);
-            Chunk(png, "IDAT", data.ToArray());
-            Chunk(png, "IEND", new byte[0]);
-            return new Bitmap(png.ToArray());
+                    bitmap.SetPixel(x, y, (SKColor)(uint)colors[y * width + x]);
+            return new Bitmap(Encode(bitmap, SKEncodedImageFormat.Png, 100));
         }
 
-        static byte[] BigEndian(int v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
-
-        static void Chunk(Stream png, string type, byte[] data)
-        {
-            var typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            uint crc = 0xFFFFFFFF;
-            foreach (var b in typed)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            png.Write(BigEndian(data.Length), 0, 4);
-            png.Write(typed, 0, typed.Length);
-            png.Write(BigEndian((int)~crc), 0, 4);
-        }
+        public Bitmap Copy(Config config, bool isMutable) => new Bitmap((byte[])encoded.Clone());
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            stream.Write(encoded, 0, encoded.Length);
+            var bytes = Encode(Decode(), format == CompressFormat.Png ? SKEncodedImageFormat.Png : format == CompressFormat.Webp ? SKEncodedImageFormat.Webp : SKEncodedImageFormat.Jpeg, quality);
+            stream.Write(bytes, 0, bytes.Length);
             return true;
         }
     }
@@ -115,5 +93,38 @@ namespace Android.Graphics
     public static class BitmapFactory
     {
         public static Bitmap DecodeFile(string pathName) => File.Exists(pathName) ? new Bitmap(File.ReadAllBytes(pathName)) : null;
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => new Bitmap(data.Skip(offset).Take(length).ToArray());
+    }
+
+    public struct Color
+    {
+        public Color(int argb) { ToArgb = argb; }
+        public int ToArgb { get; }
+        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
+        public static Color Yellow => new Color(unchecked((int)0xFFFFFF00));
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+        public float TextSize { get; set; } = 12;
+        public bool AntiAlias { get; set; }
+    }
+
+    /// <summary>Draws on a bitmap (each call draws and keeps the bitmap encoded).</summary>
+    public class Canvas : Java.Lang.Object
+    {
+        readonly Bitmap bitmap;
+        public Canvas(Bitmap bitmap) { this.bitmap = bitmap; }
+
+        public void DrawText(string text, float x, float y, Paint paint)
+        {
+            var image = bitmap.Decode();
+            using (var canvas = new SKCanvas(image))
+            using (var font = new SKFont(SKTypeface.Default, paint.TextSize))
+            using (var sk = new SKPaint { Color = (SKColor)(uint)paint.Color.ToArgb, IsAntialias = paint.AntiAlias })
+                canvas.DrawText(text, x, y, font, sk);
+            bitmap.encoded = Bitmap.Encode(image, SKEncodedImageFormat.Png, 100);
+        }
     }
 }
