@@ -132,8 +132,8 @@ namespace Xamarin.Forms
             var s = Get(property, true);
             var old = s.IsSet ? s.Value : property.DefaultValue;
             s.FromStyle = false;
-            bool same = s.IsSet && Equals(old, value);
-            if (same) return;
+            bool same = (s.IsSet || fromBinding) && Equals(old, value); // as Xamarin.Forms, a binding that gives the default value raises nothing
+            if (same) { s.IsSet = true; return; }
             property.Changing?.Invoke(this, old, value);
             OnPropertyChanging(property.PropertyName);
             s.Value = value; s.IsSet = true;
