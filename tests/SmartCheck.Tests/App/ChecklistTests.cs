@@ -75,14 +75,17 @@ namespace SmartCheck.Tests.App
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
         }
 
-        /// <summary>Taps, in the row of the item, the view whose tap runs the command (with that parameter when given).</summary>
-        static Task TapRow(VDO_ChecklistGeneralItem item, Func<VDO_ChecklistGeneralItem, ICommand> command, object parameter = null) => OnMain(() =>
-        {
-            var row = OnScreen.Descendants().OfType<View>().First(v => v.BindingContext == item && v.Parent?.BindingContext != item);
-            Tap(row.Descendants().OfType<View>().Prepend(row).First(v =>
-                v.Behaviors.OfType<TapAnimCommandBehavior>().Any(b => b.Command == command(item) && (parameter == null || Equals(b.CommandParameter, parameter)))
-                || v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command(item))));
-        });
+        /// <summary>Taps, under the root, the view whose tap runs the command (with that parameter when given).</summary>
+        static void TapCommand(Element root, ICommand command, object parameter = null) =>
+            Tap(root.Descendants().OfType<View>().Prepend(root as View).First(v => v != null && (
+                v.Behaviors.OfType<TapAnimCommandBehavior>().Any(b => b.Command == command && (parameter == null || Equals(b.CommandParameter, parameter)))
+                || v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command))));
+
+        /// <summary>The row (item control) that shows the item.</summary>
+        static View RowOf(VDO_ChecklistGeneralItem item) => OnScreen.Descendants().OfType<ContentView>().First(v => v.BindingContext == item && v.GetType().Name.StartsWith("Type"));
+
+        static Task TapRow(VDO_ChecklistGeneralItem item, Func<VDO_ChecklistGeneralItem, ICommand> command, object parameter = null) =>
+            OnMain(() => TapCommand(RowOf(item), command(item), parameter));
 
         static async Task<T> PopupAsync<T>() where T : class
         {
@@ -106,6 +109,99 @@ namespace SmartCheck.Tests.App
             Assert.Equal("Daily safety inspection", ((Label)Named(OnScreen.Descendants().OfType<TitleViewContent>().Single(), "textTitle")).Text);
             var report = await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(Shared.Instance.VDOTemplateSelected.ReportUid);
             Assert.Equal(InProgress, report.StatusUid);
+        }
+
+        [Fact]
+        public Task Job2_every_item_type_is_answered_saved_and_shown_again_on_reopening() => Run(Job2);
+
+        static async Task Job2()
+        {
+            await OpenNewChecklistAsync();
+            // text (question popup), header and item
+            foreach (var (name, answer) in new[] { ("Inspector name", "Ana"), ("Observations", "All clean") })
+            {
+                var text = Vm.ListItemsChecklist.First(i => i.ItemName == name);
+                await TapRow(text, i => i is VDO_ChecklistItemString s ? s.WriteAnswerTextCommand : ((VDO_ChecklistHeaderItemString)i).WriteAnswerTextCommand);
+                var popup = await PopupAsync<QuestionTextPopup>();
+                await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = answer; TapCommand(popup, popup.SaveCommand); });
+            }
+            // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green)
+            var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
+            var gap = Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt");
+            foreach (var (item, value) in new (VDO_ChecklistItem, string)[] { (fridge, "8"), (gap, "7") })
+                await OnMain(() => { var entry = RowOf(item).Descendants().OfType<Entry>().First(); entry.Focus(); entry.Text = value; entry.Unfocus(); });
+            Assert.Equal("< 5 °C", fridge.UnitOperand.Trim());
+            // date and time: the picker, then its end
+            var day = new DateTime(2026, 3, 14);
+            var date = Item<VDO_ChecklistItemDateTime>("Last maintenance date");
+            var time = Item<VDO_ChecklistItemTime>("Start time of the check");
+            await OnMain(() =>
+            {
+                var datePicker = (DatePicker)RowOf(date).Descendants().OfType<NDatePicker>().First().FindByName("datePicker");
+                datePicker.Focus(); datePicker.Date = day; datePicker.Unfocus();
+                var timePicker = (TimePicker)RowOf(time).Descendants().OfType<NTimePicker>().First().FindByName("datePicker");
+                timePicker.Focus(); timePicker.Time = new TimeSpan(7, 45, 0); timePicker.Unfocus();
+            });
+            // two and three options, option picker
+            var exit = Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear");
+            var extinguisher = Item<VDO_ChecklistItemOptionsThreeButtons>("Fire extinguisher in place");
+            var guard = Item<VDO_ChecklistItemOptions>("Guard condition");
+            await TapRow(exit, i => exit.OptionSelectedCommand, Yes);
+            await TapRow(extinguisher, i => extinguisher.OptionSelectedCommand, extinguisher.Option3.QuestionOptionUid);
+            await OnMain(() => Tap(RowOf(guard).Descendants().OfType<ItemPickerControl>().First().Descendants().OfType<Grid>().First()));
+            var picker = await PopupAsync<PickerPopup>();
+            await OnMain(() => picker.SelectedItem = guard.ItemsOptions.Last());
+            // photo: take (camera stand-in), view, delete, take again
+            var photo = Item<VDO_ChecklistItemPhoto>("Photo of the area");
+            CrossMedia.Current.Camera = () => Jpeg;
+            await TapRow(photo, i => photo.OnPhotoClicked);
+            await WaitUntil(() => photo.PhotoName != null, what: "the photo");
+            await TapRow(photo, i => photo.OnShowPhotoClicked);
+            await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
+            await TapRow(photo, i => photo.OnDeleteClicked);
+            await WaitUntil(() => photo.PhotoName == null && !photo.IsAnswered, what: "the photo deleted");
+            await TapRow(photo, i => photo.OnPhotoClicked);
+            // signature: sign in the popup, view, delete, sign again
+            var signature = Item<VDO_ChecklistItemSignature>("Inspector signature");
+            for (int round = 0; round < 2; round++)
+            {
+                await TapRow(signature, i => signature.OnSignClicked);
+                var pad = await PopupAsync<SingaturePopUp>();
+                await OnMain(() =>
+                {
+                    pad.Descendants().OfType<Entry>().First().Text = "Ana";
+                    var view = (SignaturePad.Forms.SignaturePadView)pad.FindByName("signaturePad");
+                    view.Draw((0, 0), (20, 10), (40, 0));
+                    TapCommand(pad, ((SignaturePopUpViewModel)pad.BindingContext).OnSaveClicked);
+                });
+                await WaitUntil(() => signature.SignatureName == "Ana", what: "the signature");
+                if (round == 1) break;
+                await TapRow(signature, i => signature.OnShowSignatureClicked);
+                await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
+                await TapRow(signature, i => signature.OnDeleteClicked);
+                await WaitUntil(() => signature.SignatureName == null, what: "the signature deleted");
+            }
+            await WaitUntil(() => photo.PhotoName != null && guard.IsAnswered && time.IsAnswered, what: "all answered");
+
+            Assert.Equal(Color.Red, fridge.TextColor);
+            var rows = new[] { "Observations", "Fridge temperature", "Gap between guard and belt", "Last maintenance date", "Start time of the check",
+                "Emergency exit clear", "Fire extinguisher in place", "Guard condition", "Photo of the area", "Inspector signature" };
+            var saved = await Task.WhenAll(rows.Select(n => Row(Item<VDO_ChecklistItem>(n))));
+            Assert.Equal(new[] { "All clean", "8", "7", "2026-03-14 00:00:00.000", "07:45:00.000" }, saved.Take(5).Select(r => r.AnswerValue));
+            Assert.Equal("523BF0E7-EC74-EA11-80F9-0050562E716F", saved[1].ScoreUid);
+            Assert.Equal(new[] { Yes, extinguisher.Option3.QuestionOptionUid, guard.ItemsOptions.Last().QuestionOptionUid }, saved.Skip(5).Take(3).Select(r => r.QuestionOptionUid));
+            Assert.All(saved.Skip(8), r => Assert.NotNull(GlobalKeys.ReportsDatabase.FindAsync<DO_Binary>(r.ReportItemBinaryImageUid).Result));
+            Assert.Equal("Ana", (await HeaderRow(Item<VDO_ChecklistHeaderItemString>("Inspector name"))).AnswerValue);
+            Assert.Null(await Row(Item<VDO_ChecklistItemInfo>("Wear gloves in this area")));
+            Assert.IsType<TypeGroup>(RowOf(Item<VDO_ChecklistItem>("General condition")));
+
+            await ReopenAsync();
+            Assert.Equal(("Ana", "All clean", "8", "7"), (Item<VDO_ChecklistHeaderItemString>("Inspector name").Answer, Item<VDO_ChecklistItemString>("Observations").Answer,
+                Item<VDO_ChecklistItemNumeric>("Fridge temperature").Answer, Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt").Answer));
+            Assert.Equal(Color.Red, Item<VDO_ChecklistItemNumeric>("Fridge temperature").TextColor);
+            Assert.Equal((day, new TimeSpan(7, 45, 0)), (Item<VDO_ChecklistItemDateTime>("Last maintenance date").SelectedDate, Item<VDO_ChecklistItemTime>("Start time of the check").SelectedDate?.TimeOfDay));
+            Assert.Equal((Yes, guard.ItemsOptions.Last().QuestionOptionName), (Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear").AnswerOption, Item<VDO_ChecklistItemOptions>("Guard condition").SelectedOption?.QuestionOptionName));
+            Assert.True(Item<VDO_ChecklistItemPhoto>("Photo of the area").IsAnswered && Item<VDO_ChecklistItemSignature>("Inspector signature").IsAnswered);
         }
     }
 }
