@@ -1,10 +1,9 @@
 using weldeLix.Models.DOs;
 using weldeLix.Services.Login.Control;
-using weldeLix.Services.Login.LoginManager;
+using static weldeLix.Services.Login.LoginManager;
 using weldeLix.Services.Login.LoginServicios;
 using SmartCheck.Common;
 using SmartCheck.Localization;
-using SmartCheck.Models.D_Services.Servicios;
 using SmartCheck.Services.Login;
 using SmartCheck.ServerConfigs;
 using System;
@@ -59,7 +58,7 @@ namespace SmartCheck.Features.Login
                 }
                 else
                 {
-                    await _OnLoginError(LoginErrorType.wrongUserOrPass, AppResources.ResourceManager.GetString("txt_UserOrPassEmpty"));
+                    errorLabel.Text = AppResources.ResourceManager.GetString("txt_UserOrPassEmpty");
                 }
             });
 
@@ -172,6 +171,7 @@ namespace SmartCheck.Features.Login
 
         private async Task<(LoginCheckResult, SavedLoginServicios_Mod)> CheckOfflineLogin()
         {
+            checkedOfflineLogin = true;
             var user = _RegexReplaceWhite.Replace(userEntry.Text ?? "", "");
             var password = passEntry.Text ?? "";
             var savedLoginTimeValidity = TimeSpan.FromDays(15);
