@@ -37,6 +37,12 @@ namespace SmartCheck.Features
                 
         private async void OnSelectedMenuItem(Tuple<string, string> selectedValues)
         {
+            if (Application.Current.MainPage != this) //Shell de una sesión ya cerrada
+            {
+                selectedItemSubscription.Dispose();
+                onOnlineModeSync.Dispose();
+                return;
+            }
             Shared.Instance.OnCloseReport_Subject.OnNext(true);
             Shared.Instance.OnCloseAction_Subject.OnNext(true);
 

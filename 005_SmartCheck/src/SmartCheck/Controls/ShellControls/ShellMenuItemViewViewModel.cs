@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using SmartCheck.Base;
 using SmartCheck.Common;
 using SmartCheck.Localization;
-using SmartCheck.Services.Authentication;
 using weldeLix.Services.Synchronization;
 
 namespace SmartCheck.Controls.ShellControls
@@ -20,7 +19,7 @@ namespace SmartCheck.Controls.ShellControls
 
             OnlineLoginActivated = GlobalKeys.Online;
 
-            rowIndex = new string[] { "3", "5", "6", "7", "7", "8" };
+            rowIndex = new string[] { "3", "5", "6", "7", "7", "8", "9" };
         }
 
 
