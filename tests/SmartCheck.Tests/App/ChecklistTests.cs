@@ -1,10 +1,21 @@
-// Issue 9: fill a checklist with every item type, attach documents, finish and send it (each job from the start).
+// Issue 9: fill a checklist with every item type, attach documents, finish and send it (each job from the start,
+// on template 1 of the server stand-in: "Daily safety inspection" in zone "Warehouse A").
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
+using Plugin.Media;
+using Rg.Plugins.Popup.Services;
+using SmartCheck.Behaviors;
 using SmartCheck.Common;
+using SmartCheck.Controls;
+using SmartCheck.Controls.ItemTypesChecklist;
+using SmartCheck.Features.CheckListEnCurso;
+using SmartCheck.Features.DocumentsPopup;
 using SmartCheck.Features.ListadoCheckList;
 using SmartCheck.Features.ListadoZonas;
+using SmartCheck.Features.Popups;
 using SmartCheck.Features.TemplateCheckList;
 using SmartCheck.Models;
 using SmartCheck.Models.DOs;
@@ -19,42 +30,178 @@ namespace SmartCheck.Tests.App
     public class ChecklistTests
     {
         const string Template = "FA000000-0000-4000-8000-000000000001", Zone = "D1000000-0000-4000-8000-000000000001";
+        const string Yes = "F6000000-0000-4000-8000-000000000001", No = "F6000000-0000-4000-8000-000000000002";
+        const string Finished = "209104F5-FB85-EA11-80F9-0050562E716F", InProgress = "93BAEF72-93D9-EB11-80FB-0050562E716F";
+        static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+
+        static TemplateCheckListViewModel Vm => (TemplateCheckListViewModel)OnScreen.BindingContext;
+        static T Item<T>(string name) where T : VDO_ChecklistGeneralItem => Vm.ListItemsChecklist.OfType<T>().First(i => i.ItemName == name);
+        static Task<DO_ReportItem> Row(VDO_ChecklistItem item) =>
+            GlobalKeys.ReportsDatabase.FindWithQueryAsync<DO_ReportItem>("SELECT * FROM DO_ReportItem WHERE ReportUid = ? AND TemplateItemUid = ?", item.ReportUid, item.TemplateItemUid);
+        static Task<DO_ReportHeaderItem> HeaderRow(VDO_ChecklistHeaderItem item) =>
+            GlobalKeys.ReportsDatabase.FindWithQueryAsync<DO_ReportHeaderItem>("SELECT * FROM DO_ReportHeaderItem WHERE ReportUid = ? AND TemplateHeaderItemUid = ?", item.ReportUid, item.TemplateHeaderItemUid);
 
         /// <summary>Login and download, zone "Warehouse A", its templates tab, tap the template, confirm: the checklist page, loaded.</summary>
-        static async Task<TemplateCheckListViewModel> OpenNewChecklistAsync()
+        static async Task OpenNewChecklistAsync()
         {
             await StartLogInAndDownloadAsync();
-            Page.DialogHandler = d => true;
-            await WaitUntil(() => OnScreen is ListadoZonasView z && ((ListadoZonasViewModel)z.BindingContext).ZonasList?.Count > 0, what: "zones");
+            Page.DialogHandler = d => d.Message != SmartCheck.Localization.AppResources.txt_DownloadPhotosPopupTemplate; // the item photos: not now
+            await WaitUntil(() => OnScreen?.BindingContext is ListadoZonasViewModel z && z.ZonasList?.Count > 0, what: "zones");
             await OnMain(() => ((ListadoZonasViewModel)OnScreen.BindingContext).SelectedZoneCommand.Execute(((ListadoZonasViewModel)OnScreen.BindingContext).ZonasList.First(z => z.ZoneUid == Zone)));
-            await WaitUntil(() => Shell.Current.CurrentState.Location.OriginalString.Contains("EnCurso"), what: "in-progress list");
+            await WaitUntil(() => OnScreen is CheckListEnCursoView, what: "in-progress list");
             await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistPlantillas/Plantillas"));
             await WaitUntil(() => OnScreen is ListadoCheckListView && Find<CollectionView>("CheckListTemplates").ItemViews.Count > 0, what: "templates");
             await OnMain(() => Tap(Find<CollectionView>("CheckListTemplates").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).TemplateUid == Template)));
-            await WaitUntil(() => OnScreen is TemplateCheckListView p && ((TemplateCheckListViewModel)p.BindingContext).ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd, what: "the checklist loaded");
-            return (TemplateCheckListViewModel)OnScreen.BindingContext;
+            await WaitLoaded();
         }
 
-        /// <summary>Taps a view (its tap recognizers and those of its tap behaviours).</summary>
+        static Task WaitLoaded() =>
+            WaitUntil(() => OnScreen is TemplateCheckListView p && p.BindingContext is TemplateCheckListViewModel vm && vm.ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd
+                && p.Descendants().OfType<TypeEndChecklist>().Any(), what: "the checklist loaded");
+
+        /// <summary>Back from the title bar, then the checklist again from the in-progress list.</summary>
+        static async Task ReopenAsync()
+        {
+            var reportUid = Shared.Instance.VDOTemplateSelected.ReportUid;
+            await OnMain(() => Tap(OnScreen.Descendants().OfType<TitleViewContent>().Single().FindByName("backImage") as View));
+            await WaitUntil(() => OnScreen is CheckListEnCursoView && Find<CollectionView>("CheckListEnCurso").ItemViews.Any(v => ((VDO_Checklist)v.BindingContext).ReportUid == reportUid), what: "back in the in-progress list");
+            await OnMain(() => Tap(Find<CollectionView>("CheckListEnCurso").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).ReportUid == reportUid)));
+            await WaitLoaded();
+        }
+
+        /// <summary>Taps a view (its tap recognizers, so its tap behaviours too).</summary>
         static void Tap(View view)
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
         }
+
+        /// <summary>Taps, under the root, the view whose tap runs the command (with that parameter when given).</summary>
+        static void TapCommand(Element root, ICommand command, object parameter = null) =>
+            Tap(root.Descendants().OfType<View>().Prepend(root as View).First(v => v != null && (
+                v.Behaviors.OfType<TapAnimCommandBehavior>().Any(b => b.Command == command && (parameter == null || Equals(b.CommandParameter, parameter)))
+                || v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command))));
+
+        /// <summary>The row (item control) that shows the item.</summary>
+        static View RowOf(VDO_ChecklistGeneralItem item) => OnScreen.Descendants().OfType<ContentView>().First(v => v.BindingContext == item && v.GetType().Name.StartsWith("Type"));
+
+        static Task TapRow(VDO_ChecklistGeneralItem item, Func<VDO_ChecklistGeneralItem, ICommand> command, object parameter = null) =>
+            OnMain(() => TapCommand(RowOf(item), command(item), parameter));
+
+        static async Task<T> PopupAsync<T>() where T : class
+        {
+            await WaitUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is T, what: typeof(T).Name);
+            return (T)(object)PopupNavigation.Instance.PopupStack.Last();
+        }
+
+        static View Named(Element element, string name) => (View)element.FindByName(name);
 
         [Fact]
         public Task Job1_a_new_checklist_shows_the_header_items_then_the_items_in_order_and_the_end_row_last() => Run(Job1);
 
         static async Task Job1()
         {
-            var vm = await OpenNewChecklistAsync();
-            var names = vm.ListItemsChecklist.Select(i => i.ItemName).ToList();
+            await OpenNewChecklistAsync();
+            var names = Vm.ListItemsChecklist.Select(i => i.ItemName).ToList();
 
-            Assert.Equal(new[] { "Inspector name", "Inspection date", "Ambient temperature", "Relative humidity", "Read the safety procedure before starting", "Authorised visit" }, names.Take(6));
-            Assert.Equal(new[] { "General condition", "Observations", "Fridge temperature" }, names.Skip(6).Take(3));
-            Assert.IsType<VDO_ChecklistEnd>(vm.ListItemsChecklist.Last());
-            Assert.Equal("Daily safety inspection", vm.ChecklistName);
+            Assert.Equal(new[] { "Inspector name", "Inspection date", "Ambient temperature", "Relative humidity", "Read the safety procedure before starting", "Authorised visit",
+                "General condition", "Observations", "Fridge temperature" }, names.Take(9));
+            Assert.IsType<VDO_ChecklistEnd>(Vm.ListItemsChecklist.Last());
+            Assert.Equal("Daily safety inspection", ((Label)Named(OnScreen.Descendants().OfType<TitleViewContent>().Single(), "textTitle")).Text);
             var report = await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(Shared.Instance.VDOTemplateSelected.ReportUid);
-            Assert.Equal("93BAEF72-93D9-EB11-80FB-0050562E716F", report.StatusUid);
+            Assert.Equal(InProgress, report.StatusUid);
+        }
+
+        [Fact]
+        public Task Job2_every_item_type_is_answered_saved_and_shown_again_on_reopening() => Run(Job2);
+
+        static async Task Job2()
+        {
+            await OpenNewChecklistAsync();
+            // text (question popup), header and item
+            foreach (var (name, answer) in new[] { ("Inspector name", "Ana"), ("Observations", "All clean") })
+            {
+                var text = Vm.ListItemsChecklist.First(i => i.ItemName == name);
+                await TapRow(text, i => i is VDO_ChecklistItemString s ? s.WriteAnswerTextCommand : ((VDO_ChecklistHeaderItemString)i).WriteAnswerTextCommand);
+                var popup = await PopupAsync<QuestionTextPopup>();
+                await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = answer; TapCommand(popup, popup.SaveCommand); });
+            }
+            // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green)
+            var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
+            var gap = Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt");
+            foreach (var (item, value) in new (VDO_ChecklistItem, string)[] { (fridge, "8"), (gap, "7") })
+                await OnMain(() => { var entry = RowOf(item).Descendants().OfType<Entry>().First(); entry.Focus(); entry.Text = value; entry.Unfocus(); });
+            Assert.Equal("< 5 °C", fridge.UnitOperand.Trim());
+            // date and time: the picker, then its end
+            var day = new DateTime(2026, 3, 14);
+            var date = Item<VDO_ChecklistItemDateTime>("Last maintenance date");
+            var time = Item<VDO_ChecklistItemTime>("Start time of the check");
+            await OnMain(() =>
+            {
+                var datePicker = (DatePicker)RowOf(date).Descendants().OfType<NDatePicker>().First().FindByName("datePicker");
+                datePicker.Focus(); datePicker.Date = day; datePicker.Unfocus();
+                var timePicker = (TimePicker)RowOf(time).Descendants().OfType<NTimePicker>().First().FindByName("datePicker");
+                timePicker.Focus(); timePicker.Time = new TimeSpan(7, 45, 0); timePicker.Unfocus();
+            });
+            // two and three options, option picker
+            var exit = Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear");
+            var extinguisher = Item<VDO_ChecklistItemOptionsThreeButtons>("Fire extinguisher in place");
+            var guard = Item<VDO_ChecklistItemOptions>("Guard condition");
+            await TapRow(exit, i => exit.OptionSelectedCommand, Yes);
+            await TapRow(extinguisher, i => extinguisher.OptionSelectedCommand, extinguisher.Option3.QuestionOptionUid);
+            await OnMain(() => Tap(RowOf(guard).Descendants().OfType<ItemPickerControl>().First().Descendants().OfType<Grid>().First()));
+            var picker = await PopupAsync<PickerPopup>();
+            await OnMain(() => picker.SelectedItem = guard.ItemsOptions.Last());
+            // photo: take (camera stand-in), view, delete, take again
+            var photo = Item<VDO_ChecklistItemPhoto>("Photo of the area");
+            CrossMedia.Current.Camera = () => Jpeg;
+            await TapRow(photo, i => photo.OnPhotoClicked);
+            await WaitUntil(() => photo.PhotoName != null, what: "the photo");
+            await TapRow(photo, i => photo.OnShowPhotoClicked);
+            await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
+            await TapRow(photo, i => photo.OnDeleteClicked);
+            await WaitUntil(() => photo.PhotoName == null && !photo.IsAnswered, what: "the photo deleted");
+            await TapRow(photo, i => photo.OnPhotoClicked);
+            // signature: sign in the popup, view, delete, sign again
+            var signature = Item<VDO_ChecklistItemSignature>("Inspector signature");
+            for (int round = 0; round < 2; round++)
+            {
+                await TapRow(signature, i => signature.OnSignClicked);
+                var pad = await PopupAsync<SingaturePopUp>();
+                await OnMain(() =>
+                {
+                    pad.Descendants().OfType<Entry>().First().Text = "Ana";
+                    var view = (SignaturePad.Forms.SignaturePadView)pad.FindByName("signaturePad");
+                    view.Draw((0, 0), (20, 10), (40, 0));
+                    TapCommand(pad, ((SignaturePopUpViewModel)pad.BindingContext).OnSaveClicked);
+                });
+                await WaitUntil(() => signature.SignatureName == "Ana", what: "the signature");
+                if (round == 1) break;
+                await TapRow(signature, i => signature.OnShowSignatureClicked);
+                await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
+                await TapRow(signature, i => signature.OnDeleteClicked);
+                await WaitUntil(() => signature.SignatureName == null, what: "the signature deleted");
+            }
+            await WaitUntil(() => photo.PhotoName != null && guard.IsAnswered && time.IsAnswered, what: "all answered");
+
+            Assert.Equal(Color.Red, fridge.TextColor);
+            var rows = new[] { "Observations", "Fridge temperature", "Gap between guard and belt", "Last maintenance date", "Start time of the check",
+                "Emergency exit clear", "Fire extinguisher in place", "Guard condition", "Photo of the area", "Inspector signature" };
+            var saved = await Task.WhenAll(rows.Select(n => Row(Item<VDO_ChecklistItem>(n))));
+            Assert.Equal(new[] { "All clean", "8", "7", "2026-03-14 00:00:00.000", "07:45:00.000" }, saved.Take(5).Select(r => r.AnswerValue));
+            Assert.Equal("523BF0E7-EC74-EA11-80F9-0050562E716F", saved[1].ScoreUid);
+            Assert.Equal(new[] { Yes, extinguisher.Option3.QuestionOptionUid, guard.ItemsOptions.Last().QuestionOptionUid }, saved.Skip(5).Take(3).Select(r => r.QuestionOptionUid));
+            Assert.All(saved.Skip(8), r => Assert.NotNull(GlobalKeys.ReportsDatabase.FindAsync<DO_Binary>(r.ReportItemBinaryImageUid).Result));
+            Assert.Equal("Ana", (await HeaderRow(Item<VDO_ChecklistHeaderItemString>("Inspector name"))).AnswerValue);
+            Assert.Null(await Row(Item<VDO_ChecklistItemInfo>("Wear gloves in this area")));
+            Assert.IsType<TypeGroup>(RowOf(Item<VDO_ChecklistItem>("General condition")));
+
+            await ReopenAsync();
+            Assert.Equal(("Ana", "All clean", "8", "7"), (Item<VDO_ChecklistHeaderItemString>("Inspector name").Answer, Item<VDO_ChecklistItemString>("Observations").Answer,
+                Item<VDO_ChecklistItemNumeric>("Fridge temperature").Answer, Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt").Answer));
+            Assert.Equal(Color.Red, Item<VDO_ChecklistItemNumeric>("Fridge temperature").TextColor);
+            Assert.Equal((day, new TimeSpan(7, 45, 0)), (Item<VDO_ChecklistItemDateTime>("Last maintenance date").SelectedDate, Item<VDO_ChecklistItemTime>("Start time of the check").SelectedDate?.TimeOfDay));
+            Assert.Equal((Yes, guard.ItemsOptions.Last().QuestionOptionName), (Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear").AnswerOption, Item<VDO_ChecklistItemOptions>("Guard condition").SelectedOption?.QuestionOptionName));
+            Assert.True(Item<VDO_ChecklistItemPhoto>("Photo of the area").IsAnswered && Item<VDO_ChecklistItemSignature>("Inspector signature").IsAnswered);
         }
     }
 }
