@@ -168,6 +168,47 @@ namespace SmartCheck.Tests.App
         }
     
         [Fact]
+        public Task An_action_is_created_from_a_checklist_items_documents_popup_and_back_returns_to_the_checklist() => Run(ActionFromChecklist);
+
+        static async Task ActionFromChecklist()
+        {
+            // Zone "Warehouse A", its templates, "Daily safety inspection", confirmed; its first options item answered.
+            await StartLogInAndDownloadAsync();
+            Page.DialogHandler = d => d.Message == "Create Report";
+            await WaitUntil(() => OnScreen is ListadoZonasView z && ((ListadoZonasViewModel)z.BindingContext).ZonasList?.Count > 0, what: "zones");
+            await OnMain(() => { var zones = (ListadoZonasViewModel)OnScreen.BindingContext; zones.SelectedZoneCommand.Execute(zones.ZonasList.First(z => z.ZoneName == "Warehouse A")); });
+            await WaitUntil(() => Shell.Current.CurrentState.Location.OriginalString.Contains("EnCurso"), what: "in-progress list");
+            await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistPlantillas/Plantillas"));
+            await WaitUntil(() => OnScreen is ListadoCheckListView && Find<CollectionView>("CheckListTemplates").ItemViews.Count > 0, what: "templates");
+            await OnMain(() => Tap(Find<CollectionView>("CheckListTemplates").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).TemplateName == "Daily safety inspection")));
+            await WaitUntil(() => OnScreen is TemplateCheckListView p && ((TemplateCheckListViewModel)p.BindingContext).ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd, what: "the checklist");
+            var checklist = (TemplateCheckListView)OnScreen;
+            var item = ((TemplateCheckListViewModel)checklist.BindingContext).ListItemsChecklist.OfType<VDO_ChecklistItemOptions>().First();
+            await OnMain(() => { item.SelectedOption = item.ItemsOptions[0]; return item.OptionSelectedCommand.ExecuteAsync(null); });
+
+            // The item's documents popup, its "action" icon: a new action of that checklist.
+            await OnMain(() => item.AgregateDocumentsCommand.Execute(null));
+            await WaitUntil(() => Popup() != null, what: "the documents popup");
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView, what: "the action page");
+            var page = (ActionView)OnScreen;
+            Assert.Equal(("Warehouse A > ", "Daily safety inspection", false), (page.ViewModel.ActionTitleZone, page.ViewModel.ActionTitleTemplate, page.ViewModel.CanDelete));
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "Fix the fridge door");
+            await Press(page, "Guardar");
+
+            // Saved and sent; back on the same checklist with the item's popup open again.
+            await WaitUntil(() => OnScreen == checklist && Popup() != null, what: "the checklist and its popup again");
+            var actionUid = (await GlobalKeys.ReportsDatabase.FindAsync<DO_ReportItem>(item.ReportItemUid)).ActionUid;
+            await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == actionUid)?["ReportName"]?.ToString() == "Fix the fridge door", what: "the new action on the server");
+
+            // The icon now opens that action; the back key returns to the checklist.
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView && page.ViewModel.ActionName == "Fix the fridge door", what: "the saved action");
+            await OnMain(() => Assert.True(Application.Current.MainPage.SendBackButtonPressed()));
+            await WaitUntil(() => OnScreen == checklist, what: "back on the checklist");
+        }
+    
+        [Fact]
         public Task An_actions_documents_are_opened_and_a_photo_is_attached() => Run(ActionDocuments);
 
         static async Task ActionDocuments()
