@@ -69,10 +69,10 @@ namespace SmartCheck.Tests.App
             ServerRow("DO_ReportItem", r => (string)r["ReportUid"] == GuardRail && (string)r["TemplateItemUid"] == templateItemUid)?["AnswerValue"]?.ToString();
 
         /// <summary>Waits until the app has sent the action and cleared it from its write database.</summary>
-        static async Task Sent(Func<bool> onServer)
+        static async Task Sent(Func<bool> onServer, string actionUid = GuardRail)
         {
             await WaitUntil(onServer, what: "the action on the server");
-            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(GuardRail) != null; i++) await Task.Delay(50);
+            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(actionUid) != null; i++) await Task.Delay(50);
         }
 
         static DocumentsListPopup Popup() => PopupNavigation.Instance.PopupStack.LastOrDefault() as DocumentsListPopup;
@@ -199,7 +199,7 @@ namespace SmartCheck.Tests.App
             // Saved and sent; back on the same checklist with the item's popup open again.
             await WaitUntil(() => OnScreen == checklist && Popup() != null, what: "the checklist and its popup again");
             var actionUid = (await GlobalKeys.ReportsDatabase.FindAsync<DO_ReportItem>(item.ReportItemUid)).ActionUid;
-            await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == actionUid)?["ReportName"]?.ToString() == "Fix the fridge door", what: "the new action on the server");
+            await Sent(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == actionUid)?["ReportName"]?.ToString() == "Fix the fridge door", actionUid);
 
             // The icon now opens that action; the back key returns to the checklist.
             await OnMain(() => Tap(Popup().FindByName<View>("action")));
