@@ -16,7 +16,7 @@ namespace SmartCheck.Controls
 
         public static readonly BindableProperty MaxDateProperty = BindableProperty.Create("MaxDate", typeof(DateTime?), typeof(DatePickerFilter), null, BindingMode.TwoWay);
 
-        public static BindableProperty DateClearedProperty = BindableProperty.Create("DateCleared", typeof(bool), typeof(DatePickerFilter), null, BindingMode.TwoWay);
+        public static BindableProperty DateClearedProperty = BindableProperty.Create("DateCleared", typeof(bool), typeof(DatePickerFilter), false, BindingMode.TwoWay);
 
         public static readonly BindableProperty TextFontSizeProperty = BindableProperty.Create("TextFontSize", typeof(int), typeof(DatePickerFilter), 0, BindingMode.TwoWay);
 

@@ -13,7 +13,7 @@ namespace SmartCheck.Controls
 
         public static readonly BindableProperty SavedDateProperty = BindableProperty.Create("SavedDate", typeof(DateTime?), typeof(CustomDatePicker), default(DateTime?), BindingMode.TwoWay);
 
-        public static readonly BindableProperty IsCancellingProperty = BindableProperty.Create("IsCancelling", typeof(bool), typeof(CustomDatePicker), null, BindingMode.OneWay);
+        public static readonly BindableProperty IsCancellingProperty = BindableProperty.Create("IsCancelling", typeof(bool), typeof(CustomDatePicker), false, BindingMode.OneWay);
 
         public static readonly BindableProperty IsDeletingProperty = BindableProperty.Create("IsDeleting", typeof(bool), typeof(CustomDatePicker), false, BindingMode.OneWay);
 
