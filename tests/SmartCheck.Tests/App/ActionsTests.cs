@@ -58,11 +58,13 @@ namespace SmartCheck.Tests.App
 
         static Task Press(Page page, string text) => OnMain(() => page.Descendants().OfType<Button>().First(b => b.Text == text).SendClicked());
 
-        /// <summary>What the server stand-in keeps: a row of one of its tables (files in its data folder beside the app's).</summary>
+        /// <summary>What the server stand-in keeps: a row of one of its tables (files in its data folder beside the app's;
+        /// null while the server is writing the file).</summary>
         static JsonObject ServerRow(string table, Func<JsonObject, bool> match)
         {
             var file = Path.Combine(Path.GetDirectoryName(DataFolder), "server", table + ".json");
-            return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray().OfType<JsonObject>().FirstOrDefault(match) : null;
+            try { return JsonNode.Parse(File.ReadAllText(file)).AsArray().OfType<JsonObject>().FirstOrDefault(match); }
+            catch (Exception e) when (e is IOException || e is System.Text.Json.JsonException) { return null; }
         }
 
         static string ServerAnswer(string templateItemUid) =>
