@@ -54,6 +54,11 @@ namespace SmartCheck.Tests.App
             Environment.SetEnvironmentVariable("SMARTCHECK_SERVER_URL", url);
             Environment.SetEnvironmentVariable("SMARTCHECK_DATA", Directory.CreateDirectory(Path.Combine(root, "app")).FullName);
             var server = SmartCheckServer.Program.Start(url, serverData);
+            AppDomain.CurrentDomain.SetData(nameof(SetServerUp), (Func<bool, Task>)(async up =>
+            {
+                await server.StopAsync();
+                if (up) { await server.DisposeAsync(); server = SmartCheckServer.Program.Start(url, serverData); }
+            }));
             try
             {
                 var app = new IsolatedApp();
@@ -73,6 +78,9 @@ namespace SmartCheck.Tests.App
                 try { Directory.Delete(root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
         }
+
+        /// <summary>Takes the server stand-in down (false), or brings it back on the same URL and data folder (true).</summary>
+        public static Task SetServerUp(bool up) => Task.Run(() => ((Func<bool, Task>)AppDomain.CurrentDomain.GetData(nameof(SetServerUp)))(up));
 
         /// <summary>In the fresh context: the scenario, then the app stopped; a crash of the app fails the test.</summary>
         static async Task RunInside(Func<Task> scenario)

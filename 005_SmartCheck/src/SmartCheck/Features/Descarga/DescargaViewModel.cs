@@ -649,7 +649,8 @@ namespace SmartCheck.Features.Descarga
                 DownloadList[obj.Item2] = DownloadState.Failed;
             }
 
-            if (CheckIfFailedDownloadData())
+            //Los tipos que esperan a uno fallido no se descargan hasta reintentarlo: si solo quedan esos, también es un fallo
+            if (CheckIfFailedDownloadData() || RequestManager.Instance.GetRequests().All(request => request.Status == RequestStatus.Blocked))
             {
                 ShowErrorDisplay();
             }
