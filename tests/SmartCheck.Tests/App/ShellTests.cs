@@ -193,6 +193,16 @@ namespace SmartCheck.Tests.App
             await Tap(Entry(AppResources.txt_Disconect));
             await WaitUntil(() => OnScreen is LoginView, what: "login page after disconnecting");
             Assert.Null(GlobalKeys.UserAuth);
+
+            await LogInAsync(online: false);    // a new session: only its shell answers the menu
+            await WaitUntil(() => OnScreen is ListadoZonasView, what: "the shell of the new session");
+            int navigations = 0;
+            Shell.Current.Navigating += (s, e) => navigations++;
+            menu = await OnMain(() => (ShellMenuItemView)Shell.Current.ItemTemplate.CreateContent());
+            await Tap(Entry(AppResources.txt_Actions));
+            await WaitUntil(() => OnScreen is ListadoAccionesView, what: "actions list of the new session");
+            await Task.Delay(300);
+            Assert.Equal(1, navigations);
         }
 
         /// <summary>A GET on the server stand-in as the inspector (its login gives the token).</summary>
