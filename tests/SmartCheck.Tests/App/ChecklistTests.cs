@@ -155,12 +155,13 @@ namespace SmartCheck.Tests.App
             var photo = Item<VDO_ChecklistItemPhoto>("Photo of the area");
             CrossMedia.Current.Camera = () => Jpeg;
             await TapRow(photo, i => photo.OnPhotoClicked);
-            await WaitUntil(() => photo.PhotoName != null, what: "the photo");
+            await WaitUntil(() => photo.PhotoName != null && !Shared.Instance.IsBusyFromReportActions, what: "the photo");
             await TapRow(photo, i => photo.OnShowPhotoClicked);
             await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
             await TapRow(photo, i => photo.OnDeleteClicked);
-            await WaitUntil(() => photo.PhotoName == null && !photo.IsAnswered, what: "the photo deleted");
+            await WaitUntil(() => photo.PhotoName == null && !photo.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the photo deleted");
             await TapRow(photo, i => photo.OnPhotoClicked);
+            await WaitUntil(() => photo.PhotoName != null && !Shared.Instance.IsBusyFromReportActions, what: "the photo again");
             // signature: sign in the popup, view, delete, sign again
             var signature = Item<VDO_ChecklistItemSignature>("Inspector signature");
             for (int round = 0; round < 2; round++)
@@ -174,12 +175,12 @@ namespace SmartCheck.Tests.App
                     view.Draw((0, 0), (20, 10), (40, 0));
                     TapCommand(pad, ((SignaturePopUpViewModel)pad.BindingContext).OnSaveClicked);
                 });
-                await WaitUntil(() => signature.SignatureName == "Ana", what: "the signature");
+                await WaitUntil(() => signature.SignatureName == "Ana" && !Shared.Instance.IsBusyFromReportActions, what: "the signature");
                 if (round == 1) break;
                 await TapRow(signature, i => signature.OnShowSignatureClicked);
                 await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
                 await TapRow(signature, i => signature.OnDeleteClicked);
-                await WaitUntil(() => signature.SignatureName == null, what: "the signature deleted");
+                await WaitUntil(() => signature.SignatureName == null && !Shared.Instance.IsBusyFromReportActions, what: "the signature deleted");
             }
             await WaitUntil(() => photo.PhotoName != null && guard.IsAnswered && time.IsAnswered, what: "all answered");
 
