@@ -204,5 +204,43 @@ namespace SmartCheck.Tests.App
             Assert.Equal((Yes, guard.ItemsOptions.Last().QuestionOptionName), (Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear").AnswerOption, Item<VDO_ChecklistItemOptions>("Guard condition").SelectedOption?.QuestionOptionName));
             Assert.True(Item<VDO_ChecklistItemPhoto>("Photo of the area").IsAnswered && Item<VDO_ChecklistItemSignature>("Inspector signature").IsAnswered);
         }
+
+        [Fact]
+        public Task Job3_conditional_questions_first_value_and_score_colours_follow_the_answers() => Run(Job3);
+
+        static async Task Job3()
+        {
+            await OpenNewChecklistAsync();
+            var exit = Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear");
+            var obstruction = Item<VDO_ChecklistItemString>("Describe the obstruction");
+            var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
+            Assert.False(obstruction.IsVisible);
+
+            await TapRow(exit, i => exit.OptionSelectedCommand, No);
+            await WaitUntil(() => obstruction.IsVisible && exit.Option2Color == Color.Red, what: "the conditional question");
+            await TapRow(obstruction, i => obstruction.WriteAnswerTextCommand);
+            var popup = await PopupAsync<QuestionTextPopup>();
+            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Boxes"; TapCommand(popup, popup.SaveCommand); });
+            await WaitUntil(() => obstruction.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the obstruction answered");
+            await TapRow(exit, i => exit.OptionSelectedCommand, Yes);
+            await WaitUntil(() => !obstruction.IsVisible && exit.Option1Color == Color.Green && exit.Option2Color == Color.White, what: "the conditional question hidden");
+            await WaitUntil(() => Row(obstruction).Result?.AnswerValue == "", what: "its answer cleared");
+
+            foreach (var (value, colour) in new[] { ("3", Color.Green), ("8", Color.Red) })
+            {
+                await OnMain(() => { var entry = RowOf(fridge).Descendants().OfType<Entry>().First(); entry.Focus(); entry.Text = value; entry.Unfocus(); });
+                await WaitUntil(() => fridge.TextColor == colour, what: "the numeric colour " + value);
+            }
+
+            // first value: the answer of the template's first item goes to the report
+            var first = Item<VDO_ChecklistItemString>("Observations");
+            await TapRow(first, i => first.WriteAnswerTextCommand);
+            popup = await PopupAsync<QuestionTextPopup>();
+            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Line 3"; TapCommand(popup, popup.SaveCommand); });
+            await WaitUntil(() => Row(first).Result?.AnswerValue == "Line 3", what: "the first item answered");
+            await OnMain(() => ((Switch)OnScreen.Descendants().OfType<TitleViewContent>().Single().FindByName("FirstValueSwitch")).IsToggled = true);
+            await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(first.ReportUid).Result?.FirstValue == "Line 3", what: "the first value");
+            Assert.True((await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(first.ReportUid)).IsFirstValueActivated);
+        }
     }
 }

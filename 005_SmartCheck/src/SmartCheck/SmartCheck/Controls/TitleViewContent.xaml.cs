@@ -139,7 +139,7 @@ namespace SmartCheck.Controls
                 if (!isBusy)
                 {
                     isBusy = true;
-                    IsFirstValueActivated = !IsFirstValueActivated;
+                    IsFirstValueActivated = e.Value; // the switch (bound to the same value) has already turned it
                 }
             }
             catch (Exception)
