@@ -69,10 +69,10 @@ namespace SmartCheck.Tests.App
             ServerRow("DO_ReportItem", r => (string)r["ReportUid"] == GuardRail && (string)r["TemplateItemUid"] == templateItemUid)?["AnswerValue"]?.ToString();
 
         /// <summary>Waits until the app has sent the action and cleared it from its write database.</summary>
-        static async Task Sent(Func<bool> onServer)
+        static async Task Sent(Func<bool> onServer, string actionUid = GuardRail)
         {
             await WaitUntil(onServer, what: "the action on the server");
-            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(GuardRail) != null; i++) await Task.Delay(50);
+            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(actionUid) != null; i++) await Task.Delay(50);
         }
 
         static DocumentsListPopup Popup() => PopupNavigation.Instance.PopupStack.LastOrDefault() as DocumentsListPopup;
@@ -165,6 +165,47 @@ namespace SmartCheck.Tests.App
             await Press(page, "Eliminar");
             await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.Count == 0, what: "the empty list after delete");
             await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == GuardRail)?["Enabled"]?.GetValue<bool>() == false, what: "the action disabled on the server");
+        }
+    
+        [Fact]
+        public Task An_action_is_created_from_a_checklist_items_documents_popup_and_back_returns_to_the_checklist() => Run(ActionFromChecklist);
+
+        static async Task ActionFromChecklist()
+        {
+            // Zone "Warehouse A", its templates, "Daily safety inspection", confirmed; its first options item answered.
+            await StartLogInAndDownloadAsync();
+            Page.DialogHandler = d => d.Message == "Create Report";
+            await WaitUntil(() => OnScreen is ListadoZonasView z && ((ListadoZonasViewModel)z.BindingContext).ZonasList?.Count > 0, what: "zones");
+            await OnMain(() => { var zones = (ListadoZonasViewModel)OnScreen.BindingContext; zones.SelectedZoneCommand.Execute(zones.ZonasList.First(z => z.ZoneName == "Warehouse A")); });
+            await WaitUntil(() => Shell.Current.CurrentState.Location.OriginalString.Contains("EnCurso"), what: "in-progress list");
+            await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistPlantillas/Plantillas"));
+            await WaitUntil(() => OnScreen is ListadoCheckListView && Find<CollectionView>("CheckListTemplates").ItemViews.Count > 0, what: "templates");
+            await OnMain(() => Tap(Find<CollectionView>("CheckListTemplates").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).TemplateName == "Daily safety inspection")));
+            await WaitUntil(() => OnScreen is TemplateCheckListView p && ((TemplateCheckListViewModel)p.BindingContext).ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd, what: "the checklist");
+            var checklist = (TemplateCheckListView)OnScreen;
+            var item = ((TemplateCheckListViewModel)checklist.BindingContext).ListItemsChecklist.OfType<VDO_ChecklistItemOptions>().First();
+            await OnMain(() => { item.SelectedOption = item.ItemsOptions[0]; return item.OptionSelectedCommand.ExecuteAsync(null); });
+
+            // The item's documents popup, its "action" icon: a new action of that checklist.
+            await OnMain(() => item.AgregateDocumentsCommand.Execute(null));
+            await WaitUntil(() => Popup() != null, what: "the documents popup");
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView, what: "the action page");
+            var page = (ActionView)OnScreen;
+            Assert.Equal(("Warehouse A > ", "Daily safety inspection", false), (page.ViewModel.ActionTitleZone, page.ViewModel.ActionTitleTemplate, page.ViewModel.CanDelete));
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "Fix the fridge door");
+            await Press(page, "Guardar");
+
+            // Saved and sent; back on the same checklist with the item's popup open again.
+            await WaitUntil(() => OnScreen == checklist && Popup() != null, what: "the checklist and its popup again");
+            var actionUid = (await GlobalKeys.ReportsDatabase.FindAsync<DO_ReportItem>(item.ReportItemUid)).ActionUid;
+            await Sent(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == actionUid)?["ReportName"]?.ToString() == "Fix the fridge door", actionUid);
+
+            // The icon now opens that action; the back key returns to the checklist.
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView && page.ViewModel.ActionName == "Fix the fridge door", what: "the saved action");
+            await OnMain(() => Assert.True(Application.Current.MainPage.SendBackButtonPressed()));
+            await WaitUntil(() => OnScreen == checklist, what: "back on the checklist");
         }
     
         [Fact]
