@@ -242,5 +242,68 @@ namespace SmartCheck.Tests.App
             await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(first.ReportUid).Result?.FirstValue == "Line 3", what: "the first value");
             Assert.True((await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(first.ReportUid)).IsFirstValueActivated);
         }
+
+        [Fact]
+        public Task Job4_item_documents_photo_image_file_comment_open_and_delete() => Run(Job4);
+
+        static async Task Job4()
+        {
+            await OpenNewChecklistAsync();
+            var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
+            var folder = Directory.CreateDirectory(Path.Combine(DataFolder, "device")).FullName;
+            File.WriteAllBytes(Path.Combine(folder, "label.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47, 9 });
+            File.WriteAllText(Path.Combine(folder, "manual.pdf"), "%PDF-1.4 manual");
+            CrossMedia.Current.Camera = () => Jpeg;
+            CrossMedia.Current.Gallery = () => Path.Combine(folder, "label.png");
+            Xamarin.Essentials.FilePicker.Handler = o => Path.Combine(folder, "manual.pdf");
+
+            await TapRow(fridge, i => fridge.AgregateDocumentsCommand);
+            var popup = await PopupAsync<DocumentsListPopup>();
+            var vm = (DocumentsListPopupViewModel)popup.BindingContext;
+            foreach (var (button, count) in new[] { ("takePhoto", 1), ("pickImage", 2), ("pickFile", 3) })
+            {
+                await OnMain(() => Tap(Named(popup, button)));
+                await WaitUntil(() => vm.BinaryList.Count == count && !vm.IsBusy, what: button);
+            }
+            await OnMain(() => Tap(Named(popup, "comment")));
+            var comment = await PopupAsync<CommentPopup>();
+            await OnMain(() => { ((Editor)comment.FindByName("editorComment")).Text = "Check the seal"; TapCommand(comment, comment.SaveCommand); });
+            await WaitUntil(() => vm.Comment == "Check the seal" && PopupNavigation.Instance.PopupStack.Last() == popup, what: "the comment");
+
+            var rows = () => ((CollectionView)popup.FindByName("DocumentsList")).ItemViews;
+            await OnMain(() => TapCommand(rows().First(v => ((DO_Binary)v.BindingContext).BinaryName == "manual.pdf"), vm.ShowCommand));
+            await WaitUntil(() => Xamarin.Essentials.Launcher.Opened.Any(f => f.EndsWith("manual.pdf")), what: "the file opened");
+            await OnMain(() => TapCommand(rows().First(v => ((DO_Binary)v.BindingContext).BinaryName == "label.png"), vm.ShowCommand));
+            await OnMain(async () => await PopupNavigation.Instance.RemovePageAsync(await PopupAsync<ImageViewerPopUp>()));
+            await OnMain(() => TapCommand(rows().First(v => ((DO_Binary)v.BindingContext).BinaryName == "Foto.jpg"), vm.DeleteCommand));
+            await WaitUntil(() => vm.BinaryList.Count == 2, what: "the photo deleted");
+            await OnMain(() => ((Button)Named(popup, "closeButton")).SendClicked());
+            await WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0 && fridge.HasDocument && !Shared.Instance.IsBusyFromReportActions, what: "the popup closed");
+
+            var row = await Row(fridge);
+            await WaitUntil(() => DAO_Binary_Count(row.ReportItemUid) == 2, what: "two documents saved");
+            Assert.Equal("Check the seal", (await Row(fridge)).ReportItemComment);
+            Assert.Equal(new[] { "label.png", "manual.pdf" }, (await GlobalKeys.ReportsDatabase.QueryAsync<DO_Binary>(
+                "SELECT DO_Binary.* FROM DO_Binary JOIN DO_ReportItemBinary ON DO_ReportItemBinary.BinaryUid = DO_Binary.BinaryUid WHERE ReportItemUid = ?", row.ReportItemUid)).Select(b => b.BinaryName).OrderBy(n => n));
+        }
+
+        static int DAO_Binary_Count(string reportItemUid) =>
+            GlobalKeys.ReportsDatabase.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM DO_ReportItemBinary WHERE ReportItemUid = ?", reportItemUid).Result;
+
+        [Fact]
+        public Task Job5_a_related_report_is_linked_by_its_QR_code() => Run(Job5);
+
+        static async Task Job5()
+        {
+            await OpenNewChecklistAsync();
+            await OnMain(() => Tap(Named(OnScreen.Descendants().OfType<TitleViewContent>().Single(), "openNested")));
+            var popup = await PopupAsync<NestedReportPopUp>();
+            await OnMain(() => TapCommand(popup, ((NestedReportPopUpViewModel)popup.BindingContext).ReadQRCommand));
+            await WaitUntil(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is ZXing.Net.Mobile.Forms.ZXingScannerPage, what: "the QR scanner");
+            await OnMain(() => ((ZXing.Net.Mobile.Forms.ZXingScannerPage)Application.Current.MainPage.Navigation.ModalStack.Last()).Scan("REPORT-0042"));
+            await WaitUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() == popup && ((NestedReportPopUpViewModel)popup.BindingContext).ReportRelatedElement == "REPORT-0042", what: "the popup again with the code");
+            await OnMain(() => TapCommand(popup, ((NestedReportPopUpViewModel)popup.BindingContext).SaveCommand));
+            await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(Shared.Instance.VDOTemplateSelected.ReportUid).Result.ReportRelatedElement == "REPORT-0042", what: "the related report saved");
+        }
     }
 }
