@@ -121,9 +121,14 @@ namespace SmartCheck.Tests.App
             await StartAsync();
             await LogInAsync();
             await ShellUp();
-            // on the server: a template item and an item binary deleted, a unit changed; here: a finished report not sent yet, a zone no longer the user's
+            // on the server: two templates, a template item and an item binary deleted, a unit changed; here: a finished report not sent yet,
+            // a report in progress of a deleted template, a zone no longer the user's
             await Send(HttpMethod.Delete, "/api/template_item/FE000000-0000-4000-8000-000000000010", "");
             await Send(HttpMethod.Delete, "/api/item_binary/FF000000-0000-4000-8000-000000000001", "");
+            await Send(HttpMethod.Delete, "/api/template/FA000000-0000-4000-8000-000000000002", "");
+            await Send(HttpMethod.Delete, "/api/template/FA000000-0000-4000-8000-000000000003", "");
+            await GlobalKeys.ReportsDatabase.InsertAsync(new DO_Report { ReportUid = "AD000000-0000-4000-8000-0000000000BB", ReportName = "In progress", TemplateUid = "FA000000-0000-4000-8000-000000000002",
+                ZoneUid = Zone, UserUid = GlobalKeys.UserAuth.UserAuthServicios.UserUid, StatusUid = "93BAEF72-93D9-EB11-80FB-0050562E716F", ReportStartDate = DateTime.UtcNow, Enabled = true });
             await Send(HttpMethod.Post, "/api/unit", "{\"UnitUid\":\"F4000000-0000-4000-8000-000000000002\",\"UnitGroupUid\":\"F3000000-0000-4000-8000-000000000002\",\"UnitName\":\"cm\"}");
             await GlobalKeys.ReportsDatabase.InsertAsync(new DO_Report { ReportUid = "AD000000-0000-4000-8000-0000000000AA", ReportName = "Sent later", TemplateUid = "FA000000-0000-4000-8000-000000000001",
                 ZoneUid = Zone, UserUid = GlobalKeys.UserAuth.UserAuthServicios.UserUid, StatusUid = "209104F5-FB85-EA11-80F9-0050562E716F", ReportStartDate = DateTime.UtcNow, ReportEndDate = DateTime.UtcNow, Enabled = true });
@@ -143,6 +148,10 @@ namespace SmartCheck.Tests.App
             Assert.Equal("cm", (await GlobalKeys.SyncDatabase.FindAsync<DO_Unit>("F4000000-0000-4000-8000-000000000002")).UnitName);
             Assert.Equal(0, await Count(nameof(DO_TemplateItem), "TemplateItemUid = 'FE000000-0000-4000-8000-000000000010'"));
             Assert.Equal(0, await Count(nameof(DO_ItemBinary), "ItemBinaryUid = 'FF000000-0000-4000-8000-000000000001'"));
+            await WaitUntil(() => Count(nameof(DO_Template), "TemplateUid = 'FA000000-0000-4000-8000-000000000003'").Result == 0, what: "the deleted template gone");
+            // a deleted template that still has a report here stays until the report is done
+            Assert.Equal(1, await Count(nameof(DO_Template), "TemplateUid = 'FA000000-0000-4000-8000-000000000002'"));
+            Assert.Equal(1, await Count("TemplatesPendingToDelete", "ToDeleteTemplateUid = 'FA000000-0000-4000-8000-000000000002'"));
             Assert.Equal(new[] { Zone, "D1000000-0000-4000-8000-000000000002" }, (await GlobalKeys.SyncDatabase.Table<DO_Zone>().ToListAsync()).Select(z => z.ZoneUid).OrderBy(z => z));
             Assert.Contains("AD000000-0000-4000-8000-0000000000AA", await Send(HttpMethod.Get, "/api/report/GetAllHeaders", "{}"));
         }
