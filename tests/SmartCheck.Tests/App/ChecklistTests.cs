@@ -305,5 +305,76 @@ namespace SmartCheck.Tests.App
             await OnMain(() => TapCommand(popup, ((NestedReportPopUpViewModel)popup.BindingContext).SaveCommand));
             await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(Shared.Instance.VDOTemplateSelected.ReportUid).Result.ReportRelatedElement == "REPORT-0042", what: "the related report saved");
         }
+
+        /// <summary>Answers the mandatory items (header text and date, emergency exit, signature) and takes a photo.</summary>
+        static async Task AnswerMandatoryAsync()
+        {
+            var name = Item<VDO_ChecklistHeaderItemString>("Inspector name");
+            await TapRow(name, i => name.WriteAnswerTextCommand);
+            var popup = await PopupAsync<QuestionTextPopup>();
+            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Ana"; TapCommand(popup, popup.SaveCommand); });
+            await WaitUntil(() => name.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the name");
+            await OnMain(() =>
+            {
+                var picker = (DatePicker)RowOf(Item<VDO_ChecklistHeaderDate>("Inspection date")).Descendants().OfType<NDatePicker>().First().FindByName("datePicker");
+                picker.Focus(); picker.Date = DateTime.Today; picker.Unfocus();
+            });
+            var exit = Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear");
+            await TapRow(exit, i => exit.OptionSelectedCommand, Yes);
+            var photo = Item<VDO_ChecklistItemPhoto>("Photo of the area");
+            CrossMedia.Current.Camera = () => Jpeg;
+            await TapRow(photo, i => photo.OnPhotoClicked);
+            await WaitUntil(() => photo.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the photo");
+            var signature = Item<VDO_ChecklistItemSignature>("Inspector signature");
+            await TapRow(signature, i => signature.OnSignClicked);
+            var pad = await PopupAsync<SingaturePopUp>();
+            await OnMain(() =>
+            {
+                pad.Descendants().OfType<Entry>().First().Text = "Ana";
+                ((SignaturePad.Forms.SignaturePadView)pad.FindByName("signaturePad")).Draw((0, 0), (30, 12));
+                TapCommand(pad, ((SignaturePopUpViewModel)pad.BindingContext).OnSaveClicked);
+            });
+            await WaitUntil(() => signature.IsAnswered && exit.IsAnswered && Vm.ListItemsChecklist.OfType<VDO_ChecklistHeaderDate>().All(d => d.IsAnswered) && !Shared.Instance.IsBusyFromReportActions, what: "all mandatory answered");
+        }
+
+        static Task TapFinish() => OnMain(() => OnScreen.Descendants().OfType<TypeEndChecklist>().Single().Descendants().OfType<Button>().Single().SendClicked());
+
+        /// <summary>A table of the server stand-in, as it keeps it (its data folder beside the app's).</summary>
+        static System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject> ServerRows(string table)
+        {
+            var file = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(DataFolder), "server"), table + ".json", SearchOption.AllDirectories).SingleOrDefault();
+            return file == null ? new System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject>() : Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(file)).Cast<Newtonsoft.Json.Linq.JObject>().ToList();
+        }
+
+        [Fact]
+        public Task Job6_finish_checks_mandatory_items_then_sends_binaries_and_report() => Run(Job6);
+
+        static async Task Job6()
+        {
+            await OpenNewChecklistAsync();
+            var reportUid = Shared.Instance.VDOTemplateSelected.ReportUid;
+            await TapFinish();
+            await WaitUntil(() => Page.Dialogs.Any(d => d.Message == SmartCheck.Localization.AppResources.txt_ObligatoryQuestionNotAnswered), what: "the mandatory alert");
+            Assert.Equal(InProgress, (await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid)).StatusUid);
+
+            await AnswerMandatoryAsync();
+            await TapFinish();
+            await WaitUntil(() => OnScreen is CheckListEnCursoView, what: "the in-progress list");
+            await WaitUntil(() => ServerRows("DO_Report").Any(r => (string)r["ReportUid"] == reportUid && (string)r["StatusUid"] == Finished), 30, "the report on the server");
+
+            Assert.Contains(Page.Dialogs, d => d.Message == SmartCheck.Localization.AppResources.txt_SendChecklist && Equals(d.Answer, true));
+            Assert.Contains(Page.Dialogs, d => d.Message?.StartsWith(SmartCheck.Localization.AppResources.txt_QRGenerationOk) == true);
+            Assert.True(File.Exists(Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).AbsolutePath, reportUid + ".png")));
+            var items = ServerRows("DO_ReportItem").Where(r => (string)r["ReportUid"] == reportUid).ToList();
+            Assert.Equal(3, items.Count(r => (string)r["QuestionOptionUid"] == Yes || (string)r["ReportItemBinaryImageUid"] != null));
+            var images = items.Select(r => (string)r["ReportItemBinaryImageUid"]).Where(u => u != null).ToList();
+            Assert.Equal(2, images.Count);
+            Assert.All(images, uid => Assert.Contains(ServerRows("DO_Binary"), b => (string)b["BinaryUid"] == uid && (string)b["BinaryUrl"] != null));
+            Assert.Single(ServerRows("DO_ReportHeaderItem"), r => (string)r["ReportUid"] == reportUid && (string)r["AnswerValue"] == "Ana");
+
+            await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid).Result == null, what: "the report out of the reports DB");
+            await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistEnviados/Enviados"));
+            await WaitUntil(() => OnScreen.BindingContext is SmartCheck.Features.CheckListEnviados.CheckListEnviadosViewModel sent && sent.ReporstEnded?.Any(r => r.ReportUid == reportUid) == true, what: "the report in the sent list");
+        }
     }
 }
