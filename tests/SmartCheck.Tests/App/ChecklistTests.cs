@@ -376,5 +376,53 @@ namespace SmartCheck.Tests.App
             await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistEnviados/Enviados"));
             await WaitUntil(() => OnScreen.BindingContext is SmartCheck.Features.CheckListEnviados.CheckListEnviadosViewModel sent && sent.ReporstEnded?.Any(r => r.ReportUid == reportUid) == true, what: "the report in the sent list");
         }
+
+        [Fact]
+        public Task Job7_finished_offline_the_report_is_pending_and_sent_at_the_next_sync() => Run(Job7);
+
+        static async Task Job7()
+        {
+            await OpenNewChecklistAsync();
+            var reportUid = Shared.Instance.VDOTemplateSelected.ReportUid;
+            await AnswerMandatoryAsync();
+            var menu = (View)Shell.Current.ItemTemplate.CreateContent(); // the flyout's menu
+            var online = menu.Descendants().OfType<Switch>().First();
+            await OnMain(() => online.IsToggled = false);
+            await WaitUntil(() => !GlobalKeys.Online, what: "offline mode");
+
+            await TapFinish();
+            await WaitUntil(() => OnScreen is CheckListEnCursoView && GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid).Result?.Pending == true, what: "the report pending");
+            Assert.Equal(Finished, (await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid)).StatusUid);
+            Assert.DoesNotContain(ServerRows("DO_Report"), r => (string)r["ReportUid"] == reportUid && (string)r["StatusUid"] == Finished);
+
+            await OnMain(() => online.IsToggled = true);
+            await WaitUntil(() => ServerRows("DO_Report").Any(r => (string)r["ReportUid"] == reportUid && (string)r["StatusUid"] == Finished), 60, "the report sent at the sync");
+            await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid).Result == null, what: "the report out of the reports DB");
+        }
+
+        [Fact]
+        public Task Job8_delete_from_the_title_bar_removes_the_checklist_here_and_on_the_server() => Run(Job8);
+
+        static async Task Job8()
+        {
+            await OpenNewChecklistAsync();
+            var reportUid = Shared.Instance.VDOTemplateSelected.ReportUid;
+            var text = Item<VDO_ChecklistItemString>("Observations");
+            await TapRow(text, i => text.WriteAnswerTextCommand);
+            var popup = await PopupAsync<QuestionTextPopup>();
+            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "To delete"; TapCommand(popup, popup.SaveCommand); });
+            await WaitUntil(() => Row(text).Result?.AnswerValue == "To delete", what: "the answer");
+            await ReopenAsync(); // back sends the report in progress
+            await WaitUntil(() => ServerRows("DO_ReportItem").Any(r => (string)r["ReportUid"] == reportUid), what: "the report in progress on the server");
+
+            await OnMain(() => Tap(Named(OnScreen.Descendants().OfType<TitleViewContent>().Single(), "deleteImage")));
+            await WaitUntil(() => OnScreen is CheckListEnCursoView, what: "back in the in-progress list");
+            await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid).Result == null, what: "the report gone here");
+            Assert.Contains(Page.Dialogs, d => d.Message == SmartCheck.Localization.AppResources.txt_ConfirmDeleteChecklist);
+            Assert.Equal(0, await GlobalKeys.ReportsDatabase.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM DO_ReportItem WHERE ReportUid = ?", reportUid));
+            Assert.False((bool)ServerRows("DO_Report").Single(r => (string)r["ReportUid"] == reportUid)["Enabled"]);
+            Assert.All(ServerRows("DO_ReportItem").Where(r => (string)r["ReportUid"] == reportUid), r => Assert.False((bool)r["Enabled"]));
+            await WaitUntil(() => !Find<CollectionView>("CheckListEnCurso").ItemViews.Any(v => ((VDO_Checklist)v.BindingContext).ReportUid == reportUid), what: "gone from the list");
+        }
     }
 }

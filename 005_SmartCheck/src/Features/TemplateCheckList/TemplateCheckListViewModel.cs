@@ -879,7 +879,7 @@ namespace SmartCheck.Features.TemplateCheckList
                         bool deleteConfirmed;
                         DO_Report reportInProgress = await DAO_Report.GetReportByUid(report.ReportUid, GlobalKeys.ReportsDatabase);
 
-                        if (string.IsNullOrWhiteSpace(reportInProgress?.ReportUid))
+                        if (!string.IsNullOrWhiteSpace(reportInProgress?.ReportUid)) // in progress here: also on the server
                         {
                             deleteConfirmed = await DeleteReportDataService.DeleteReportDataInProgressRecursiveByUID(report.ReportUid);
                         }
