@@ -5,11 +5,19 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
+using Rg.Plugins.Popup.Services;
 using SmartCheck.Common;
 using SmartCheck.Controls;
-using SmartCheck.Models.DOs;
 using SmartCheck.Features.Acciones;
+using SmartCheck.Features.DocumentsPopup;
 using SmartCheck.Features.ListadoAcciones;
+using SmartCheck.Features.ListadoCheckList;
+using SmartCheck.Features.ListadoZonas;
+using SmartCheck.Features.TemplateCheckList;
+using SmartCheck.Models;
+using SmartCheck.Models.DOs;
+using SmartCheck.Models.VDOs;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using static SmartCheck.Tests.App.AppHarness;
@@ -61,11 +69,13 @@ namespace SmartCheck.Tests.App
             ServerRow("DO_ReportItem", r => (string)r["ReportUid"] == GuardRail && (string)r["TemplateItemUid"] == templateItemUid)?["AnswerValue"]?.ToString();
 
         /// <summary>Waits until the app has sent the action and cleared it from its write database.</summary>
-        static async Task Sent(Func<bool> onServer)
+        static async Task Sent(Func<bool> onServer, string actionUid = GuardRail)
         {
             await WaitUntil(onServer, what: "the action on the server");
-            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(GuardRail) != null; i++) await Task.Delay(50);
+            for (int i = 0; i < 200 && await GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(actionUid) != null; i++) await Task.Delay(50);
         }
+
+        static DocumentsListPopup Popup() => PopupNavigation.Instance.PopupStack.LastOrDefault() as DocumentsListPopup;
 
         static string[] CardTexts(Page page) =>
             page.FindByName<CollectionView>("ListViewActions").ItemViews.SelectMany(v => v.Descendants()).OfType<Label>().Select(l => l.Text).ToArray();
@@ -120,6 +130,11 @@ namespace SmartCheck.Tests.App
             var page = await OpenFirstAction(list);
             Assert.Equal(("Repair guard rail", "Ines Inspector", "Maintenance team", new DateTime(2026, 2, 1)),
                 (page.ViewModel.ActionName, page.ViewModel.Responsible, page.ViewModel.Executor, page.ViewModel.ActionEstimatedDate));
+            // No name: refused with an alert, nothing sent, still on the page.
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "");
+            await Press(page, "Guardar");
+            Assert.Equal(("You must enter the action name", "Repair guard rail"), (Page.Dialogs.Last().Message, ServerAnswer(NameItem)));
+            Assert.IsType<ActionView>(OnScreen);
             await OnMain(() =>
             {
                 var entries = page.Descendants().OfType<Entry>().ToArray();
@@ -150,6 +165,70 @@ namespace SmartCheck.Tests.App
             await Press(page, "Eliminar");
             await WaitUntil(() => OnScreen is ListadoAccionesView && list.ViewModel.ActionsList?.Count == 0, what: "the empty list after delete");
             await WaitUntil(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == GuardRail)?["Enabled"]?.GetValue<bool>() == false, what: "the action disabled on the server");
+        }
+    
+        [Fact]
+        public Task An_action_is_created_from_a_checklist_items_documents_popup_and_back_returns_to_the_checklist() => Run(ActionFromChecklist);
+
+        static async Task ActionFromChecklist()
+        {
+            // Zone "Warehouse A", its templates, "Daily safety inspection", confirmed; its first options item answered.
+            await StartLogInAndDownloadAsync();
+            Page.DialogHandler = d => d.Message == "Create Report";
+            await WaitUntil(() => OnScreen is ListadoZonasView z && ((ListadoZonasViewModel)z.BindingContext).ZonasList?.Count > 0, what: "zones");
+            await OnMain(() => { var zones = (ListadoZonasViewModel)OnScreen.BindingContext; zones.SelectedZoneCommand.Execute(zones.ZonasList.First(z => z.ZoneName == "Warehouse A")); });
+            await WaitUntil(() => Shell.Current.CurrentState.Location.OriginalString.Contains("EnCurso"), what: "in-progress list");
+            await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistPlantillas/Plantillas"));
+            await WaitUntil(() => OnScreen is ListadoCheckListView && Find<CollectionView>("CheckListTemplates").ItemViews.Count > 0, what: "templates");
+            await OnMain(() => Tap(Find<CollectionView>("CheckListTemplates").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).TemplateName == "Daily safety inspection")));
+            await WaitUntil(() => OnScreen is TemplateCheckListView p && ((TemplateCheckListViewModel)p.BindingContext).ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd, what: "the checklist");
+            var checklist = (TemplateCheckListView)OnScreen;
+            var item = ((TemplateCheckListViewModel)checklist.BindingContext).ListItemsChecklist.OfType<VDO_ChecklistItemOptions>().First();
+            await OnMain(() => { item.SelectedOption = item.ItemsOptions[0]; return item.OptionSelectedCommand.ExecuteAsync(null); });
+
+            // The item's documents popup, its "action" icon: a new action of that checklist.
+            await OnMain(() => item.AgregateDocumentsCommand.Execute(null));
+            await WaitUntil(() => Popup() != null, what: "the documents popup");
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView, what: "the action page");
+            var page = (ActionView)OnScreen;
+            Assert.Equal(("Warehouse A > ", "Daily safety inspection", false), (page.ViewModel.ActionTitleZone, page.ViewModel.ActionTitleTemplate, page.ViewModel.CanDelete));
+            await OnMain(() => page.Descendants().OfType<Entry>().First().Text = "Fix the fridge door");
+            await Press(page, "Guardar");
+
+            // Saved and sent; back on the same checklist with the item's popup open again.
+            await WaitUntil(() => OnScreen == checklist && Popup() != null, what: "the checklist and its popup again");
+            var actionUid = (await GlobalKeys.ReportsDatabase.FindAsync<DO_ReportItem>(item.ReportItemUid)).ActionUid;
+            await Sent(() => ServerRow("DO_Report", r => (string)r["ReportUid"] == actionUid)?["ReportName"]?.ToString() == "Fix the fridge door", actionUid);
+
+            // The icon now opens that action; the back key returns to the checklist.
+            await OnMain(() => Tap(Popup().FindByName<View>("action")));
+            await WaitUntil(() => OnScreen is ActionView && page.ViewModel.ActionName == "Fix the fridge door", what: "the saved action");
+            await OnMain(() => Assert.True(Application.Current.MainPage.SendBackButtonPressed()));
+            await WaitUntil(() => OnScreen == checklist, what: "back on the checklist");
+        }
+    
+        [Fact]
+        public Task An_actions_documents_are_opened_and_a_photo_is_attached() => Run(ActionDocuments);
+
+        static async Task ActionDocuments()
+        {
+            var page = await OpenFirstAction(await OpenActionsList());
+            await OnMain(() => page.Descendants().OfType<ImageButton>().First(b => b.Command == page.ViewModel.AgregateDocumentsCommand).SendClicked());
+            await WaitUntil(() => Popup()?.FindByName<CollectionView>("DocumentsList").ItemViews.Count == 1, what: "the documents popup with the action's photo");
+            var popup = Popup();
+            await OnMain(() => Tap(popup.FindByName<CollectionView>("DocumentsList").ItemViews[0]));
+            await WaitUntil(() => Browser.Opened.Concat(Launcher.Opened).Any(f => f.Contains("E9000000-0000-4000-8000-000000000004")), what: "the photo opened");
+
+            Plugin.Media.CrossMedia.Current.Camera = () => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+            await OnMain(() => Tap(popup.FindByName<View>("takePhoto")));
+            await WaitUntil(() => popup.FindByName<CollectionView>("DocumentsList").ItemViews.Count == 2, what: "the photo taken");
+            await OnMain(() => popup.FindByName<Button>("closeButton").SendClicked());
+            await WaitUntil(() => Popup() == null, what: "the popup closed");
+            await Press(page, "Guardar");
+            await Sent(() => ServerRow("DO_ReportBinary", r => (string)r["ReportUid"] == GuardRail && (string)r["ReportBinaryName"] == "Foto.jpg") != null);
+            var binaryUid = (string)ServerRow("DO_ReportBinary", r => (string)r["ReportBinaryName"] == "Foto.jpg")["BinaryUid"];
+            await WaitUntil(() => File.Exists(Path.Combine(Path.GetDirectoryName(DataFolder), "server", "files", binaryUid)), what: "the photo's bytes on the server");
         }
     }
 }
