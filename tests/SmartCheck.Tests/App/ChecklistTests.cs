@@ -343,7 +343,9 @@ namespace SmartCheck.Tests.App
         static System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject> ServerRows(string table)
         {
             var file = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(DataFolder), "server"), table + ".json", SearchOption.AllDirectories).SingleOrDefault();
-            return file == null ? new System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject>() : Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(file)).Cast<Newtonsoft.Json.Linq.JObject>().ToList();
+            for (int attempt = 0; ; attempt++)
+                try { return file == null ? new System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject>() : Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(file)).Cast<Newtonsoft.Json.Linq.JObject>().ToList(); }
+                catch (Exception e) when (attempt < 20 && (e is IOException || e is Newtonsoft.Json.JsonException)) { System.Threading.Thread.Sleep(50); } // the server is writing it
         }
 
         [Fact]
