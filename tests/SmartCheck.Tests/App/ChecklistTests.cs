@@ -377,6 +377,7 @@ namespace SmartCheck.Tests.App
             await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(reportUid).Result == null, what: "the report out of the reports DB");
             await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistEnviados/Enviados"));
             await WaitUntil(() => OnScreen.BindingContext is SmartCheck.Features.CheckListEnviados.CheckListEnviadosViewModel sent && sent.ReporstEnded?.Any(r => r.ReportUid == reportUid) == true, what: "the report in the sent list");
+            Assert.Equal(DateTime.UtcNow.Date, ((SmartCheck.Features.CheckListEnviados.CheckListEnviadosViewModel)OnScreen.BindingContext).ReporstEnded.Single(r => r.ReportUid == reportUid).ReportEndDate?.Date);
         }
 
         [Fact]
