@@ -93,6 +93,15 @@ namespace SmartCheck.Tests.App
             return (T)(object)PopupNavigation.Instance.PopupStack.Last();
         }
 
+        /// <summary>Taps a text item's answer, writes it in the question popup and saves it; waits until it is saved.</summary>
+        static async Task AnswerTextAsync(VDO_ChecklistGeneralItem item, string answer)
+        {
+            await TapRow(item, i => i is VDO_ChecklistItemString s ? s.WriteAnswerTextCommand : ((VDO_ChecklistHeaderItemString)i).WriteAnswerTextCommand);
+            var popup = await PopupAsync<QuestionTextPopup>();
+            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = answer; TapCommand(popup, popup.SaveCommand); });
+            await WaitUntil(() => item.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the answer " + answer);
+        }
+
         static View Named(Element element, string name) => (View)element.FindByName(name);
 
         [Fact]
@@ -118,13 +127,8 @@ namespace SmartCheck.Tests.App
         {
             await OpenNewChecklistAsync();
             // text (question popup), header and item
-            foreach (var (name, answer) in new[] { ("Inspector name", "Ana"), ("Observations", "All clean") })
-            {
-                var text = Vm.ListItemsChecklist.First(i => i.ItemName == name);
-                await TapRow(text, i => i is VDO_ChecklistItemString s ? s.WriteAnswerTextCommand : ((VDO_ChecklistHeaderItemString)i).WriteAnswerTextCommand);
-                var popup = await PopupAsync<QuestionTextPopup>();
-                await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = answer; TapCommand(popup, popup.SaveCommand); });
-            }
+            await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "Ana");
+            await AnswerTextAsync(Item<VDO_ChecklistItemString>("Observations"), "All clean");
             // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green)
             var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
             var gap = Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt");
@@ -218,10 +222,7 @@ namespace SmartCheck.Tests.App
 
             await TapRow(exit, i => exit.OptionSelectedCommand, No);
             await WaitUntil(() => obstruction.IsVisible && exit.Option2Color == Color.Red, what: "the conditional question");
-            await TapRow(obstruction, i => obstruction.WriteAnswerTextCommand);
-            var popup = await PopupAsync<QuestionTextPopup>();
-            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Boxes"; TapCommand(popup, popup.SaveCommand); });
-            await WaitUntil(() => obstruction.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the obstruction answered");
+            await AnswerTextAsync(obstruction, "Boxes");
             await TapRow(exit, i => exit.OptionSelectedCommand, Yes);
             await WaitUntil(() => !obstruction.IsVisible && exit.Option1Color == Color.Green && exit.Option2Color == Color.White, what: "the conditional question hidden");
             await WaitUntil(() => Row(obstruction).Result?.AnswerValue == "", what: "its answer cleared");
@@ -234,9 +235,7 @@ namespace SmartCheck.Tests.App
 
             // first value: the answer of the template's first item goes to the report
             var first = Item<VDO_ChecklistItemString>("Observations");
-            await TapRow(first, i => first.WriteAnswerTextCommand);
-            popup = await PopupAsync<QuestionTextPopup>();
-            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Line 3"; TapCommand(popup, popup.SaveCommand); });
+            await AnswerTextAsync(first, "Line 3");
             await WaitUntil(() => Row(first).Result?.AnswerValue == "Line 3", what: "the first item answered");
             await OnMain(() => ((Switch)OnScreen.Descendants().OfType<TitleViewContent>().Single().FindByName("FirstValueSwitch")).IsToggled = true);
             await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(first.ReportUid).Result?.FirstValue == "Line 3", what: "the first value");
@@ -281,13 +280,13 @@ namespace SmartCheck.Tests.App
             await WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0 && fridge.HasDocument && !Shared.Instance.IsBusyFromReportActions, what: "the popup closed");
 
             var row = await Row(fridge);
-            await WaitUntil(() => DAO_Binary_Count(row.ReportItemUid) == 2, what: "two documents saved");
+            await WaitUntil(() => DocumentCount(row.ReportItemUid) == 2, what: "two documents saved");
             Assert.Equal("Check the seal", (await Row(fridge)).ReportItemComment);
             Assert.Equal(new[] { "label.png", "manual.pdf" }, (await GlobalKeys.ReportsDatabase.QueryAsync<DO_Binary>(
                 "SELECT DO_Binary.* FROM DO_Binary JOIN DO_ReportItemBinary ON DO_ReportItemBinary.BinaryUid = DO_Binary.BinaryUid WHERE ReportItemUid = ?", row.ReportItemUid)).Select(b => b.BinaryName).OrderBy(n => n));
         }
 
-        static int DAO_Binary_Count(string reportItemUid) =>
+        static int DocumentCount(string reportItemUid) =>
             GlobalKeys.ReportsDatabase.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM DO_ReportItemBinary WHERE ReportItemUid = ?", reportItemUid).Result;
 
         [Fact]
@@ -309,11 +308,7 @@ namespace SmartCheck.Tests.App
         /// <summary>Answers the mandatory items (header text and date, emergency exit, signature) and takes a photo.</summary>
         static async Task AnswerMandatoryAsync()
         {
-            var name = Item<VDO_ChecklistHeaderItemString>("Inspector name");
-            await TapRow(name, i => name.WriteAnswerTextCommand);
-            var popup = await PopupAsync<QuestionTextPopup>();
-            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "Ana"; TapCommand(popup, popup.SaveCommand); });
-            await WaitUntil(() => name.IsAnswered && !Shared.Instance.IsBusyFromReportActions, what: "the name");
+            await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "Ana");
             await OnMain(() =>
             {
                 var picker = (DatePicker)RowOf(Item<VDO_ChecklistHeaderDate>("Inspection date")).Descendants().OfType<NDatePicker>().First().FindByName("datePicker");
@@ -411,9 +406,7 @@ namespace SmartCheck.Tests.App
             await OpenNewChecklistAsync();
             var reportUid = Shared.Instance.VDOTemplateSelected.ReportUid;
             var text = Item<VDO_ChecklistItemString>("Observations");
-            await TapRow(text, i => text.WriteAnswerTextCommand);
-            var popup = await PopupAsync<QuestionTextPopup>();
-            await OnMain(() => { ((Editor)popup.FindByName("editorAnswerText")).Text = "To delete"; TapCommand(popup, popup.SaveCommand); });
+            await AnswerTextAsync(text, "To delete");
             await WaitUntil(() => Row(text).Result?.AnswerValue == "To delete", what: "the answer");
             await ReopenAsync(); // back sends the report in progress
             await WaitUntil(() => ServerRows("DO_ReportItem").Any(r => (string)r["ReportUid"] == reportUid), what: "the report in progress on the server");
