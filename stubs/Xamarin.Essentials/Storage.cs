@@ -11,17 +11,7 @@ namespace Xamarin.Essentials
 {
     public static class FileSystem
     {
-        public static string AppDataDirectory
-        {
-            get
-            {
-                var dir = Environment.GetEnvironmentVariable("SMARTCHECK_DATA");
-                if (string.IsNullOrWhiteSpace(dir))
-                    dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".smartcheck");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
+        public static string AppDataDirectory => AndroidHost.Phone.DataFolder;
     }
 
     /// <summary>A string dictionary kept in one JSON file of the app data folder.</summary>
