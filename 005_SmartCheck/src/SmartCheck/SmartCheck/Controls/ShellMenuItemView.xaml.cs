@@ -29,6 +29,13 @@ namespace SmartCheck.Controls
         private ShellMenuItem exitIcon;
 
         public double TopPosition { get; set; }
+#if SHELLMENUITEMVIEW_OTHER_APP // this copy's constructor and handlers come from another app; the other parts' are built
+        public ShellMenuItemView()
+        {
+            InitializeComponent();
+            BindableLayout.SetItemsSource(zonesCollectionView, zones_m);
+        }
+#endif
 
         private void InitializeComponent()
         {
@@ -270,5 +277,166 @@ namespace SmartCheck.Controls
             (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
 
         private static T FromResources<T>(string key) => (T)Application.Current.Resources[key];
+#if SHELLMENUITEMVIEW_OTHER_APP // this copy's constructor and handlers come from another app; the other parts' are built
+
+        private async void Close_Window(object sender, EventArgs e)
+        {
+            if (MasterDetailViewMaster.InstanceMasterDetailViewMaster != null)
+                await MasterDetailViewMaster.InstanceMasterDetailViewMaster.CloseWindow();
+        }
+
+        private async void OfflineMode_Tapped(object sender, EventArgs e)
+        {
+            await (BindingContext as MainViewModel).OfflineMode_Tapped();
+            if(MasterDetailViewMaster.InstanceMasterDetailViewMaster != null)
+                await MasterDetailViewMaster.InstanceMasterDetailViewMaster.CloseWindow();
+        }
+
+        private void QRTapped(object sender, EventArgs e)
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster;
+            if (!string.IsNullOrEmpty(GlobalKeys.IdAplicacion))
+            {
+                App.Mf.DispatchQueueMainThread(() =>
+                {
+                    (main?.Detail as NavigationPageController)?.PopToRootAsync();
+                    MasterDetailViewMaster.Navigation.NavigationExpecific(new BarcodeListPage(main), false);
+                    main.IsPresented = !main.IsPresented;
+                });
+            }
+            
+        }
+
+        private async void HomeTapped(object sender, EventArgs e)
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster;
+            await ServiceSearchData.CheckCodeMultipleValueAsync(projects: true);
+            if (App.OfflineMode || AppData.CheckExitsAuthOffLine)
+            {
+                if (App.HomePageViewModel.ListSearch != null)
+                {
+                    App.HomePageViewModel.ListSearch.Filter = string.Empty;
+                    App.HomePageViewModel.RefreshData();
+                }
+                App.Mf.DispatchQueueMainThread(() =>
+                {
+                    Views.AdministrativeDocuments.Pages.HomeDocumentsPage homeDocumentsPage = new Views.AdministrativeDocuments.Pages.HomeDocumentsPage();
+                    ((NavigationPageController)main.Detail).InsertPageBefore(homeDocumentsPage, ((NavigationPageController)main.Detail).Pages[0]);
+                    (main?.Detail as NavigationPageController)?.PopToRootAsync();
+                    main.IsPresented = !main.IsPresented;
+                });
+            }
+            else
+            {
+                main?.LoadingPage(async () => await NavigationService.RedirecToProject_Page(), Menu_m);
+            }
+        }
+
+        private async void ShowHideZones(object sender, EventArgs e)
+        {
+            await CheckZones();
+
+            LabelsTypeList.IsVisible = false;
+            zones.IsVisible = zonesCollectionView.IsVisible = !zonesCollectionView.IsVisible;
+        }
+
+        private void ActionTapped(object sender, EventArgs e)
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster;
+            App.Mf.DispatchQueueMainThread(() =>
+            {
+                (main?.Detail as NavigationPageController)?.PopToRootAsync();
+                MasterDetailViewMaster.Navigation.NavigationExpecific(new ActionsListHomePage(main), false);
+                main.IsPresented = !main.IsPresented;
+            });
+        }
+
+        private void BackTapped(object sender, EventArgs e)
+        {
+            LabelsTypeList.IsVisible = zonesCollectionView.IsVisible = false;
+            zones.IsVisible = true;
+        }
+
+        private void ShowHideLabels(object sender, EventArgs e)
+        {
+            LabelsTypeList.IsVisible = !LabelsTypeList.IsVisible;
+            zones.IsVisible = zonesCollectionView.IsVisible = !LabelsTypeList.IsVisible;
+        }
+
+        private async void LabelTapped(object sender, EventArgs e)
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster;
+            if (!string.IsNullOrEmpty(GlobalKeys.IdAplicacion) || !string.IsNullOrEmpty(GlobalKeys.CodigoAplicacion))
+            {
+                var status = ((sender as ShellMenuTypeList).BindingContext as Label).AutomationId;
+                string title = ((sender as ShellMenuTypeList).BindingContext as Label).Text;
+                App.Mf.DispatchQueueMainThread(async () =>
+                {
+                    var page = new AllProjectsPage(main, new AllProjectsViewModel(status), title);
+                    (main?.Detail as NavigationPageController)?.PopToRootAsync();
+                    if((Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault().GetType().ToString()).Equals(page.GetType().ToString()) == false)
+                        await MasterDetailViewMaster.Navigation.NavigationExpecific(page);
+                    main.IsPresented = !main.IsPresented;
+                });
+            }
+        }
+
+        private void UserTapped(object sender, EventArgs e)
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster;
+            App.Mf.DispatchQueueMainThread(() =>
+            {
+                if(!(NotificationsPage.Instancia is MiEmpresa.FirebaseNotificacionServicios.Views.Pages.NotificacionMasterPage notificacionMasterPage))
+                {
+                    NotificationsPage.Instancia = new NotificationsPage();
+                    notificacionMasterPage = new MiEmpresa.FirebaseNotificacionServicios.Views.Pages.NotificacionMasterPage();
+                }
+                (main?.Detail as NavigationPageController)?.PopToRootAsync();
+                MasterDetailViewMaster.Navigation.NavigationExpecific(notificacionMasterPage, false);
+                main.IsPresented = !main.IsPresented;
+            });
+        }
+
+        private async void DownloadPhotos(object sender, EventArgs e)
+        {
+            await new PopupPageCentered(
+                                AppResources.txt_GetAllPhotos,
+                                AppResources.txt_DownloadPhotosAll + "?",
+                                AppResources.txt_Yes,
+                                AppResources.txt_No,
+                                async () =>
+                                {
+                                    try
+                                    {
+                                        if (!CrossMedia.Current.IsTakePhotoSupported)
+                                        {
+                                            (Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster)?.ShowError(AppResources.txt_AddPhotosError);
+                                        }
+                                        else
+                                        {
+                                            (Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster)?.LoadingPage(() => AppData.DownloadDataOffline(absolutePath: true));
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        await WindowPopup.DisplayAlert(@"SmartCheck.Controls.ShellMenuItemView.DownloadPhotos", ex.Message);
+                                    }
+
+                                },
+                                () =>
+                                {
+                                    (Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster)?.Loading(() => null);
+                                },
+                                true).ShowPopupAsync();
+        }
+
+        private void Disconnect(object sender, EventArgs e)
+        {
+            App.Mf.DispatchQueueMainThread(() =>
+            {
+                (Xamarin.Forms.Application.Current.MainPage as MasterDetailViewMaster)?.Disconnect();
+            });
+        }
+#endif
     }
 }
