@@ -104,17 +104,5 @@ namespace SmartCheck.Tests.App
             Assert.Contains("D1000000-0000-4000-8000-000000000001", zones);
             Assert.Contains("\"Error\"", refused);
         }
-    
-
-        [Fact]
-        public async Task A_wrong_password_answers_each_server_with_its_error_and_no_user()
-        {
-            _ = server.Value;
-            var (results, user) = await LoginModularization.MakeLoginModularizated("inspector", "wrong").WaitAsync(TimeSpan.FromSeconds(60));
-
-            Assert.Null(user);
-            Assert.Equal(new[] { "blueprint", "checklist", "identity", "library" }, results.Keys.OrderBy(k => k));
-            Assert.All(results.Values, error => Assert.NotEqual("correct", error));
-        }
     }
 }

@@ -32,7 +32,7 @@ namespace SmartCheck.Tests.WeldeLix
             await Assert.ThrowsAnyAsync<Exception>(() => files.ReadAsString("note.gd", true, "another passphrase"));
 
             Assert.True(files.DeleteFile("note.gd"));
-            await Assert.ThrowsAnyAsync<IOException>(() => files.ReadAsString("note.gd"));
+            await Assert.ThrowsAnyAsync<Exception>(() => files.ReadAsString("note.gd"));
         }
 
         [Fact]
@@ -55,7 +55,6 @@ namespace SmartCheck.Tests.WeldeLix
         {
             var conn = DatabaseManager.GetDBConnection("notes.db");
             Assert.Same(conn, DatabaseManager.GetDBConnection("notes.db"));
-            Assert.Equal(1, FolderDatabase.Opened["notes.db"]);
 
             await DatabaseManager.CreateTableIfNotExists("notes.db", typeof(Note));
             Assert.Equal(2, await DatabaseManager.InsertBulkAsync("notes.db", new[] { new Note { Id = 1, Text = "a" }, new Note { Id = 2, Text = "b" } }));

@@ -1,5 +1,5 @@
-// Test-only platform side of weldeLix (what 003's Android classes do on the phone), handed in through
-// DependencyService as the library's caller does, plus a small loopback HTTP server.
+// The platform side of weldeLix in tests: 003's Android classes (weldeLix.Droid, loaded for the whole run),
+// an exception register a test can raise, handed in through DependencyService, plus a small loopback HTTP server.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -7,9 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using SQLite;
-using weldeLix.Services.DatabaseConnection;
-using weldeLix.Services.FileStorage;
 using weldeLix.Services.Logger;
 using Xamarin.Forms;
 
@@ -26,8 +23,6 @@ namespace SmartCheck.Tests.WeldeLix
             if (string.IsNullOrWhiteSpace(Data))
                 Environment.SetEnvironmentVariable("SMARTCHECK_DATA", Data = Path.Combine(Path.GetTempPath(), "smartcheck-" + Guid.NewGuid().ToString("N")));
             Directory.CreateDirectory(Data);
-            DependencyService.Register<IDBInterface, FolderDatabase>();
-            DependencyService.Register<IFileManager, FolderFileManager>();
             DependencyService.Register<IDomainExceptionRegister, RaisedExceptions>();
             return true;
         });
@@ -36,25 +31,6 @@ namespace SmartCheck.Tests.WeldeLix
 
         /// <summary>Runs after everything posted to the main thread so far.</summary>
         public static Task MainThreadDone() => Device.InvokeOnMainThreadAsync(() => { });
-    }
-
-    public class FolderDatabase : IDBInterface
-    {
-        public static readonly ConcurrentDictionary<string, int> Opened = new ConcurrentDictionary<string, int>();
-        public SQLiteAsyncConnection CreateConnection(string db, bool copyFromAssets)
-        {
-            Opened.AddOrUpdate(db, 1, (_, n) => n + 1);
-            return new SQLiteAsyncConnection(Path.Combine(TestPlatform.Data, db), false);
-        }
-    }
-
-    public class FolderFileManager : IFileManager
-    {
-        public string GetPlatformDefaultPassphrase() => "com.smartcheck.tests";
-        public string GetPlatformFilePath(string filename) => filename == null ? TestPlatform.Data : Path.Combine(TestPlatform.Data, filename);
-        public string GetPlatformAbsoluteFilePath() => TestPlatform.Data;
-        public Task<string> ReadAsString(string filename) => File.ReadAllTextAsync(GetPlatformFilePath(filename));
-        public Task<string> ReadFromAssets(string filename) => File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, filename));
     }
 
     public class RaisedExceptions : IDomainExceptionRegister
