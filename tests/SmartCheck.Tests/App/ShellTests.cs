@@ -117,9 +117,10 @@ namespace SmartCheck.Tests.App
             await WaitUntil(() => Page.Dialogs.Any(d => d.Message.StartsWith(AppResources.txt_QRGenerationOk)), what: "QR generated");
             Assert.True(System.IO.File.Exists(Page.Dialogs.Last(d => d.Message.StartsWith(AppResources.txt_QRGenerationOk)).Message.Substring(AppResources.txt_QRGenerationOk.Length)));
 
-            await Answer(d => d.Message == AppResources.txt_CreateReport);
-            await Tap(template[0]);
-            await WaitUntil(() => Loaded, what: "checklist page");
+            await Answer(d => d.Message == AppResources.txt_CreateReport || d.Message == AppResources.txt_DownloadPhotosPopupTemplate);
+            await Tap(template[0]);    // the template's photos are downloaded first
+            await WaitUntil(() => Loaded, 60, "checklist page");
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "Template_Photos", "E9000000-0000-4000-8000-000000000001.png")));
             var uid = Shared.Instance.VDOTemplateSelected.ReportUid;
             await WaitUntil(() => GlobalKeys.ReportsDatabase.FindAsync<DO_Report>(uid).Result != null, what: "the new report");
             int sent = 0;    // leaving the checklist page online sends the report in progress

@@ -338,7 +338,7 @@ namespace SmartCheck.Features.Acciones
                             string query = $"UPDATE DO_ReportItem " +
                      $"SET {nameof(DO_ReportItem.ChangedAt)}=?, {nameof(DO_ReportItem.AnswerValue)}='209104F5-FB85-EA11-80F9-0050562E716F' " +
                      $"WHERE TemplateItemUid='D44BAA48-BC5E-49B2-801C-5803733AE1BF' AND ReportUid=?";
-                            await GlobalKeys.ReportsDatabase.ExecuteAsync(query, DateTime.UtcNow.ToString(), ActionUid).ConfigureAwait(false);
+                            await GlobalKeys.ReportsDatabase.ExecuteAsync(query, DateTime.UtcNow, ActionUid).ConfigureAwait(false);
 
                             if (GlobalKeys.Online)
                             {
