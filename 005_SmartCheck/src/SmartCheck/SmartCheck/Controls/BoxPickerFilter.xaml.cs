@@ -1,4 +1,3 @@
-using SmartCheck.Core.Helpers;
 using SmartCheck.Helpers;
 using SmartCheck.Models.VDOs;
 using System;
