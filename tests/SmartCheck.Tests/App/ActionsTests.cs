@@ -175,15 +175,8 @@ namespace SmartCheck.Tests.App
         static async Task ActionFromChecklist()
         {
             // Zone "Warehouse A", its templates, "Daily safety inspection", confirmed; its first options item answered.
-            await StartLogInAndDownloadAsync();
+            await ChecklistTests.OpenNewChecklistAsync();
             Page.DialogHandler = d => d.Message == "Create Report";
-            await WaitUntil(() => OnScreen is ListadoZonasView z && ((ListadoZonasViewModel)z.BindingContext).ZonasList?.Count > 0, what: "zones");
-            await OnMain(() => { var zones = (ListadoZonasViewModel)OnScreen.BindingContext; zones.SelectedZoneCommand.Execute(zones.ZonasList.First(z => z.ZoneName == "Warehouse A")); });
-            await WaitUntil(() => Shell.Current.CurrentState.Location.OriginalString.Contains("EnCurso"), what: "in-progress list");
-            await OnMain(() => Shell.Current.GoToAsync("//ContentApp/ListChecklistPlantillas/Plantillas"));
-            await WaitUntil(() => OnScreen is ListadoCheckListView && Find<CollectionView>("CheckListTemplates").ItemViews.Count > 0, what: "templates");
-            await OnMain(() => Tap(Find<CollectionView>("CheckListTemplates").ItemViews.First(v => ((VDO_Checklist)v.BindingContext).TemplateName == "Daily safety inspection")));
-            await WaitUntil(() => OnScreen is TemplateCheckListView p && ((TemplateCheckListViewModel)p.BindingContext).ListItemsChecklist?.LastOrDefault() is VDO_ChecklistEnd, what: "the checklist");
             var checklist = (TemplateCheckListView)OnScreen;
             var item = ((TemplateCheckListViewModel)checklist.BindingContext).ListItemsChecklist.OfType<VDO_ChecklistItemOptions>().First();
             await OnMain(() => { item.SelectedOption = item.ItemsOptions[0]; return item.OptionSelectedCommand.ExecuteAsync(null); });

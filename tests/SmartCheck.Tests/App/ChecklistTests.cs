@@ -42,7 +42,7 @@ namespace SmartCheck.Tests.App
             GlobalKeys.ReportsDatabase.FindWithQueryAsync<DO_ReportHeaderItem>("SELECT * FROM DO_ReportHeaderItem WHERE ReportUid = ? AND TemplateHeaderItemUid = ?", item.ReportUid, item.TemplateHeaderItemUid);
 
         /// <summary>Login and download, zone "Warehouse A", its templates tab, tap the template, confirm: the checklist page, loaded.</summary>
-        static async Task OpenNewChecklistAsync()
+        internal static async Task OpenNewChecklistAsync()
         {
             await StartLogInAndDownloadAsync();
             Page.DialogHandler = d => d.Message != SmartCheck.Localization.AppResources.txt_DownloadPhotosPopupTemplate; // the item photos: not now
