@@ -350,9 +350,10 @@ namespace Xamarin.Forms
             active = on;
             foreach (var s in Setters)
             {
-                // set as a local value would be: a TwoWay binding hands it on to its source
+                // set as a local value would be: a TwoWay binding hands it on to its source; turning off gives the
+                // saved value back only while the property still holds this setter's value
                 if (on) { saved[s.Property] = Element.GetValue(s.Property); Element.SetValueCore(s.Property, s.Value, false); }
-                else if (saved.TryGetValue(s.Property, out var old)) Element.SetValueCore(s.Property, old, false);
+                else if (saved.TryGetValue(s.Property, out var old) && Equals(Element.GetValue(s.Property), s.Value)) Element.SetValueCore(s.Property, old, false);
             }
         }
     }

@@ -129,10 +129,11 @@ namespace SmartCheck.Tests.App
             // text (question popup), header and item
             await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "Ana");
             await AnswerTextAsync(Item<VDO_ChecklistItemString>("Observations"), "All clean");
-            // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green)
+            // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green); header numeric (< 35: 22, green), header range ([30, 70]: 85, red)
             var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
             var gap = Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt");
-            foreach (var (item, value) in new (VDO_ChecklistItem, string)[] { (fridge, "8"), (gap, "7") })
+            var humidity = Item<VDO_ChecklistHeaderItemNumericRange>("Relative humidity");
+            foreach (var (item, value) in new (VDO_ChecklistGeneralItem, string)[] { (fridge, "8"), (gap, "7"), (Item<VDO_ChecklistHeaderItemNumeric>("Ambient temperature"), "22"), (humidity, "85") })
                 await OnMain(() => { var entry = RowOf(item).Descendants().OfType<Entry>().First(); entry.Focus(); entry.Text = value; entry.Unfocus(); });
             Assert.Equal("< 5 °C", fridge.UnitOperand.Trim());
             // date and time: the picker, then its end
@@ -197,6 +198,7 @@ namespace SmartCheck.Tests.App
             Assert.Equal(new[] { Yes, extinguisher.Option3.QuestionOptionUid, guard.ItemsOptions.Last().QuestionOptionUid }, saved.Skip(5).Take(3).Select(r => r.QuestionOptionUid));
             Assert.All(saved.Skip(8), r => Assert.NotNull(GlobalKeys.ReportsDatabase.FindAsync<DO_Binary>(r.ReportItemBinaryImageUid).Result));
             Assert.Equal("Ana", (await HeaderRow(Item<VDO_ChecklistHeaderItemString>("Inspector name"))).AnswerValue);
+            Assert.Equal((Color.Red, "523BF0E7-EC74-EA11-80F9-0050562E716F"), (humidity.RangeIndicator, (await HeaderRow(humidity)).ScoreUid));
             Assert.Null(await Row(Item<VDO_ChecklistItemInfo>("Wear gloves in this area")));
             Assert.IsType<TypeGroup>(RowOf(Item<VDO_ChecklistItem>("General condition")));
 
@@ -204,6 +206,7 @@ namespace SmartCheck.Tests.App
             Assert.Equal(("Ana", "All clean", "8", "7"), (Item<VDO_ChecklistHeaderItemString>("Inspector name").Answer, Item<VDO_ChecklistItemString>("Observations").Answer,
                 Item<VDO_ChecklistItemNumeric>("Fridge temperature").Answer, Item<VDO_ChecklistItemNumericRange>("Gap between guard and belt").Answer));
             Assert.Equal(Color.Red, Item<VDO_ChecklistItemNumeric>("Fridge temperature").TextColor);
+            Assert.Equal((Color.Green, Color.Red), (Item<VDO_ChecklistHeaderItemNumeric>("Ambient temperature").TextColor, Item<VDO_ChecklistHeaderItemNumericRange>("Relative humidity").RangeIndicator));
             Assert.Equal((day, new TimeSpan(7, 45, 0)), (Item<VDO_ChecklistItemDateTime>("Last maintenance date").SelectedDate, Item<VDO_ChecklistItemTime>("Start time of the check").SelectedDate?.TimeOfDay));
             Assert.Equal((Yes, guard.ItemsOptions.Last().QuestionOptionName), (Item<VDO_ChecklistItemOptionsTwoButtons>("Emergency exit clear").AnswerOption, Item<VDO_ChecklistItemOptions>("Guard condition").SelectedOption?.QuestionOptionName));
             Assert.True(Item<VDO_ChecklistItemPhoto>("Photo of the area").IsAnswered && Item<VDO_ChecklistItemSignature>("Inspector signature").IsAnswered);

@@ -165,6 +165,17 @@ namespace SmartCheck.Tests.App
             await OnMain(() => Find<Switch>("OfflineSwitch").IsToggled = true);
             await WaitUntil(() => !vm.OnlineLoginActivated, what: "the switch back off");
             Assert.Equal(Text("txt_NoInternetChange"), Page.Dialogs.Last().Message);
+            var online = Find<Switch>("OfflineSwitch");
+            var photos = OnScreen.Descendants().OfType<Switch>().Single(s => s != online);
+            Label LabelOf(Switch s) => ((Grid)s.Parent).Children.OfType<Label>().First();
+            await OnMain(() => Assert.Equal((Text("txt_DownloadOffline"), false, Text("txt_LoginDownloadPhotosDisabled")), (LabelOf(online).Text, photos.IsEnabled, LabelOf(photos).Text)));
+
+            // Network back, online on again: the online label and the photos switch follow it.
+            AndroidHost.Phone.Online = true;
+            await OnMain(() => online.IsToggled = true);
+            await WaitUntil(() => GlobalKeys.Online, what: "online again");
+            await OnMain(() => photos.IsToggled = true);
+            await OnMain(() => Assert.Equal((Text("txt_DownloadOnline"), true, Text("txt_LoginDownloadPhotosEnabled")), (LabelOf(online).Text, photos.IsEnabled, LabelOf(photos).Text)));
         }
 
         [Fact]

@@ -206,6 +206,8 @@ namespace SmartCheck.Features.TemplateCheckList
                         {
                             RangeMin = headerItem.RangeMin,
                             RangeMax = headerItem.RangeMax,
+                            RangeTrueMin = headerItem.RangeTrueMin,
+                            RangeTrueMax = headerItem.RangeTrueMax,
                             Range = "[" + headerItem.RangeMin + "," + headerItem.RangeMax + "] " + headerItem.UnitName,
                             TrueScoreUid = headerItem.TrueScoreUid,
                             FalseScoreUid = headerItem.FalseScoreUid,

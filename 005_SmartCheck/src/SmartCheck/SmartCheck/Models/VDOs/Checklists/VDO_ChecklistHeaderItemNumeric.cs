@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace SmartCheck.Models.VDOs
 {
-    public class VDO_ChecklistHeaderItemNumeric : VDO_ChecklistHeaderItem
+    public class VDO_ChecklistHeaderItemNumeric : VDO_ChecklistHeaderItem, IScoreValidator
     {
         private string answer;
 
