@@ -145,11 +145,15 @@ namespace SmartCheck.Tests.App
         {
             await StartAsync();
             var vm = (LoginViewModel)OnScreen.BindingContext;
+            var online = Find<Switch>("OfflineSwitch");
+            var photos = OnScreen.Descendants().OfType<Switch>().Single(s => s != online);
+            Label LabelOf(Switch s) => ((Grid)s.Parent).Children.OfType<Label>().First();
+            Task<(string, bool, string)> Shown() => OnMain(() => (LabelOf(online).Text, photos.IsEnabled, LabelOf(photos).Text));
             await OnMain(() =>
             {
                 var eye = (View)Find<Element>("showPassword");
                 eye.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(eye);
-                OnScreen.Descendants().OfType<Switch>().Single(s => s != Find<Switch>("OfflineSwitch")).IsToggled = true;
+                photos.IsToggled = true;
             });
             Assert.False(Find<Entry>("passEntry").IsPassword);
             Assert.True(Shared.DownloadPhotos);
@@ -162,20 +166,17 @@ namespace SmartCheck.Tests.App
 
             // No network: the online switch cannot be turned on.
             AndroidHost.Phone.Online = false;
-            await OnMain(() => Find<Switch>("OfflineSwitch").IsToggled = true);
+            await OnMain(() => online.IsToggled = true);
             await WaitUntil(() => !vm.OnlineLoginActivated, what: "the switch back off");
             Assert.Equal(Text("txt_NoInternetChange"), Page.Dialogs.Last().Message);
-            var online = Find<Switch>("OfflineSwitch");
-            var photos = OnScreen.Descendants().OfType<Switch>().Single(s => s != online);
-            Label LabelOf(Switch s) => ((Grid)s.Parent).Children.OfType<Label>().First();
-            await OnMain(() => Assert.Equal((Text("txt_DownloadOffline"), false, Text("txt_LoginDownloadPhotosDisabled")), (LabelOf(online).Text, photos.IsEnabled, LabelOf(photos).Text)));
+            Assert.Equal((Text("txt_DownloadOffline"), false, Text("txt_LoginDownloadPhotosDisabled")), await Shown());
 
             // Network back, online on again: the online label and the photos switch follow it.
             AndroidHost.Phone.Online = true;
             await OnMain(() => online.IsToggled = true);
             await WaitUntil(() => GlobalKeys.Online, what: "online again");
             await OnMain(() => photos.IsToggled = true);
-            await OnMain(() => Assert.Equal((Text("txt_DownloadOnline"), true, Text("txt_LoginDownloadPhotosEnabled")), (LabelOf(online).Text, photos.IsEnabled, LabelOf(photos).Text)));
+            Assert.Equal((Text("txt_DownloadOnline"), true, Text("txt_LoginDownloadPhotosEnabled")), await Shown());
         }
 
         [Fact]
