@@ -40,10 +40,10 @@ namespace weldeLix.Services.Navigation
     /// <param name="page"></param>
     public void SetRootPage(Page page)
     {
-      if (!page.GetType().IsSubclassOf(typeof(NavigationPage)))
+      if (!(page is NavigationPage))
       {
-        page = new NavigationPage(page);
         NavigationPage.SetHasNavigationBar(page, false);
+        page = new NavigationPage(page);
       }
       SetNavigation(page.Navigation);
       Application.Current.MainPage = page;
