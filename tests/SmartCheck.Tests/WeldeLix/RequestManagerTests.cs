@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using weldeLix.Models;
 using weldeLix.Models.Requests;
 using weldeLix.Services.WebRequests;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace SmartCheck.Tests.WeldeLix
@@ -30,6 +32,8 @@ namespace SmartCheck.Tests.WeldeLix
         }
     }
 
+    // switches the phone's network as the login tests do, so never beside them
+    [Collection("Login")]
     public class RequestManagerTests : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
@@ -115,6 +119,25 @@ namespace SmartCheck.Tests.WeldeLix
             }
             var onlyExpired = Assert.Single(expired);
             Assert.EndsWith("expired", onlyExpired.URL);
+        }
+
+        [Fact]
+        public async Task RequestsStillQueuedWhenTheConnectionDropsAndReturnsRunOnce()
+        {
+            var done = new List<Task<object>>();
+            for (int i = 0; i < 12; i++)
+            {
+                var (request, result) = Request(server.Url + "parent");
+                await RequestManager.Instance.CreateRequest(request);
+                done.Add(result);
+            }
+            // ten run at once: the other two wait in the queue while the connection drops and comes back
+            while (server.Log.Count(entry => entry == ">parent") < 10) await Task.Delay(10);
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            await Task.WhenAll(done);
+            await Task.Delay(1000);
+            Assert.Equal(12, server.Log.Count(entry => entry == ">parent"));
         }
     }
 }

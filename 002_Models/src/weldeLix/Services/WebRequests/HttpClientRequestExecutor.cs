@@ -49,6 +49,16 @@ namespace weldeLix.Services.WebRequests
         protected readonly SQLite.SQLiteAsyncConnection databaseConnection;
 
         /// <summary>
+        /// Requests that were ready to execute but were dropped because there was no internet access
+        /// </summary>
+        private readonly ConcurrentDictionary<string, IWebRequestData> offlineDropped = new ConcurrentDictionary<string, IWebRequestData>();
+
+        /// <summary>
+        /// Orders the executed history lookup against the unlock of blocked requests
+        /// </summary>
+        private readonly System.Threading.SemaphoreSlim executedLock = new System.Threading.SemaphoreSlim(1, 1);
+
+        /// <summary>
         /// Constructor
         /// </summary>
         /// <param name="parallelPool"></param>
@@ -225,6 +235,7 @@ namespace weldeLix.Services.WebRequests
             var executeDataOk = new ActionBlock<(IWebRequestData request, bool parseOK, MemoryStream stream)>(ProcessExecutionOK);
 
             enqueueRequestBlock.LinkTo(executeAction, x => x.Status == RequestStatus.Waiting && Connectivity.NetworkAccess == NetworkAccess.Internet);
+            enqueueRequestBlock.LinkTo(new ActionBlock<IWebRequestData>(r => { offlineDropped[r.ID] = r; }), x => x.Status == RequestStatus.Waiting);
             enqueueRequestBlock.LinkTo(DataflowBlock.NullTarget<IWebRequestData>());
 
 
@@ -320,23 +331,31 @@ namespace weldeLix.Services.WebRequests
             }
 
 
-            List<string> actualExecutedFound = await SearchExecuted(request.BlockingRequests).ConfigureAwait(false);
-            if (actualExecutedFound != null)
+            await executedLock.WaitAsync().ConfigureAwait(false);
+            try
             {
-                await request.UnlockAlreadySentBlocking(actualExecutedFound).ConfigureAwait(false);
-
-                if ((request.BlockingRequests?.Count ?? 0) == 0)
+                List<string> actualExecutedFound = await SearchExecuted(request.BlockingRequests).ConfigureAwait(false);
+                if (actualExecutedFound != null)
                 {
-                    request.Status = RequestStatus.Waiting;
-                    RequestDict.AddOrUpdate(request.ID, request, (arg1, arg2) => arg2 = request);
-                    return request;
+                    await request.UnlockAlreadySentBlocking(actualExecutedFound).ConfigureAwait(false);
+
+                    if ((request.BlockingRequests?.Count ?? 0) == 0)
+                    {
+                        request.Status = RequestStatus.Waiting;
+                        RequestDict.AddOrUpdate(request.ID, request, (arg1, arg2) => arg2 = request);
+                        return request;
+                    }
+
                 }
 
+                request.Status = RequestStatus.Blocked;
+                RequestDictBlocked.AddOrUpdate(request.ID, request, (arg1, arg2) => arg2 = request);
+                return request;
             }
-
-            request.Status = RequestStatus.Blocked;
-            RequestDictBlocked.AddOrUpdate(request.ID, request, (arg1, arg2) => arg2 = request);
-            return request;
+            finally
+            {
+                executedLock.Release();
+            }
         }
 
 
@@ -564,7 +583,17 @@ namespace weldeLix.Services.WebRequests
             (IWebRequestData request, _, MemoryStream stream) = obj;
 
 
-            var requestList = RequestDictBlocked.Where(blocked => blocked.Value.BlockingRequests.Contains(request.ID)).Select(blocked => blocked.Value).ToList();
+            List<IWebRequestData> requestList;
+            await executedLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                await databaseConnection.InsertOrReplaceAsync(new ExecutedWebRequest(request.ID)).ConfigureAwait(false);
+                requestList = RequestDictBlocked.Where(blocked => blocked.Value.BlockingRequests.Contains(request.ID)).Select(blocked => blocked.Value).ToList();
+            }
+            finally
+            {
+                executedLock.Release();
+            }
 
             stream.Seek(0, SeekOrigin.Begin);
 
@@ -606,9 +635,9 @@ namespace weldeLix.Services.WebRequests
             {
                 if (currentlyConnected)
                 {
-                    foreach (IWebRequestData request in RequestDict.Values)
+                    foreach (IWebRequestData request in offlineDropped.Values)
                     {
-                        if (request.Status != RequestStatus.Sent)
+                        if (offlineDropped.TryRemove(request.ID, out IWebRequestData _) && request.Status == RequestStatus.Waiting)
                         {
                             await sendRequests.SendAsync(request).ConfigureAwait(false);
                         }
