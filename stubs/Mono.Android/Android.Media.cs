@@ -82,6 +82,9 @@ namespace Android.Graphics
 
         public Bitmap Copy(Config config, bool isMutable) => new Bitmap((byte[])encoded.Clone());
 
+        /// <summary>Frees the pixels; the bitmap can't be drawn or encoded after this.</summary>
+        public void Recycle() => encoded = null;
+
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             var bytes = Encode(Decode(), format == CompressFormat.Png ? SKEncodedImageFormat.Png : format == CompressFormat.Webp ? SKEncodedImageFormat.Webp : SKEncodedImageFormat.Jpeg, quality);

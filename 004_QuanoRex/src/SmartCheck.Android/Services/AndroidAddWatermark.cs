@@ -11,7 +11,10 @@ namespace SmartCheck.Droid.Services
     {
         public byte[] AddWatermark(byte[] image, double latitude, double longitude)
         {
-            var bitmap = BitmapFactory.DecodeByteArray(image, 0, image.Length).Copy(Bitmap.Config.Argb8888, true);
+            var decoded = BitmapFactory.DecodeByteArray(image, 0, image.Length);
+            var bitmap = decoded.Copy(Bitmap.Config.Argb8888, true);
+            decoded.Recycle();
+            decoded.Dispose();
             var paint = new Paint { Color = Color.Yellow, TextSize = bitmap.Width / 25f, AntiAlias = true };
 
             new Canvas(bitmap).DrawText($"GPS: {latitude:F6}, {longitude:F6}", paint.TextSize, bitmap.Height - paint.TextSize, paint);
@@ -19,6 +22,8 @@ namespace SmartCheck.Droid.Services
             using (var stream = new MemoryStream())
             {
                 bitmap.Compress(Bitmap.CompressFormat.Jpeg, 90, stream);
+                bitmap.Recycle();
+                bitmap.Dispose();
                 return stream.ToArray();
             }
         }
