@@ -260,6 +260,7 @@ namespace SmartCheck.Features.Acciones
                     DO_Report report = await DAO_Report.GetReportByUid(ActionSelected.ReportUid, GlobalKeys.ReportsDatabase);
                     List<DO_Binary> binaries = await DAO_ActionBinary.GetActionsBinary(ActionSelected.ReportUid);
                     BinaryList = new ObservableCollection<DO_Binary>(binaries);
+                    OnPropertyChanged("BinaryList");
                     if (BinaryList.Count == 0)
                     {
                         AgregateIcon = ImageResourceExtension.GetStreamForResource("SmartCheck.Resources.Images.agregarIconLarge.png");
@@ -395,7 +396,7 @@ namespace SmartCheck.Features.Acciones
         {
             try
             {
-                Device.BeginInvokeOnMainThread(delete);
+                await Device.InvokeOnMainThreadAsync(delete);
             }
             catch (Exception e)
             {
@@ -406,7 +407,7 @@ namespace SmartCheck.Features.Acciones
                 });
             }
 
-            async void delete()
+            async Task delete()
             {
                 bool response = await Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, AppResources.txt_DeleteAction, AppResources.txt_Accept, AppResources.txt_Cancel);
                 IsRunningLoading = true;
@@ -704,6 +705,8 @@ namespace SmartCheck.Features.Acciones
             if (!Shared.Instance.IsBusyFromReportActions)
             {
                 Shared.Instance.IsBusyFromReportActions = true;
+                try
+                {
                 if (File.Exists(ItemDocumentPath))
                 {
                     //Se verifica si el documento ya fue descargado y existe en la ruta
@@ -726,7 +729,11 @@ namespace SmartCheck.Features.Acciones
                     };
                     await PopupNavigation.Instance.PushAsync(documentDownloadPopup, true);
                 }
-                Shared.Instance.IsBusyFromReportActions = false;
+                }
+                finally
+                {
+                    Shared.Instance.IsBusyFromReportActions = false;
+                }
             }
         }
         public IAsyncCommand AgregateDocumentsCommand { get; set; }
@@ -770,6 +777,8 @@ namespace SmartCheck.Features.Acciones
             }
             catch (Exception e)
             {
+                openDocument = false;
+                Shared.Instance.IsBusyFromReportActions = false;
                 Console.WriteLine("Excepción controlada en Acciones/ActionView: " + e.Message);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
