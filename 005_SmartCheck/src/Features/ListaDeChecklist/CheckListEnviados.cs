@@ -114,7 +114,7 @@ namespace SmartCheck.Features.CheckListEnviados
 
 		void OnReportSended (string reportUid)
 		{
-			for (int i = 0; i < ReporstEnded.Count; i++)
+			for (int i = 0; ReporstEnded != null && i < ReporstEnded.Count; i++)
 			{
 				if (ReporstEnded[i].ReportUid.Equals(reportUid))
 				{
