@@ -728,6 +728,9 @@ namespace SmartCheck.Features.TemplateCheckList
                             {
                                 DO_Report action = await DAO_Action.GetReportActionByUid(actionReportItem.ActionUid);
 
+                                if (action == null)
+                                    continue;
+
                                 if (!Online)
                                 {
                                     action.Pending = !Online;
@@ -769,7 +772,7 @@ namespace SmartCheck.Features.TemplateCheckList
         private int MandatoryQestionMustAnswered()
         {
             return ListItemsChecklist.Where(itemChecklist => itemChecklist.IsAnswered == false && itemChecklist.IsMandatoryData == true &&
-                                        (itemChecklist.ConditionalParentUID == null || itemChecklist.ConditionalParentValue == ((IOptionsQuestion)ListItemsChecklist.FirstOrDefault(item => item.TemplateUID == itemChecklist.ConditionalParentUID))?.AnswerOption))
+                                        (itemChecklist.ConditionalParentUID == null || itemChecklist.IsVisible))
                                                             .Count();
         }
 
