@@ -67,6 +67,8 @@ namespace SmartCheck.Models.VDOs
             if (!Shared.Instance.IsBusyFromReportActions)
             {
                 Shared.Instance.IsBusyFromReportActions = true;
+                try
+                {
                 (MediaFile file, MemoryStream photoStream) photoBinary = await SmartCheck.Services.CameraPhoto.PhotoManager.TakePhoto("Foto", "SmartCheckPhotos", 50);
 
                 MediaFile file = photoBinary.file;
@@ -83,7 +85,11 @@ namespace SmartCheck.Models.VDOs
                     await SaveData();
                     photoStream.Close();
                 }
+                }
+                finally
+                {
                 Shared.Instance.IsBusyFromReportActions = false;
+                }
             }
         }
         public async Task CreatePhotoDocument(MediaFile file, MemoryStream photoStream)
@@ -208,7 +214,7 @@ namespace SmartCheck.Models.VDOs
             bool result = await App.Current.MainPage.DisplayAlert(Localization.AppResources.txt_Attention, Localization.AppResources.txt_DeleteDocument, Localization.AppResources.txt_Accept, Localization.AppResources.txt_Cancel);
             if (result)
             {
-                await GlobalKeys.ReportsDatabase.DeleteAsync(document).ConfigureAwait(false);
+                await GlobalKeys.ReportsDatabase.DeleteAsync(document);
                 if (File.Exists(document.BinaryPath))
                 {
                     File.Delete(document.BinaryPath);
@@ -216,7 +222,7 @@ namespace SmartCheck.Models.VDOs
                 if (!string.IsNullOrEmpty(document.BinaryUrl) && addWatermark && !string.IsNullOrEmpty(document.BinaryDescription))
                 {
                     SmartCheck.Models.DAOs.DAO_Template.ItemWithTemplateItemUid templateItem = await SmartCheck.Models.DAOs.DAO_Template.GetFirstTemplateItem(Common.Shared.Instance.VDOTemplateSelected.TemplateUid);
-                    await TryGetItemWriteData(templateItem).ConfigureAwait(false); ;
+                    await TryGetItemWriteData(templateItem); ;
                     document.BinaryGeolocation = addWatermark;
                     var requestData = new BasicWebRequest<List<DO_Binary>>(ServerConfig_Library.Instance.HttpClient, HttpMethod.Delete,
                         ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.DeleteBinary, JsonConvert.SerializeObject(document),
