@@ -46,6 +46,8 @@ namespace SmartCheck.Models.VDOs
             if (!Shared.Instance.IsBusyFromReportActions)
             {
                 Shared.Instance.IsBusyFromReportActions = true;
+                try
+                {
                 (string userName, MemoryStream photoStream) photoBinary = await SignaturePopUpViewModel.GetSignature();
 
 
@@ -66,7 +68,11 @@ namespace SmartCheck.Models.VDOs
                     photoStream.Close();
 
                 }
+                }
+                finally
+                {
                 Shared.Instance.IsBusyFromReportActions = false;
+                }
             }
         }
         public void CreatePhotoDocument(MemoryStream photoStream, string userName)
@@ -85,7 +91,7 @@ namespace SmartCheck.Models.VDOs
 
             string fileName = userName + ".png";
 
-            string guardarImagenRD = fileLocation + "/" + fileName;
+            string guardarImagenRD = fileLocation + "/" + binaryUid + "_" + fileName;
 
             File.WriteAllBytes(guardarImagenRD, bytes);
 
@@ -124,7 +130,7 @@ namespace SmartCheck.Models.VDOs
             bool result = await App.Current.MainPage.DisplayAlert(Localization.AppResources.txt_Attention, Localization.AppResources.txt_DeleteDocument, Localization.AppResources.txt_Accept, Localization.AppResources.txt_Cancel);
             if (result)
             {
-                await GlobalKeys.ReportsDatabase.DeleteAsync(document).ConfigureAwait(false);
+                await GlobalKeys.ReportsDatabase.DeleteAsync(document);
                 document = null;
                 IsAnswered = false;
                 SignatureName = null;
