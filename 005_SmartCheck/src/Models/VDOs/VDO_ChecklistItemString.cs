@@ -43,6 +43,7 @@ namespace SmartCheck.Models.VDOs
                 if (readQR.resultRead == QR_Reader.QRResultRead.Correct && !string.IsNullOrEmpty(readQR.answerValue))
                 {
                     Answer = readQR.answerValue;
+                    OnAnswered?.Invoke(TemplateItemUid, Answer);
                     await SaveData().ConfigureAwait(false);
                 }
                 else
