@@ -2,6 +2,7 @@ using static SmartCheck.Common.GlobalKeys;
 
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace SmartCheck.Services.DeleteDataFromDB
 {
@@ -9,7 +10,7 @@ namespace SmartCheck.Services.DeleteDataFromDB
     {
 
     
-        public static async void DeleteDataFromTemplateUID(string uidsTemplatesToDelete, string uidsTemplatesItemsToDelete)
+        public static async Task DeleteDataFromTemplateUID(string uidsTemplatesToDelete, string uidsTemplatesItemsToDelete)
         {
             var templateUids = SplitUidList(uidsTemplatesToDelete);
             var placeholders = string.Join(",", Enumerable.Repeat("?", templateUids.Length));
