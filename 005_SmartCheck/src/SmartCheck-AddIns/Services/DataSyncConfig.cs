@@ -5,6 +5,7 @@ using SmartCheck.Models.DOs;
 using SmartCheck.Services.ConfigurationServer;
 using SmartCheck.ServerConfigs;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace SmartCheck.Services
@@ -455,11 +456,11 @@ namespace SmartCheck.Services
         private async Task<string> GetLastChangedAt(Type masterType)
         {
             string lastTimeSync = await DatabaseManager.GetDBConnection(this.DBName).ExecuteScalarAsync<string>("SELECT MAX(ChangedAt) FROM " + masterType.Name);
-            string defaultSync = new DateTime(1800, 01, 01, 00, 00, 00).ToString(this.DateServerFormat);
+            string defaultSync = new DateTime(1800, 01, 01, 00, 00, 00).ToString(this.DateServerFormat, CultureInfo.InvariantCulture);
             if (string.IsNullOrWhiteSpace(lastTimeSync))
                 return defaultSync;
-            else if (DateTime.TryParse(lastTimeSync, out DateTime lastSyncDateTime))
-                return lastSyncDateTime.ToString(DateServerFormat);
+            else if (DateTime.TryParse(lastTimeSync, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastSyncDateTime))
+                return lastSyncDateTime.ToString(DateServerFormat, CultureInfo.InvariantCulture);
             else
                 return defaultSync;
         }
