@@ -67,7 +67,7 @@ namespace SmartCheck.Controls
               propertyName: "CanWrite",
               returnType: typeof(bool),
               declaringType: typeof(FloatingLabelEditorWithBorders),
-              defaultValue: false,
+              defaultValue: true,
               defaultBindingMode: BindingMode.TwoWay,
               propertyChanged: OnCanWritePropertyChanged);
 
@@ -104,7 +104,7 @@ namespace SmartCheck.Controls
         static void OnCanWritePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var entryControl = (FloatingLabelEditorWithBorders)bindable;
-            entryControl.EditorField.IsReadOnly = (bool)newValue;
+            entryControl.EditorField.IsReadOnly = !(bool)newValue;
         }
         public bool CanWrite
         {
