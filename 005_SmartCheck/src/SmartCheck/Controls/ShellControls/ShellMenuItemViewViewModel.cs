@@ -82,6 +82,8 @@ namespace SmartCheck.Controls.ShellControls
                                 ShowErrorNoInternet();
                             else
                                 ShowErrorOtherError();
+
+                            OnlineLoginActivated = GlobalKeys.Online;
                         }
                         else //Si el usuario cancela la operación se vuelve a dejar el switch en false
                         {
