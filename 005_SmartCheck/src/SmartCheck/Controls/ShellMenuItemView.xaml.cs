@@ -134,7 +134,7 @@ namespace SmartCheck.Controls
             ChangeGridRows();
             if (zonesCollectionView.IsVisible)
             {
-                if (ZonesList.Count <= 0)
+                if (ZonesList == null || ZonesList.Count <= 0)
                 {
                     ZonesList = await DAO_Zone.GetZonesName();
                 }
