@@ -259,10 +259,24 @@ namespace SmartCheck.Features.Descarga
                     {
                         ShowErrorDisplay();
                     }
+                    else
+                    {
+                        ShowErrorDisplay();
+                    }
                     return;
                 }
                 {
                     //No todos están descargados, en vez de reintentar todos, solo aquellos que pudieron fallar
+                    if (DownloadList.All(data => data.Value.Equals(DownloadState.NotDownloadedYet)))
+                    {
+                        //La descarga no llegó a comenzar: se vuelve a lanzar desde el principio
+                        DownloadList.Clear();
+                        if (Preferences.Get("MasteriARisDownloaded", true))
+                            await StartDownloadMasters();
+                        else
+                            await StartDownloadSyncData();
+                        return;
+                    }
                     foreach (var item in DownloadList.Where(data => data.Value.Equals(DownloadState.Failed)))
                     {
                         DataSyncManager.Instance.RetryFailedMasterType(item.Key).SafeFireAndForget();
@@ -524,6 +538,10 @@ namespace SmartCheck.Features.Descarga
                         ShowErrorNoInternet();
                     }
                     else if (isDocumentGeneratedOk.Equals("errorDisplay"))
+                    {
+                        ShowErrorDisplay();
+                    }
+                    else
                     {
                         ShowErrorDisplay();
                     }
