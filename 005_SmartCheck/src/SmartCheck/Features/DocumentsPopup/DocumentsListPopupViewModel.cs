@@ -341,7 +341,7 @@ namespace SmartCheck.Features.DocumentsPopup
 
                 if (fileStream != null)
                 {
-                    DO_Binary binary = await CreateDocument(filename, fileStream).ConfigureAwait(false);
+                    DO_Binary binary = await CreateDocument(filename, fileStream);
                     fileStream.Close();
 
                     if (binary != null)
@@ -531,7 +531,7 @@ namespace SmartCheck.Features.DocumentsPopup
                 {
                     statusReading = await RequestAsync<StorageRead>();
                 }
-                if (binary.BinaryExt.ToLower().Equals("jpg") || binary.BinaryExt.ToLower().Equals("jpeg") || binary.BinaryExt.ToLower().Equals("png"))
+                if (binary.BinaryExt.ToLower().Equals("jpg") || binary.BinaryExt.ToLower().Equals("jpeg") || binary.BinaryExt.ToLower().Equals("png") || binary.BinaryExt.ToLower().Equals("gif"))
                 {
                     await PopupNavigation.Instance.PushAsync(new ImageViewerPopUp(binary));
                 }
