@@ -130,7 +130,8 @@ namespace SmartCheck.Features.DocumentsPopup
                 {
                     IsBusy = true;
 
-                    await reportItemGeneralData.SaveCommentBD();
+                    if (reportItemGeneralData != null)
+                        await reportItemGeneralData.SaveCommentBD();
 
                     IsBusy = false;
                 }
