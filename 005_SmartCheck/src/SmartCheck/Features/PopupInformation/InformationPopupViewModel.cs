@@ -63,6 +63,7 @@ namespace SmartCheck.Features.PopupInformation
             ShowCommand = new AsyncCommand<DO_Binary>(ShowDocumentSelected);
             TitleInformation = titleInformation;
             Information = information;
+            InfoHeight = infoHeight;
            
             if (binaryList != null && binaryList.Count > 0)
             {
