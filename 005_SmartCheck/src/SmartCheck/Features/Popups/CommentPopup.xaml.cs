@@ -23,9 +23,10 @@ namespace SmartCheck.Features.Popups
         public CommentPopup(string previousComment, bool enabled)
         {
             BindingContext = this;
-            SaveCommand = new Command(SaveComment);
+            SaveCommand = new Command(SaveComment, () => enabled);
             InitializeComponent();
             editorComment.Text = previousComment;
+            editorComment.IsEnabled = enabled;
             PreviousComment = previousComment;
         }
 
