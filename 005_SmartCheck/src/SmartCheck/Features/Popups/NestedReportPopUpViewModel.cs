@@ -19,6 +19,7 @@ namespace SmartCheck.Features.Popups
         private TaskCompletionSource<string> taskCompletionSource;
         private PopupPage currentPopup;
         private string reportRelatedElement;
+        private string previousRelatedElement;
         private bool isOpen;
         public NestedReportPopUpViewModel()
         {
@@ -52,7 +53,7 @@ namespace SmartCheck.Features.Popups
         }
         public Task<string> ReportRelated(DO_Report report)
         {
-            ReportRelatedElement = report?.ReportRelatedElement;
+            ReportRelatedElement = previousRelatedElement = report?.ReportRelatedElement;
             taskCompletionSource = new TaskCompletionSource<string>();
             return taskCompletionSource.Task;
         }
@@ -83,7 +84,9 @@ namespace SmartCheck.Features.Popups
         public bool CerrarPopup()
         {
             Shared.Instance.IsBusyFromReportActions = false;
-            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(true);
+            taskCompletionSource?.TrySetResult(previousRelatedElement);
+            _ = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(true)
+                .ContinueWith(t => Console.WriteLine(t.Exception?.Message), TaskContinuationOptions.OnlyOnFaulted);
             return base.IsBusy;
         }
     }
