@@ -32,6 +32,7 @@ namespace SmartCheck.Features.Popups
 
             questionTitleText.Text = questionText;
             editorAnswerText.Text = answer;
+            editorAnswerText.IsEnabled = enabled;
             CurrentAnswer = answer;
         }
 
