@@ -45,7 +45,7 @@ namespace SmartCheck.Features.Popups
 
         async Task ClosePopUp()
         {
-            signatureStream.TrySetResult((null, null));
+            if (signatureStream?.TrySetResult((null, null)) != true) return;
             await PopupNavigation.Instance.PopAsync();
             signatureStream = null;
         }
@@ -67,7 +67,7 @@ namespace SmartCheck.Features.Popups
             MemoryStream memoryStream = new MemoryStream();
             stream.CopyTo(memoryStream);
 
-            signatureStream.TrySetResult((UserName, memoryStream));
+            if (signatureStream?.TrySetResult((UserName, memoryStream)) != true) return;
             await PopupNavigation.Instance.PopAsync();
             signatureStream = null;
             stream.Close();
