@@ -21,7 +21,14 @@ namespace SmartCheck.Helpers.Converters
         public override DateTime? ReadJson(JsonReader reader, Type objectType, DateTime? existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
             DateTime? res = null;
-            if (DateTime.TryParseExact(reader?.Value?.ToString(), "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+            var format = !string.IsNullOrEmpty(serializer.DateFormatString)
+                             ? serializer.DateFormatString
+                             : "yyyy-MM-dd HH:mm:ss.fff";
+            if (reader?.Value is DateTime parsed)
+            {
+                res = parsed.ToLocalTime();
+            }
+            else if (DateTime.TryParseExact(reader?.Value?.ToString(), new[] { "yyyy-MM-dd HH:mm:ss.fff", format }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
             {
                 res = date.ToLocalTime();
             }
