@@ -31,9 +31,9 @@ namespace SmartCheck.Models.DAOs
 
         public static async Task<DO_ReportItem> GetFirstValueTemplate(string templateUid)
         {
-            string query = $@"SELECT DO_ReportItem.* FROM DO_TemplateItem ti 
-  JOIN DO_ReportItem ri ON ri.TemplateItemUid = ti.TemplateItemUid WHERE ti.TemplateItemOrder = 1";
-            DO_ReportItem firstValueItem = (await GlobalKeys.SyncDatabase.QueryAsync<DO_ReportItem>(query)).FirstOrDefault();
+            string query = $@"SELECT ri.* FROM DO_TemplateItem ti 
+  JOIN DO_ReportItem ri ON ri.TemplateItemUid = ti.TemplateItemUid WHERE ti.TemplateUid = ? AND ti.TemplateItemOrder = 1";
+            DO_ReportItem firstValueItem = (await GlobalKeys.SyncDatabase.QueryAsync<DO_ReportItem>(query, templateUid)).FirstOrDefault();
             return firstValueItem; 
 
         }
