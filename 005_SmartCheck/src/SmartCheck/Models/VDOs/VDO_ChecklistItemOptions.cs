@@ -27,6 +27,7 @@ namespace SmartCheck.Models.VDOs
         public override async void ClearAnswer()
         {
             AnswerOption = string.Empty;
+            ScoreUid = string.Empty;
             OnAnswered?.Invoke(TemplateItemUid, string.Empty);
             await SaveData();
 
