@@ -20,6 +20,12 @@ namespace SmartCheck.Models.VDOs
             IsQuestionToAnswer = true;
         }
 
+        public override void ClearAnswer()
+        {
+            Option3Color = Color.White;
+            base.ClearAnswer();
+        }
+
         public override void CheckScore()
         {
             if (AnswerOption == Option1.QuestionOptionUid)

@@ -35,6 +35,8 @@ namespace SmartCheck.Models.VDOs
         public override async void ClearAnswer()
         {
             AnswerOption = string.Empty;
+            Option1Color = Color.White;
+            Option2Color = Color.White;
             OnAnswered?.Invoke(TemplateItemUid, string.Empty);
             await SaveData();
 

@@ -34,6 +34,12 @@ namespace SmartCheck.Models.VDOs
             }
         }
 
+        public override void ClearAnswer()
+        {
+            Option3Color = Color.White;
+            base.ClearAnswer();
+        }
+
         public override void CheckScore()
         {
             if (AnswerOption == Option1.QuestionOptionUid)

@@ -37,6 +37,8 @@ namespace SmartCheck.Models.VDOs
         public override async void ClearAnswer()
         {
             AnswerOption = string.Empty;
+            Option1Color = Color.White;
+            Option2Color = Color.White;
             OnAnswered?.Invoke(TemplateHeaderItemUid, string.Empty);
             await SaveData();
         }
