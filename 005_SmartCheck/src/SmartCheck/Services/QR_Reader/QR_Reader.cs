@@ -148,6 +148,7 @@ namespace SmartCheck.Services.QR_Reader
             {
                 resultReadQR = (QRResultRead.Error, string.Empty);
                 Console.WriteLine($"Error leyendo código QR: {ex.Message}");
+                OnCloseZXingScannerPage(string.Empty, new EventArgs());
             }
         }
 
