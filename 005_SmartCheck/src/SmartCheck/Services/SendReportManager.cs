@@ -251,7 +251,7 @@ namespace SmartCheck.Services
                 foreach (var itemBinary in await DAO_ReportItemBinary.GetReportItemsBinaryWriteDB(reportItem.ReportItemUid))
                 {
                     DO_Binary binary = await DAO_Binary.GetBinaryByUIDReportDB(itemBinary.BinaryUid);
-                    if (binary == null)
+                    if (binary == null || binary.BinaryUrl != null)
                     {
                         continue;
                     }
@@ -297,6 +297,19 @@ namespace SmartCheck.Services
 
             var serializerSettings = new JsonSerializerSettings();
             serializerSettings.DateFormatString = "yyy-MM-dd HH:mm:ss.fff";
+
+            if (reportCompleted.IsAction)
+            {
+                foreach (var reportBinary in await DAO_ActionBinary.GetActionsBinaryByReportUid(reportCompleted.ReportUid, GlobalKeys.ReportsDatabase))
+                {
+                    DO_Binary reportBinaryTemp = await DAO_Binary.GetBinaryByUIDReportDB(reportBinary.BinaryUid);
+                    if (reportBinaryTemp != null && reportBinaryTemp.BinaryUrl == null && !binaryToSend.Any(x => x.BinaryUid == reportBinaryTemp.BinaryUid))
+                    {
+                        binaryToSend.Add(reportBinaryTemp);
+                        blockingRequests.Add(reportBinaryTemp.BinaryUid);
+                    }
+                }
+            }
 
             if (!RequestManager.Instance.GetRequests().Any(x => x.JSON.Contains(reportCompleted.ReportUid) && x.URL.Contains(ServerConfig_Checklist.Instance.PostReportFull)))
             {
@@ -474,11 +487,11 @@ namespace SmartCheck.Services
                 {
                     if (statusTemplateUID.Equals( "6EEFB93A-EB74-EA11-80F9-0050562E716F"))
                     {
-                        DeleteTemplateDataService.DeleteDataFromTemplateUID("'" + templateUID + "'", "'" + templateUID + "'");
+                        await DeleteTemplateDataService.DeleteDataFromTemplateUID("'" + templateUID + "'", "'" + templateUID + "'");
                     }
                     else
                     {
-                        DeleteTemplateDataService.DeleteDataFromTemplateUID("'" + templateUID + "'", null);
+                        await DeleteTemplateDataService.DeleteDataFromTemplateUID("'" + templateUID + "'", null);
                     }
                     //Eliminar de TemplatesPendingToDelete
                     await GlobalKeys.SyncDatabase.DeleteAsync(new TemplatesPendingToDelete() { ToDeleteTemplateUid = templateUID });
@@ -643,6 +656,8 @@ namespace SmartCheck.Services
 
             string json = requestExecuted.JSON;
             ReportCompleted reportCompleted = JsonConvert.DeserializeObject<ReportCompleted>(json);
+            if (!(requestExecuted is RequestCustomWebRequest) && !(requestExecuted is BinaryCustomWebRequest))
+                return;
             if (requestExecuted is BinaryCustomWebRequest)
                 reportCompleted = ((BinaryCustomWebRequest)requestExecuted).ReportCompleted;
             if (await Application.Current.MainPage.DisplayAlert(AppResources.ResourceManager.GetString("txt_Error"),
