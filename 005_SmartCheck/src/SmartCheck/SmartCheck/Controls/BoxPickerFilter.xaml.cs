@@ -89,7 +89,7 @@ namespace SmartCheck.Controls
         private static void OnPlaceholderFilterPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var boxPicker = (BoxPickerFilter)bindable;
-            boxPicker.PickerText.Text = newValue.ToString();
+            boxPicker.PickerText.Text = newValue?.ToString();
         }
         public string PlaceholderFilter
         {
