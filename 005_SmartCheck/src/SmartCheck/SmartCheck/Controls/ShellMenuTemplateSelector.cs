@@ -11,6 +11,8 @@ namespace SmartCheck.Controls
         {
             groupTemplate = new DataTemplate(() => new Label { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start, VerticalTextAlignment = TextAlignment.Center, FontSize = 15, TextColor = Styles.TertiaryColor, AutomationId = Styles.AccentColor.ToString() });
             menuTemplate = new DataTemplate(() => new Label { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start, VerticalTextAlignment = TextAlignment.Center, FontSize = 15, TextColor = Styles.TertiaryColor, AutomationId = Styles.AccentColor.ToString() });
+            groupTemplate.SetBinding(Label.TextProperty, new Binding("Text"));
+            menuTemplate.SetBinding(Label.TextProperty, new Binding("Text"));
         }
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject bindable)
