@@ -47,7 +47,7 @@ namespace SmartCheck.Controls
 
         static void OnPlaceholderFilterPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            (bindable as TitleViewContent).textTitle.Text = newValue.ToString();
+            (bindable as TitleViewContent).textTitle.Text = newValue?.ToString();
         }
 
         public static readonly BindableProperty TitleTextProperty =
@@ -77,7 +77,7 @@ namespace SmartCheck.Controls
                 typeof(bool),
                 typeof(TitleViewContent),
                 false,
-                BindingMode.OneWayToSource,
+                BindingMode.OneWay,
                 propertyChanged: OnIsVisibleForChecklistPropertyChaged);
 
         public bool IsVisibleForChecklist
@@ -155,6 +155,8 @@ namespace SmartCheck.Controls
 
         async void TapBackImage(object sender, System.EventArgs e)
         {
+            if (isBusy)
+                return;
             try
             {
                 if (!isBusy)
@@ -176,6 +178,8 @@ namespace SmartCheck.Controls
 
         async void DeleteChecklist(object sender, System.EventArgs e)
         {
+            if (isBusy)
+                return;
             try
             {
                 if (!isBusy)
@@ -197,6 +201,8 @@ namespace SmartCheck.Controls
 
         async void OpenNestedReport(object sender, System.EventArgs e)
         {
+            if (isBusy)
+                return;
             try
             {
                 if (!isBusy)
