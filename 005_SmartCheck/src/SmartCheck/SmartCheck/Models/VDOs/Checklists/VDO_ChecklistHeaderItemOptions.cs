@@ -63,6 +63,7 @@ namespace SmartCheck.Models.VDOs
         public async override void ClearAnswer()
         {
             AnswerOption = string.Empty;
+            ScoreUid = string.Empty;
             OnAnswered?.Invoke(TemplateHeaderItemUid, string.Empty);
             await SaveData();
         }
