@@ -26,7 +26,7 @@ namespace SmartCheck
             var task = client.GetStringAsync(url);
             try
             {
-                if (task.Wait(TimeOut))
+                if (await Task.WhenAny(task, Task.Delay(TimeOut)) == task)
                 {
                     T value = JsonConvert.DeserializeObject<T>(await task);
                     return (HttpStatusCode.OK, value, null);
