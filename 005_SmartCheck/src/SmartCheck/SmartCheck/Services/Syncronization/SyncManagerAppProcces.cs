@@ -426,6 +426,8 @@ namespace SmartCheck.Services.Syncronization
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -439,11 +441,14 @@ namespace SmartCheck.Services.Syncronization
             uidToDeleteReport = uidToDeleteReport.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ReportItem WHERE ReportItemUid IN ({uidToDeleteReport})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
         
        
@@ -452,6 +457,8 @@ namespace SmartCheck.Services.Syncronization
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -465,17 +472,22 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ReportBinary WHERE ReportBinaryUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
         
         private async Task DelReportHeaderItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_ReportHeaderItem> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -489,17 +501,22 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ReportHeaderItem WHERE ReportHeaderItemUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelReportOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Report> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -513,17 +530,22 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Report WHERE ReportUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Item> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -535,16 +557,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Item WHERE ItemUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelItemBinaryOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_ItemBinary> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -556,16 +583,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ItemBinary WHERE ItemBinaryUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelTemplateHeaderItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_TemplateHeaderItem> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -577,16 +609,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_TemplateHeaderItem WHERE TemplateHeaderItemUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelTemplateItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_TemplateItem> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -598,15 +635,20 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_TemplateItem WHERE TemplateItemUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         private async Task DelTemplateBinaryOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_TemplateBinary> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -618,16 +660,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_TemplateBinary WHERE TemplateBinaryUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelTemplateZoneOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_TemplateZone> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -639,16 +686,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_TemplateZone WHERE TemplateZoneUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         
         private async Task DelTemplateOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Template> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -678,19 +730,25 @@ namespace SmartCheck.Services.Syncronization
             uids = uids.TrimEnd(',');
             if (!string.IsNullOrEmpty(uids))
             {
-                DeleteDataFromDB.DeleteTemplateDataService.DeleteDataFromTemplateUID(uids, uidsFromChildrenCanRemoveByState);
+                await DeleteDataFromDB.DeleteTemplateDataService.DeleteDataFromTemplateUID(uids, uidsFromChildrenCanRemoveByState);
             }
             
-            CheckIsCompletedDeleteSyncData();
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelZoneOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Zone> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -721,17 +779,22 @@ namespace SmartCheck.Services.Syncronization
             }
             else
                 await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Zone ");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelBinaryOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Binary> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -744,17 +807,22 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Binary WHERE BinaryUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            //Release the semaphore to let others do work
-            RequestSemaphore.Release();
+                //Release the semaphore to let others do work
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelQuestionGroupOptionOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_QuestionGroupOption> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -766,16 +834,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_QuestionGroupOption WHERE QuestionGroupOptionUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         
         private async Task DelTemplateItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_QuestionGroup> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -788,16 +861,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_QuestionGroup WHERE QuestionGroupUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
                     
         private async Task DelQuestionOptionOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_QuestionOption> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -809,16 +887,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_QuestionOption WHERE QuestionOptionUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         
         private async Task DelItemStyleOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_ItemStyle> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -830,16 +913,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ItemStyle WHERE ItemStyleUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelUnitOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Unit> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -851,16 +939,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Unit WHERE UnitUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelOperatorOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Operator> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -872,16 +965,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Operator WHERE OperatorUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelScoreOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Score> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -893,16 +991,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Score WHERE ScoreUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelStatusOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Status> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -914,15 +1017,20 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_Status WHERE StatusUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         private async Task DelItemTypeOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_ItemType> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -934,15 +1042,20 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_ItemType WHERE ItemTypeUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
         private async Task DelUnitGroupOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_UnitGroup> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             //Control the request
             RequestCount--;
 
@@ -955,16 +1068,21 @@ namespace SmartCheck.Services.Syncronization
             uidToDelete = uidToDelete.TrimEnd(',');
 
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM DO_UnitGroup WHERE UnitGroupUid IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private async Task DelOperatorGroupOnOK<T>(IWebRequestData requestExecuted, JsonEnumerable<T> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
+            try
+            {
             var arrayTypeNameString = typeof(T).ToString().Split("_");
             String _uidString = arrayTypeNameString[arrayTypeNameString.Length - 1] +"Uid";
 
@@ -978,10 +1096,13 @@ namespace SmartCheck.Services.Syncronization
             }
             uidToDelete = uidToDelete.TrimEnd(',');
             await GlobalKeys.SyncDatabase.ExecuteAsync($"DELETE FROM {typeof(T).Name} WHERE {_uidString} IN ({uidToDelete})");
+            }
+            finally
+            {
+                CheckIsCompletedDeleteSyncData();
 
-            CheckIsCompletedDeleteSyncData();
-
-            RequestSemaphore.Release();
+                RequestSemaphore.Release();
+            }
         }
 
         private Task OnUnitTestRequestError(RequestErrorType requestErrorType, IWebRequestData requestExecuted, string errorGiven)
@@ -1015,14 +1136,14 @@ namespace SmartCheck.Services.Syncronization
         private async Task<string> GetLastChangedAt(Type masterType)
         {
             DateTime changedAtDate = new DateTime(1800, 1, 1);
-            string changedAtResult = changedAtDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            string changedAtResult = changedAtDate.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
             string lastChangedAt = await DatabaseManager.GetDBConnection(GlobalKeys.DBName, false).ExecuteScalarAsync<string>("SELECT MAX(ChangedAt) FROM " + masterType.Name);
 
             if (string.IsNullOrWhiteSpace(lastChangedAt))
                 return "{ \"ChangedAt\": \"" + changedAtResult.ToString() + "\"}";
 
-            if (DateTime.TryParse(lastChangedAt, out DateTime lastChangedAtDate))
-                return "{ \"ChangedAt\": \"" + lastChangedAtDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff") + "\"}";
+            if (DateTime.TryParse(lastChangedAt, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime lastChangedAtDate))
+                return "{ \"ChangedAt\": \"" + lastChangedAtDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "\"}";
 
             return "{ \"ChangedAt\": \"" + changedAtResult.ToString() + "\"}";
         }
