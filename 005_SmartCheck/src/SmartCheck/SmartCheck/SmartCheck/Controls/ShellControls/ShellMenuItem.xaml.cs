@@ -38,7 +38,7 @@ namespace SmartCheck.Controls
         static void OnSourceImageItemChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var component = bindable as ShellMenuItem;
-            component.ImageItem.Source = newValue.ToString().GetStreamForResource();
+            component.ImageItem.Source = newValue?.ToString()?.GetStreamForResource();
         }
 
         public string SourceImageItem
