@@ -41,7 +41,7 @@ namespace SmartCheck.Controls
         static void OnSourceImageItemChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var child = bindable as ShellMenuTypeList;
-            child.ImageItem.Source = newValue.ToString().GetStreamForResource();
+            child.ImageItem.Source = newValue == null ? null : newValue.ToString().GetStreamForResource();
         }
 
         public string SourceImageItem
