@@ -81,8 +81,8 @@ namespace SmartCheck.Models.VDOs
             else
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync("UPDATE " + nameof(DO_ReportHeaderItem) +
-                                                          String.Format(" SET {0}='{1}',{2}=?,{3}=? ", "ChangedAt", DateTime.UtcNow, nameof(DO_ReportHeaderItem.QuestionOptionUid), nameof(DO_ReportHeaderItem.ScoreUid)) +
-                                                          "WHERE ReportHeaderItemUid=?", AnswerOption ?? "", ScoreUid ?? "", ReportHeaderItemUid)
+                                                          String.Format(" SET {0}=?,{1}=?,{2}=? ", "ChangedAt", nameof(DO_ReportHeaderItem.QuestionOptionUid), nameof(DO_ReportHeaderItem.ScoreUid)) +
+                                                          "WHERE ReportHeaderItemUid=?", DateTime.UtcNow, AnswerOption ?? "", ScoreUid ?? "", ReportHeaderItemUid)
                     .ConfigureAwait(false);
             }
         }
