@@ -1,6 +1,7 @@
 // Issue 9: fill a checklist with every item type, attach documents, finish and send it (each job from the start,
 // on template 1 of the server stand-in: "Daily safety inspection" in zone "Warehouse A").
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -127,7 +128,7 @@ namespace SmartCheck.Tests.App
         {
             await OpenNewChecklistAsync();
             // text (question popup), header and item
-            await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "Ana");
+            await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "An");
             await AnswerTextAsync(Item<VDO_ChecklistItemString>("Observations"), "All clean");
             // numeric (< 5 °C: 8 is wrong, red) and numeric range ([5, 10]: 7 is right, green); header numeric (< 35: 22, green), header range ([30, 70]: 85, red)
             var fridge = Item<VDO_ChecklistItemNumeric>("Fridge temperature");
@@ -197,7 +198,11 @@ namespace SmartCheck.Tests.App
             Assert.Equal("523BF0E7-EC74-EA11-80F9-0050562E716F", saved[1].ScoreUid);
             Assert.Equal(new[] { Yes, extinguisher.Option3.QuestionOptionUid, guard.ItemsOptions.Last().QuestionOptionUid }, saved.Skip(5).Take(3).Select(r => r.QuestionOptionUid));
             Assert.All(saved.Skip(8), r => Assert.NotNull(GlobalKeys.ReportsDatabase.FindAsync<DO_Binary>(r.ReportItemBinaryImageUid).Result));
-            Assert.Equal("Ana", (await HeaderRow(Item<VDO_ChecklistHeaderItemString>("Inspector name"))).AnswerValue);
+            // the changed answer's ChangedAt is stored as a date, not as the phone's culture text
+            await AnswerTextAsync(Item<VDO_ChecklistHeaderItemString>("Inspector name"), "Ana");
+            await WaitUntil(() => HeaderRow(Item<VDO_ChecklistHeaderItemString>("Inspector name")).Result.AnswerValue == "Ana", what: "the answer changed");
+            var changedAt = await GlobalKeys.ReportsDatabase.ExecuteScalarAsync<string>("SELECT ChangedAt FROM DO_ReportHeaderItem WHERE ReportHeaderItemUid = ?", Item<VDO_ChecklistHeaderItemString>("Inspector name").ReportHeaderItemUid);
+            Assert.True(DateTime.TryParseExact(changedAt, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out _), changedAt);
             Assert.Equal((Color.Red, "523BF0E7-EC74-EA11-80F9-0050562E716F"), (humidity.RangeIndicator, (await HeaderRow(humidity)).ScoreUid));
             Assert.Null(await Row(Item<VDO_ChecklistItemInfo>("Wear gloves in this area")));
             Assert.IsType<TypeGroup>(RowOf(Item<VDO_ChecklistItem>("General condition")));

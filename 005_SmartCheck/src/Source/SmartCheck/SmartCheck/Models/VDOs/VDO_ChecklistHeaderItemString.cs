@@ -82,9 +82,9 @@ namespace SmartCheck.Models.VDOs
             {
                 await GlobalKeys.ReportsDatabase.ExecuteAsync("UPDATE " + nameof(DO_ReportHeaderItem) +
                         " " +
-                        String.Format("SET {0}='{1}',", "ChangedAt", DateTime.UtcNow) +
+                        String.Format("SET {0}=?,", "ChangedAt") +
                         "AnswerValue=? " +
-                        "WHERE ReportHeaderItemUid=?", Answer ?? "", ReportHeaderItemUid)
+                        "WHERE ReportHeaderItemUid=?", DateTime.UtcNow, Answer ?? "", ReportHeaderItemUid)
                     .ConfigureAwait(false);
             }
         }
