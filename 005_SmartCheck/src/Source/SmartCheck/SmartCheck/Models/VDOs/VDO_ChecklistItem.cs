@@ -76,7 +76,8 @@ namespace SmartCheck.Models.VDOs
             if (!Shared.Instance.IsBusyFromReportActions)
             {
                 Shared.Instance.IsBusyFromReportActions = true;
-
+                try
+                {
                 if (File.Exists(ItemDocumentPath))
                 {
                     if (ItemDocumentPath.ToLower().Contains("jpg") ||
@@ -108,7 +109,11 @@ namespace SmartCheck.Models.VDOs
                     };                    
                     await PopupNavigation.Instance.PushAsync(popup);
                 }
-                Shared.Instance.IsBusyFromReportActions = false;
+                }
+                finally
+                {
+                    Shared.Instance.IsBusyFromReportActions = false;
+                }
             }
         }
 
