@@ -1,4 +1,4 @@
-// Issue 10: the actions list and the action page (each job from the start, through the launcher).
+// The actions list and the action page (each job from the start, through the launcher).
 using System;
 using System.IO;
 using System.Linq;

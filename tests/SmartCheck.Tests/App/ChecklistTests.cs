@@ -1,4 +1,4 @@
-// Issue 9: fill a checklist with every item type, attach documents, finish and send it (each job from the start,
+// Fill a checklist with every item type, attach documents, finish and send it (each job from the start,
 // on template 1 of the server stand-in: "Daily safety inspection" in zone "Warehouse A").
 using System;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Issue 7: the download after an online login (DescargaView), the sync that follows, and the expired session (each job from the start).
+// The download after an online login (DescargaView), the sync that follows, and the expired session (each job from the start).
 using System;
 using System.Collections.Generic;
 using System.IO;

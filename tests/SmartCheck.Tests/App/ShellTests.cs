@@ -1,4 +1,4 @@
-// Issue 8: the shell after the download (zones, the four lists of a zone, tabs, flyout menu, QR, user info, logout).
+// The shell after the download (zones, the four lists of a zone, tabs, flyout menu, QR, user info, logout).
 using System;
 using System.Linq;
 using System.Threading.Tasks;

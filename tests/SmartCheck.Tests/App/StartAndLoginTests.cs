@@ -1,4 +1,4 @@
-// Issue 6: the app starts from its Android head and a user logs in (each job from the start, through the launcher).
+// The app starts from its Android head and a user logs in (each job from the start, through the launcher).
 using System;
 using System.IO;
 using System.Linq;
@@ -110,9 +110,7 @@ namespace SmartCheck.Tests.App
             await LogInAsync(User, Password, false);
             await WaitUntil(() => GlobalKeys.UserAuth?.User == User, what: "the user logged in");
             Assert.Equal("checklist-token", ServerConfig_Checklist.Instance.HttpClient.DefaultRequestHeaders.Authorization?.Parameter);
-            // The shell (issue 8) shows once its pages are in the build.
-            if (typeof(AppShell).Assembly.GetType("SmartCheck.Features.ListadoZonas.ListadoZonasView") != null)
-                await WaitUntil(() => Application.Current.MainPage is AppShell, what: "the shell");
+            await WaitUntil(() => Application.Current.MainPage is AppShell, what: "the shell");
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Issue 4 jobs on weldeLix's LoginControlCentralBox page (built from its XAML), driven as a user
+// Jobs on weldeLix's LoginControlCentralBox page (built from its XAML), driven as a user
 // would (typing into its entries, tapping its buttons), against the server stand-in on loopback.
 using System;
 using System.IO;
