@@ -1,7 +1,7 @@
 // Stands in for DevExpress.Persistent.BaseImpl (XAF's business class library): BaseObject with the
-// XPO PersistentBase members 001 calls (Session, IsLoading, IsSaving, AfterConstruction,
+// XPO PersistentBase members SmartCheck.Module calls (Session, IsLoading, IsSaving, AfterConstruction,
 // SetPropertyValue raising PropertyChanged), the audit trail kept in the session, and the classes
-// 001 names only in typeof or as a property type.
+// SmartCheck.Module names only in typeof or as a property type.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stands in for the XAF attributes of DevExpress.Persistent.Base and DevExpress.Persistent.Validation
-// that 001 puts on its business classes (UI and validation metadata; they only hold their values).
+// that SmartCheck.Module puts on its business classes (UI and validation metadata; they only hold their values).
 using System;
 
 namespace DevExpress.Persistent.Base

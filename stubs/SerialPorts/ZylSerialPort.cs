@@ -1,5 +1,5 @@
 // Stands in for ZylSerialPort (Zyl Soft's serial-port library): the setting enums Scale stores, with
-// the members 001 uses, valued as their meaning (baud, data bits).
+// the members SmartCheck.Module uses, valued as their meaning (baud, data bits).
 namespace ZylSerialPort.SerialPort
 {
   public enum SerialBaudRate { br009600 = 9600 }

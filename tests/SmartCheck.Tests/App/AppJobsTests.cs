@@ -1,4 +1,4 @@
-// The jobs of the app (005): the data work of the app's start, the DB migration, and the four
+// The jobs of the app (SmartCheck): the data work of the app's start, the DB migration, and the four
 // ServerConfigs against the servers stand-in through SMARTCHECK_SERVER_URL.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// 003's Android services doing weldeLix's jobs: each job reaches them through DependencyService
+// weldeLix.Droid's Android services doing weldeLix's jobs: each job reaches them through DependencyService
 // (their [assembly: Dependency] lines), on the Mono.Android stand-in with the head's AndroidManifest.xml.
 using System;
 using System.IO;

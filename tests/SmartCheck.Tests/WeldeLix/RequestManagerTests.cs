@@ -17,7 +17,7 @@ namespace SmartCheck.Tests.WeldeLix
         public int Value { get; set; }
     }
 
-    /// <summary>A request that takes its body from the data of the request that blocked it, as 005's requests do.</summary>
+    /// <summary>A request that takes its body from the data of the request that blocked it, as the app's requests do.</summary>
     class FollowUpRequest : BasicWebRequest<Item>
     {
         public FollowUpRequest(HttpClient client, string url, string blocker) : base(client, HttpMethod.Post, url, "")

@@ -1,4 +1,4 @@
-// The platform side of weldeLix in tests: 003's Android classes (weldeLix.Droid, loaded for the whole run),
+// The platform side of weldeLix in tests: weldeLix.Droid's Android classes (loaded for the whole run),
 // an exception register a test can raise, handed in through DependencyService, plus a small loopback HTTP server.
 using System;
 using System.Collections.Concurrent;
