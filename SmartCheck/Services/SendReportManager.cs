@@ -127,26 +127,26 @@ namespace SmartCheck.Services
                 {
                     reportCompleted.ReportItemBinarys.Add(itemBinary);
                     debugItemBinary += $"[{itemBinary.ReportItemBinaryUid}]";
-                    DO_Binary binaryToSendTEMPOBJ = await DAO_Binary.GetBinaryByUIDReportDB(itemBinary.BinaryUid);
+                    DO_Binary binary = await DAO_Binary.GetBinaryByUIDReportDB(itemBinary.BinaryUid);
 
-                    if (binaryToSendTEMPOBJ != null)
+                    if (binary != null)
                     {
                         //Si se encuentra en server y si ya están en la lista no se añaden de nuevo
 
-                        if(binaryToSendTEMPOBJ.BinaryUrl == null)
+                        if(binary.BinaryUrl == null)
                         {
                             DO_Binary binaryAux = null;
                             foreach (DO_Binary tempBinary in binaryToSend)
                             {
-                                if(tempBinary.BinaryUid == binaryToSendTEMPOBJ.BinaryUid)
+                                if(tempBinary.BinaryUid == binary.BinaryUid)
                                 {
                                     binaryAux = tempBinary;
                                 }
                             }
                             if(binaryAux == null)
                             {
-                                binaryToSend.Add(binaryToSendTEMPOBJ);
-                                blockingRequests.Add(binaryToSendTEMPOBJ.BinaryUid);
+                                binaryToSend.Add(binary);
+                                blockingRequests.Add(binary.BinaryUid);
                             }
                         }
                     }
@@ -227,14 +227,14 @@ namespace SmartCheck.Services
             {
                 string jsonBinary = JsonConvert.SerializeObject(binaryInfo, serializerSettings);
 
-                var unitTestRequest = new BinaryCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Post, binaryInfo, reportCompleted, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.PostCreateBinary, jsonBinary)
+                var binaryUploadRequest = new BinaryCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Post, binaryInfo, reportCompleted, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.PostCreateBinary, jsonBinary)
                 {
-                    OnOK = OnUnitTestRequestBinaryOK,
+                    OnOK = OnBinaryUploadOK,
                     OnFailed = OnSendReportRequestError,
                     ID = binaryInfo.BinaryUid
                 };
 
-                await RequestManager.Instance.CreateRequest(unitTestRequest);
+                await RequestManager.Instance.CreateRequest(binaryUploadRequest);
             }
             Console.WriteLine("REPORT COMPLETED: " + debugItemBinary);
 
@@ -332,19 +332,19 @@ namespace SmartCheck.Services
             {
                 string jsonBinary = JsonConvert.SerializeObject(binaryInfo, serializerSettings);
 
-                var unitTestRequest = new BinaryCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Post, binaryInfo, reportCompleted, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.PostCreateBinary, jsonBinary)
+                var binaryUploadRequest = new BinaryCustomWebRequest(ServerConfig_Library.Instance.HttpClient, HttpMethod.Post, binaryInfo, reportCompleted, ServerConfig_Library.Instance.GetCurrentServerUrl() + ServerConfig_Library.Instance.PostCreateBinary, jsonBinary)
                 {
-                    OnOK = OnUnitTestRequestBinaryOK,
+                    OnOK = OnBinaryUploadOK,
                     OnFailed = OnSendReportRequestError,
                     ID = binaryInfo.BinaryUid
                 };
 
-                await RequestManager.Instance.CreateRequest(unitTestRequest);
+                await RequestManager.Instance.CreateRequest(binaryUploadRequest);
             }
 
             return reportCompleted;
         }
-        public async Task OnUnitTestRequestBinaryOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Binary> requestResult)
+        public async Task OnBinaryUploadOK(IWebRequestData requestExecuted, JsonEnumerable<DO_Binary> requestResult)
         {
             Console.WriteLine($"REQUEST OK [{requestExecuted.URL}] [{requestExecuted.JSON}]");
 
@@ -426,7 +426,7 @@ namespace SmartCheck.Services
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error controlado en SendReportManager/OnUnitTestRequestBinaryOK: " + e.Message + " \n Trace " + e.StackTrace);
+                Console.WriteLine("Error controlado en SendReportManager/OnBinaryUploadOK: " + e.Message + " \n Trace " + e.StackTrace);
             }
         }
 
@@ -482,8 +482,8 @@ namespace SmartCheck.Services
             //Si la plantilla ha sido borrada para ser eliminada del sincro y tambien la plantilla de informes (DO_Template y DO_Reports) para que deje de mostrarse
             if (templates.Where(templateToDelete => templateToDelete.ToDeleteTemplateUid.Equals(templateUID)).Count() == 1) //Si hay 1 plantilla pendiente de borrado en DDBB
             {
-                bool cont = await DAO_Report.CheckIfTemplateHasReportInCourse(templateUID);
-                if (cont)
+                bool canDeleteTemplate = await DAO_Report.CheckIfTemplateHasReportInCourse(templateUID);
+                if (canDeleteTemplate)
                 {
                     if (statusTemplateUID.Equals( "6EEFB93A-EB74-EA11-80F9-0050562E716F"))
                     {
