@@ -135,288 +135,288 @@ namespace SmartCheck.Services.Syncronization
             RequestCount = 24;
             string lastChangedAt = await GetLastChangedAt(typeof(DO_OperatorGroup));
 
-            DelCustomWebRequest<DO_OperatorGroup> requestL2 = new DelCustomWebRequest<DO_OperatorGroup>(
+            DelCustomWebRequest<DO_OperatorGroup> operatorGroupRequest = new DelCustomWebRequest<DO_OperatorGroup>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelOperatorGroups,
                 lastChangedAt,
                 DelOperatorGroupOnOK<DO_OperatorGroup>,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(operatorGroupRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_UnitGroup));
 
-            DelCustomWebRequest<DO_UnitGroup> requestL22 = new DelCustomWebRequest<DO_UnitGroup>(
+            DelCustomWebRequest<DO_UnitGroup> unitGroupRequest = new DelCustomWebRequest<DO_UnitGroup>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelUnitGroup,
                 lastChangedAt,
                 DelUnitGroupOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL22);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(unitGroupRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ItemType));
 
-            DelCustomWebRequest<DO_ItemType> requestL2215 = new DelCustomWebRequest<DO_ItemType>(
+            DelCustomWebRequest<DO_ItemType> itemTypeRequest = new DelCustomWebRequest<DO_ItemType>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelItemType,
                 lastChangedAt,
                 DelItemTypeOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2215);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(itemTypeRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Status));
 
-            DelCustomWebRequest<DO_Status> requestL2217 = new DelCustomWebRequest<DO_Status>(
+            DelCustomWebRequest<DO_Status> statusRequest = new DelCustomWebRequest<DO_Status>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelStatus,
                 lastChangedAt,
                 DelStatusOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2217);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(statusRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Score));
 
-            DelCustomWebRequest<DO_Score> requestL2218 = new DelCustomWebRequest<DO_Score>(
+            DelCustomWebRequest<DO_Score> scoreRequest = new DelCustomWebRequest<DO_Score>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelScore,
                 lastChangedAt,
                 DelScoreOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2218);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(scoreRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Operator));
 
-            DelCustomWebRequest<DO_Operator> requestL23 = new DelCustomWebRequest<DO_Operator>(
+            DelCustomWebRequest<DO_Operator> operatorRequest = new DelCustomWebRequest<DO_Operator>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelOperator,
                 lastChangedAt,
                 DelOperatorOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL23);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(operatorRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Unit));
 
-            DelCustomWebRequest<DO_Unit> requestL24 = new DelCustomWebRequest<DO_Unit>(
+            DelCustomWebRequest<DO_Unit> unitRequest = new DelCustomWebRequest<DO_Unit>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelUnit,
                 lastChangedAt,
                 DelUnitOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL24);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(unitRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ItemStyle));
 
-            DelCustomWebRequest<DO_ItemStyle> requestL246 = new DelCustomWebRequest<DO_ItemStyle>(
+            DelCustomWebRequest<DO_ItemStyle> itemStyleRequest = new DelCustomWebRequest<DO_ItemStyle>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelItemStyle,
                 lastChangedAt,
                 DelItemStyleOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL246);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(itemStyleRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_QuestionOption));
 
-            DelCustomWebRequest<DO_QuestionOption> requestL2461 = new DelCustomWebRequest<DO_QuestionOption>(
+            DelCustomWebRequest<DO_QuestionOption> questionOptionRequest = new DelCustomWebRequest<DO_QuestionOption>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelQuestionOption,
                 lastChangedAt,
                 DelQuestionOptionOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2461);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(questionOptionRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_QuestionGroup));
 
-            DelCustomWebRequest<DO_QuestionGroup> requestL2217425 = new DelCustomWebRequest<DO_QuestionGroup>(
+            DelCustomWebRequest<DO_QuestionGroup> questionGroupRequest = new DelCustomWebRequest<DO_QuestionGroup>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelQuestionGroup,
                 lastChangedAt,
-                DelTemplateItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL2217425);
+                DelQuestionGroupOnOK,
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(questionGroupRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_QuestionGroupOption));
 
-            DelCustomWebRequest<DO_QuestionGroupOption> requestL227463 = new DelCustomWebRequest<DO_QuestionGroupOption>(
+            DelCustomWebRequest<DO_QuestionGroupOption> questionGroupOptionRequest = new DelCustomWebRequest<DO_QuestionGroupOption>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelQuestionGroupOption,
                 lastChangedAt,
                 DelQuestionGroupOptionOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL227463);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(questionGroupOptionRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Binary));
 
-            DelCustomWebRequest<DO_Binary> requestL25 = new DelCustomWebRequest<DO_Binary>(
+            DelCustomWebRequest<DO_Binary> binaryRequest = new DelCustomWebRequest<DO_Binary>(
                 ServerConfig_Library.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Library.Instance.GetCurrentServerUrl() +
                 ServerConfig_Library.Instance.GetDelBinaries,
                 lastChangedAt,
                 DelBinaryOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL25);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(binaryRequest);
 
             string allZones = "{}";
-            DelCustomWebRequest<DO_Zone> requestL26 = new DelCustomWebRequest<DO_Zone>(
+            DelCustomWebRequest<DO_Zone> zoneRequest = new DelCustomWebRequest<DO_Zone>(
                     ServerConfig_Blueprint.Instance.HttpClient,
                     HttpMethod.Get,
                     ServerConfig_Blueprint.Instance.GetCurrentServerUrl() +
                     ServerConfig_Blueprint.Instance.GetAllZones,
                     allZones,
                     DelZoneOnOK,
-                    OnUnitTestRequestError);
-                await RequestManager.Instance.CreateRequest(requestL26);
+                    OnDeleteSyncRequestError);
+                await RequestManager.Instance.CreateRequest(zoneRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Template));
 
-            DelCustomWebRequest<DO_Template> requestL27 = new DelCustomWebRequest<DO_Template>(
+            DelCustomWebRequest<DO_Template> templateRequest = new DelCustomWebRequest<DO_Template>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelTemplate,
                 lastChangedAt,
                 DelTemplateOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL27);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(templateRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_TemplateZone));
 
-            DelCustomWebRequest<DO_TemplateZone> requestL28 = new DelCustomWebRequest<DO_TemplateZone>(
+            DelCustomWebRequest<DO_TemplateZone> templateZoneRequest = new DelCustomWebRequest<DO_TemplateZone>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelTemplateZone,
                 lastChangedAt,
                 DelTemplateZoneOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL28);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(templateZoneRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_TemplateBinary));
 
-            DelCustomWebRequest<DO_TemplateBinary> requestL3 = new DelCustomWebRequest<DO_TemplateBinary>(
+            DelCustomWebRequest<DO_TemplateBinary> templateBinaryRequest = new DelCustomWebRequest<DO_TemplateBinary>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelTemplateBinary,
                 lastChangedAt,
                 DelTemplateBinaryOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL3);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(templateBinaryRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_TemplateItem));
 
-            DelCustomWebRequest<DO_TemplateItem> requestL4 = new DelCustomWebRequest<DO_TemplateItem>(
+            DelCustomWebRequest<DO_TemplateItem> templateItemRequest = new DelCustomWebRequest<DO_TemplateItem>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelTemplateItem,
                 lastChangedAt,
                 DelTemplateItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL4);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(templateItemRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_TemplateHeaderItem));
 
-            DelCustomWebRequest<DO_TemplateHeaderItem> requestL5 = new DelCustomWebRequest<DO_TemplateHeaderItem>(
+            DelCustomWebRequest<DO_TemplateHeaderItem> templateHeaderItemRequest = new DelCustomWebRequest<DO_TemplateHeaderItem>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelTemplateHeaderItem,
                 lastChangedAt,
                 DelTemplateHeaderItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL5);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(templateHeaderItemRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ItemBinary));
-            DelCustomWebRequest<DO_ItemBinary> requestL51 = new DelCustomWebRequest<DO_ItemBinary>(
+            DelCustomWebRequest<DO_ItemBinary> itemBinaryRequest = new DelCustomWebRequest<DO_ItemBinary>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelItemBinary,
                 lastChangedAt,
                 DelItemBinaryOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(itemBinaryRequest);
 
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Item));
 
-            DelCustomWebRequest<DO_Item> requestL51A = new DelCustomWebRequest<DO_Item>(
+            DelCustomWebRequest<DO_Item> itemRequest = new DelCustomWebRequest<DO_Item>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelItem,
                 lastChangedAt,
                 DelItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51A);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(itemRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_Report));
 
-            DelCustomWebRequest<DO_Report> requestL51AA = new DelCustomWebRequest<DO_Report>(
+            DelCustomWebRequest<DO_Report> reportRequest = new DelCustomWebRequest<DO_Report>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelReport,
                 lastChangedAt,
                 DelReportOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51AA);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(reportRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ReportHeaderItem));
 
-            DelCustomWebRequest<DO_ReportHeaderItem> requestL51AAA = new DelCustomWebRequest<DO_ReportHeaderItem>(
+            DelCustomWebRequest<DO_ReportHeaderItem> reportHeaderItemRequest = new DelCustomWebRequest<DO_ReportHeaderItem>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelReportHeaderItem,
                 lastChangedAt,
                 DelReportHeaderItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51AAA);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(reportHeaderItemRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ReportItem));
-            DelCustomWebRequest<DO_ReportItem> requestL51AAB = new DelCustomWebRequest<DO_ReportItem>(
+            DelCustomWebRequest<DO_ReportItem> reportItemRequest = new DelCustomWebRequest<DO_ReportItem>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelReportItem,
                 lastChangedAt,
                 DelReportItemOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51AAB);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(reportItemRequest);
 
             lastChangedAt = await GetLastChangedAt(typeof(DO_ReportBinary));
-            DelCustomWebRequest<DO_ReportBinary> requestL51AAC = new DelCustomWebRequest<DO_ReportBinary>(
+            DelCustomWebRequest<DO_ReportBinary> reportBinaryRequest = new DelCustomWebRequest<DO_ReportBinary>(
                 ServerConfig_Checklist.Instance.HttpClient,
                 HttpMethod.Get,
                 ServerConfig_Checklist.Instance.GetCurrentServerUrl() +
                 ServerConfig_Checklist.Instance.GetDelReportBinaries,
                 lastChangedAt,
                 DelReportBinaryOnOK,
-                OnUnitTestRequestError);
-            await RequestManager.Instance.CreateRequest(requestL51AAC);
+                OnDeleteSyncRequestError);
+            await RequestManager.Instance.CreateRequest(reportBinaryRequest);
 
             await onDeleteElementsEnded.Task;;
             return true;
@@ -843,7 +843,7 @@ namespace SmartCheck.Services.Syncronization
             }
         }
         
-        private async Task DelTemplateItemOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_QuestionGroup> requestResult)
+        private async Task DelQuestionGroupOnOK(IWebRequestData requestExecuted, JsonEnumerable<DO_QuestionGroup> requestResult)
         {
             //Wait until this method ends
             await RequestSemaphore.WaitAsync();
@@ -1105,7 +1105,7 @@ namespace SmartCheck.Services.Syncronization
             }
         }
 
-        private Task OnUnitTestRequestError(RequestErrorType requestErrorType, IWebRequestData requestExecuted, string errorGiven)
+        private Task OnDeleteSyncRequestError(RequestErrorType requestErrorType, IWebRequestData requestExecuted, string errorGiven)
         {
             RequestCount--;
             CheckIsCompletedDeleteSyncData();
