@@ -97,32 +97,32 @@ namespace SmartCheck.Droid
                     Android.Net.Uri uri = data.Data;
                     string path = "";
                     ICursor cursor = null;
-                    string camera_type = "";
+                    string dataColumn = "";
                     if (uri.ToString().Contains(MediaStore.Images.Media.ExternalContentUri.ToString()))
                     {
-                        camera_type = MediaStore.Images.ImageColumns.Data;
+                        dataColumn = MediaStore.Images.ImageColumns.Data;
 
                     }
                     else if (uri.ToString().Contains(MediaStore.Audio.Media.ExternalContentUri.ToString()))
                     {
-                        camera_type = MediaStore.Audio.AudioColumns.Data;
+                        dataColumn = MediaStore.Audio.AudioColumns.Data;
                     }
                     else if (uri.ToString().Contains(MediaStore.Video.Media.ExternalContentUri.ToString()))
                     {
-                        camera_type = MediaStore.Video.VideoColumns.Data;
+                        dataColumn = MediaStore.Video.VideoColumns.Data;
                     }
                     try
                     {
                         cursor = ContentResolver.Query(uri, null, null, null, null);
                         if (cursor != null && cursor.MoveToFirst())
                         {
-                            if (camera_type.Equals(""))
+                            if (dataColumn.Equals(""))
                             {
                                 path = uri.Path;
                             }
                             else
                             {
-                                path = cursor.GetString(cursor.GetColumnIndex(camera_type));
+                                path = cursor.GetString(cursor.GetColumnIndex(dataColumn));
                             }
                         }
                     }

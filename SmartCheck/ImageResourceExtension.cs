@@ -15,7 +15,7 @@ namespace SmartCheck
     {
         public string Source { get; set; }
 
-        private static Dictionary<string, byte[]> testMemoryStream = new Dictionary<string, byte[]>();
+        private static Dictionary<string, byte[]> resourceBytesCache = new Dictionary<string, byte[]>();
 
         private static Assembly sourceAssembly = typeof(ImageResourceExtension).GetTypeInfo().Assembly;
 
@@ -28,7 +28,7 @@ namespace SmartCheck
 
             //Forzamos que el memoryStream solo se cree una vez, asi se evita un problema de stask overflow cuando se cambia el idioma de la app, con un update se soluciono este problema,
             //pero se sigue usando este metodo por si en un futuro se mete el codigo en un nuget que puede ser actualizado sin cambiar de solucion.
-            if (!testMemoryStream.ContainsKey(Source))
+            if (!resourceBytesCache.ContainsKey(Source))
             {
                 if (sourceAssembly == null)
                 {
@@ -43,13 +43,13 @@ namespace SmartCheck
                     }
                 }
                 using Stream stream = sourceAssembly.GetManifestResourceStream(Source);
-                testMemoryStream.Add(Source, stream.ToByteArray());
+                resourceBytesCache.Add(Source, stream.ToByteArray());
             }
 
             return new CustomStreamImageSource()
             {
                 Key = Source,
-                Stream = token => Task.FromResult((Stream)new MemoryStream(testMemoryStream[Source]))
+                Stream = token => Task.FromResult((Stream)new MemoryStream(resourceBytesCache[Source]))
             };
         }
 
@@ -62,7 +62,7 @@ namespace SmartCheck
 
             //Forzamos que el memoryStream solo se cree una vez, asi se evita un problema de stask overflow cuando se cambia el idioma de la app, con un update se soluciono este problema,
             //pero se sigue usando este metodo por si en un futuro se mete el codigo en un nuget que puede ser actualizado sin cambiar de solucion.
-            if (!testMemoryStream.ContainsKey(source))
+            if (!resourceBytesCache.ContainsKey(source))
             {
                 if (sourceAssembly == null)
                 {
@@ -77,13 +77,13 @@ namespace SmartCheck
                     }
                 }
                 using Stream stream = sourceAssembly.GetManifestResourceStream(source);
-                testMemoryStream.Add(source, stream.ToByteArray());
+                resourceBytesCache.Add(source, stream.ToByteArray());
             }
 
             return new CustomStreamImageSource()
             {
                 Key = source,
-                Stream = token => Task.FromResult((Stream)new MemoryStream(testMemoryStream[source]))
+                Stream = token => Task.FromResult((Stream)new MemoryStream(resourceBytesCache[source]))
             };
         }
     }

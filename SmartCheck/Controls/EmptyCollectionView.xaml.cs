@@ -17,8 +17,8 @@ namespace SmartCheck.Controls
 
         static void OnMessageEmptyPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var entryControl = (EmptyCollectionView)bindable;
-            entryControl.TextEmptyInfo.Text = newValue?.ToString();
+            var control = (EmptyCollectionView)bindable;
+            control.TextEmptyInfo.Text = newValue?.ToString();
         }
 
         public string MessageEmpty

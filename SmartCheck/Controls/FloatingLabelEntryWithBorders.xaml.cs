@@ -22,7 +22,7 @@ namespace SmartCheck.Controls
             if (string.IsNullOrEmpty((string)newValue))
             {
                 if (control.IsDecimal)
-                    control.EntryField.Text = control.ReturnTimeLocalizedString( Decimal.Zero.ToString());
+                    control.EntryField.Text = control.ReturnDecimalLocalizedString( Decimal.Zero.ToString());
                 else
                     control.EntryField.Text = control.Keyboard == Keyboard.Text ? null : "0";
             }
@@ -88,7 +88,7 @@ namespace SmartCheck.Controls
             if ((bool)newValue)
             {
                 if (control.IsDecimal)
-                    control.EntryField.Text = control.ReturnTimeLocalizedString(Decimal.Zero.ToString());
+                    control.EntryField.Text = control.ReturnDecimalLocalizedString(Decimal.Zero.ToString());
                 else
                     control.EntryField.Text = control.Keyboard == Keyboard.Text ? null : "0";
             }
@@ -180,7 +180,7 @@ namespace SmartCheck.Controls
                 }
             };
         }
-		string ReturnTimeLocalizedString(string val)
+		string ReturnDecimalLocalizedString(string val)
 		{
 			float f;
 			if (float.TryParse(val, NumberStyles.Any, CultureInfo.InvariantCulture, out f))

@@ -45,7 +45,7 @@ namespace SmartCheck.Controls
             set => SetValue(OpenNestedCommandProperty, value);
         }
 
-        static void OnPlaceholderFilterPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        static void OnTitleTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             (bindable as TitleViewContent).textTitle.Text = newValue?.ToString();
         }
@@ -55,7 +55,7 @@ namespace SmartCheck.Controls
                 typeof(String), typeof(TitleViewContent),
                 default(String),
                 BindingMode.OneWay,
-                propertyChanged: OnPlaceholderFilterPropertyChanged);
+                propertyChanged: OnTitleTextPropertyChanged);
 
         public string TitleText
         {

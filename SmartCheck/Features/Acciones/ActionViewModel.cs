@@ -295,9 +295,9 @@ namespace SmartCheck.Features.Acciones
         }
         private async Task LoadTitle()
         {
-            var templateZoneNameList = await DAO_Template.GetTemplateNameByTemplateUid(ActionSelected.TemplateUid);
-            ActionTitleZone = templateZoneNameList?.ZoneName + " > ";
-            ActionTitleTemplate = templateZoneNameList?.TemplateName;
+            var templateZoneNames = await DAO_Template.GetTemplateNameByTemplateUid(ActionSelected.TemplateUid);
+            ActionTitleZone = templateZoneNames?.ZoneName + " > ";
+            ActionTitleTemplate = templateZoneNames?.TemplateName;
 
         }
         public AsyncCommand OnCancelCommand { get; set; }

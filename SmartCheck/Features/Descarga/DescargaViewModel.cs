@@ -366,7 +366,7 @@ namespace SmartCheck.Features.Descarga
 
         /*progreso insercion bd*/
         double documentProgress, binariesProgress = 0;
-        System.Timers.Timer aTimer;
+        System.Timers.Timer internetCheckTimer;
 
         async Task<string> DownloadActionBinaries()
         {
@@ -387,11 +387,11 @@ namespace SmartCheck.Features.Descarga
 
         public override void Disappearing()
         {
-            if (aTimer != null)
+            if (internetCheckTimer != null)
             {
-                aTimer.Elapsed -= OnInternetCheckTime;
-                aTimer.AutoReset = false;
-                aTimer.Enabled = false;
+                internetCheckTimer.Elapsed -= OnInternetCheckTime;
+                internetCheckTimer.AutoReset = false;
+                internetCheckTimer.Enabled = false;
             }
 
 #pragma warning disable CS0728
@@ -405,9 +405,9 @@ namespace SmartCheck.Features.Descarga
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
                 ShowErrorNoInternet();
-                aTimer.Elapsed -= OnInternetCheckTime;
-                aTimer.AutoReset = false;
-                aTimer.Enabled = false;
+                internetCheckTimer.Elapsed -= OnInternetCheckTime;
+                internetCheckTimer.AutoReset = false;
+                internetCheckTimer.Enabled = false;
             }
         }
         private async Task StartDownloadMasters()
@@ -482,10 +482,10 @@ namespace SmartCheck.Features.Descarga
         /*Control de la download para comprobar que sigue habiendo internet*/
         private void OnTypeStartDownload(DataSyncManager.SyncProcess obj)
         {
-            aTimer = new System.Timers.Timer(10000);
-            aTimer.Elapsed += OnInternetCheckTime;
-            aTimer.AutoReset = true;
-            aTimer.Enabled = true;
+            internetCheckTimer = new System.Timers.Timer(10000);
+            internetCheckTimer.Elapsed += OnInternetCheckTime;
+            internetCheckTimer.AutoReset = true;
+            internetCheckTimer.Enabled = true;
 
         }
 

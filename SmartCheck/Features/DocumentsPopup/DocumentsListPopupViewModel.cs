@@ -433,10 +433,10 @@ namespace SmartCheck.Features.DocumentsPopup
             DO_Binary? document = null;
             DO_Binary? binaryPicked = null;
 
-            foreach(DO_Binary binaryPath in BinaryList)
+            foreach(DO_Binary listedBinary in BinaryList)
             {
-                if(binaryPath.BinarySha256 == hash){
-                    binaryPicked = binaryPath;
+                if(listedBinary.BinarySha256 == hash){
+                    binaryPicked = listedBinary;
                 }
             }
 

@@ -91,18 +91,18 @@ namespace SmartCheck.Features.Login
                     checkedOfflineLogin = false;
 
                     //Realizmos todos los login que se nos indiquen que hagamos
-                    var isLoginOk = await LoginModularization.MakeLoginModularizated(user, password);
+                    var loginResults = await LoginModularization.MakeLoginModularizated(user, password);
                     //si todos los login han sido correctos seguimos con el resto de checks habituales
-                    if (isLoginOk.Item1.Where(login => login.Value != "correct").Count() == 0)
+                    if (loginResults.Item1.Where(login => login.Value != "correct").Count() == 0)
                     {
-                        LoginHelper.SaveLoginData(isLoginOk.Item2);
-                        OnLoginOk?.Invoke(isLoginOk.Item2);
+                        LoginHelper.SaveLoginData(loginResults.Item2);
+                        OnLoginOk?.Invoke(loginResults.Item2);
                     }
                     else
                     {
                         //Gestion de errores
                         string serviciosInError = "";
-                        foreach (var item in isLoginOk.Item1)
+                        foreach (var item in loginResults.Item1)
                         {
                             if (item.Value != "correct")
                             {
@@ -110,8 +110,8 @@ namespace SmartCheck.Features.Login
                             }
                         }
                         LoginErrorType typeError;
-                        if (isLoginOk.Item1.Where(login => login.Value.Contains("Password incorrect")).Count() > 0
-                            || isLoginOk.Item1.Where(login => login.Value.Contains("User not found")).Count() > 0)
+                        if (loginResults.Item1.Where(login => login.Value.Contains("Password incorrect")).Count() > 0
+                            || loginResults.Item1.Where(login => login.Value.Contains("User not found")).Count() > 0)
                         {
                             typeError = LoginErrorType.wrongUserOrPass;
                         }

@@ -135,11 +135,11 @@ namespace SmartCheck.Models.VDOs
                 OperandValue = "0";
             }
 
-            if (float.TryParse(!string.IsNullOrEmpty(Answer) ? Answer.Replace(",", ".") : "", GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out float numericOperator) && float.TryParse(OperandValue, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out float numericOperand))
+            if (float.TryParse(!string.IsNullOrEmpty(Answer) ? Answer.Replace(",", ".") : "", GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out float answerValue) && float.TryParse(OperandValue, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out float operandValue))
             {
                 if (OperatorUid == GlobalKeys.MoreThan)
                 {
-                    if (numericOperator < numericOperand)
+                    if (answerValue < operandValue)
                     {
                         TextColor = Color.Red;
                         ScoreUid = FalseScoreUid;
@@ -149,7 +149,7 @@ namespace SmartCheck.Models.VDOs
                 }
                 if (OperatorUid == GlobalKeys.LessThan)
                 {
-                    if (numericOperator > numericOperand)
+                    if (answerValue > operandValue)
                     {
                         TextColor = Color.Red;
                         ScoreUid = FalseScoreUid;
@@ -159,7 +159,7 @@ namespace SmartCheck.Models.VDOs
                 }
                 if(OperatorUid == GlobalKeys.Distinct)
                 {
-                    if (numericOperator == numericOperand)
+                    if (answerValue == operandValue)
                     {
                         TextColor = Color.Red;
                         ScoreUid = FalseScoreUid;

@@ -146,19 +146,19 @@ namespace SmartCheck.Models.VDOs
             {
                 RangeMax = "0";
             }
-            if (float.TryParse(!string.IsNullOrEmpty(Answer) ? Answer.Replace(",", ".") : "", GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var operand))
+            if (float.TryParse(!string.IsNullOrEmpty(Answer) ? Answer.Replace(",", ".") : "", GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var answerValue))
             {
-                bool min = float.TryParse(RangeMin, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var minScore);
+                bool min = float.TryParse(RangeMin, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var minimumValue);
                 
-                bool max = float.TryParse(RangeMax, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var maxScore);
+                bool max = float.TryParse(RangeMax, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var maximumValue);
                 
-                bool minTrue = float.TryParse(RangeTrueMin, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var minScoreTrue);
+                bool minTrue = float.TryParse(RangeTrueMin, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var trueMinimumValue);
                 
-                bool maxTrue = float.TryParse(RangeTrueMax, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var maxScoreTrue);
+                bool maxTrue = float.TryParse(RangeTrueMax, GlobalKeys.NumericStyles, GlobalKeys.EnUsCulture, out var trueMaximumValue);
                 
                 if (min & max)
                 {
-                    if (operand < minScore || operand > maxScore)
+                    if (answerValue < minimumValue || answerValue > maximumValue)
                     {
                         Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, $"{AppResources.txt_InvalidNumericRange} [{RangeMin} - {RangeMax}]", AppResources.txt_Accept);
                         Answer = null;
@@ -166,25 +166,25 @@ namespace SmartCheck.Models.VDOs
                     }
                 }else if(min && !max)
                 {
-                    if (operand < minScore)
+                    if (answerValue < minimumValue)
                     {
-                        Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, $"{AppResources.txt_InvalidNumericRange} > {minScore}", AppResources.txt_Accept);
+                        Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, $"{AppResources.txt_InvalidNumericRange} > {minimumValue}", AppResources.txt_Accept);
                         Answer = null;
                         return;
                     }
                 }
                 else if (max && !min)
                 {
-                    if (operand > maxScore)
+                    if (answerValue > maximumValue)
                     {
-                        Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, $"{AppResources.txt_InvalidNumericRange} < {maxScore}", AppResources.txt_Accept);
+                        Application.Current.MainPage.DisplayAlert(AppResources.txt_Attention, $"{AppResources.txt_InvalidNumericRange} < {maximumValue}", AppResources.txt_Accept);
                         Answer = null;
                         return;
                     }
                 }
                 if (minTrue & maxTrue)
                 {
-                    if (operand >= minScoreTrue && operand <= maxScoreTrue)
+                    if (answerValue >= trueMinimumValue && answerValue <= trueMaximumValue)
                     {
                         RangeIndicator = Color.Green;
                         ScoreUid = TrueScoreUid;
@@ -197,7 +197,7 @@ namespace SmartCheck.Models.VDOs
                 }
                 else if (minTrue && !maxTrue)
                 {
-                    if(operand >= minScoreTrue)
+                    if(answerValue >= trueMinimumValue)
                     {
                         RangeIndicator = Color.Green;
                         ScoreUid = TrueScoreUid;
@@ -210,7 +210,7 @@ namespace SmartCheck.Models.VDOs
                 }
                 else if (maxTrue && !minTrue)
                 {
-                    if (operand <= maxScoreTrue)
+                    if (answerValue <= trueMaximumValue)
                     {
                         RangeIndicator = Color.Green;
                         ScoreUid = TrueScoreUid;

@@ -43,9 +43,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 await ReportsDatabase.DeleteAsync<DO_Report>(reportUID);
                 return true;
             }
-            catch (Exception now)
+            catch (Exception ex)
             {
-                Console.WriteLine(now.Message);
+                Console.WriteLine(ex.Message);
                 return false;
             }
         }
@@ -113,9 +113,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 await ReportsDatabase.DeleteAsync(requestResult[0]);
                 
             }
-            catch (Exception xceptionSI)
+            catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION DELETING REPORT ITEM BINARY " + xceptionSI.Message);
+                Console.WriteLine("EXCEPTION DELETING REPORT ITEM BINARY " + ex.Message);
                 todoOK = false;
             }
             finally
@@ -158,9 +158,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 await ReportsDatabase.DeleteAsync(requestResult[0]);
 
             }
-            catch (Exception xceptionSI)
+            catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION DELETING REPORT HEADER ITEM " + xceptionSI.Message);
+                Console.WriteLine("EXCEPTION DELETING REPORT HEADER ITEM " + ex.Message);
                 todoOK = false;
             }
             finally{
@@ -220,9 +220,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 
                 await ReportsDatabase.DeleteAsync(requestResult[0]);
             }
-            catch (Exception xceptionSI)
+            catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION DELETING REPORT ITEM " + xceptionSI.Message);
+                Console.WriteLine("EXCEPTION DELETING REPORT ITEM " + ex.Message);
                 todoOK = false;
             }
             finally
@@ -257,9 +257,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 await ReportsDatabase.DeleteAsync(requestResult[0]);
                 sendResult.TrySetResult(true);
             }
-            catch (Exception xceptionSI)
+            catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION DELETING REPORT " + xceptionSI.Message);
+                Console.WriteLine("EXCEPTION DELETING REPORT " + ex.Message);
                 sendResult.TrySetResult(false);
             }
 
@@ -306,9 +306,9 @@ namespace SmartCheck.Services.DeleteDataFromDB
                 await ReportsDatabase.DeleteAsync(requestResult[0]);
 
             }
-            catch (Exception xceptionSI)
+            catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION DELETING REPORT ITEM BINARY " + xceptionSI.Message);
+                Console.WriteLine("EXCEPTION DELETING REPORT ITEM BINARY " + ex.Message);
                 todoOK = false;
             }
             finally

@@ -53,7 +53,7 @@ namespace SmartCheck.Services.DownloadActBinaries
 
 
                         request.OnOK = OnSendBinaryActionOK;
-                        request.OnFailed = OnSendReportRequestError;
+                        request.OnFailed = OnActionBinariesRequestError;
 
                         await RequestManager.Instance.CreateRequest(request);
                     }
@@ -80,7 +80,7 @@ namespace SmartCheck.Services.DownloadActBinaries
             }
         }
 
-        private static async Task OnSendReportRequestError(RequestErrorType requestErrorType, IWebRequestData requestExecuted, string errorGiven)
+        private static async Task OnActionBinariesRequestError(RequestErrorType requestErrorType, IWebRequestData requestExecuted, string errorGiven)
         {
             Console.WriteLine($"REQUEST ERROR [{requestExecuted.URL}] ERROR: [{errorGiven}] ERROR TYPE: [{requestErrorType}]");
         }

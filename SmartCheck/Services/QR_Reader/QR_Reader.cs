@@ -43,14 +43,14 @@ namespace SmartCheck.Services.QR_Reader
         {
             isQRScanning = true;
             taskCompletionSource = new TaskCompletionSource<(QRResultRead, string)>();
-            OnQRScanResult(typeToRead);
+            OpenQRScanner(typeToRead);
             return await taskCompletionSource.Task;
         }
 
         /// <summary>
         /// Funcion que se encarga de abrir el lector QR y procesarlo
         /// </summary>
-        private async static void OnQRScanResult(QRTypesToRead typeToRead)
+        private async static void OpenQRScanner(QRTypesToRead typeToRead)
         {
             try
             {

@@ -115,25 +115,25 @@ namespace weldeLix.Services.Login
     {
       try
       {
-        var log = await FileManager.Instance.ReadAsType<U>(LoginFile, true, null);
+        var savedLogin = await FileManager.Instance.ReadAsType<U>(LoginFile, true, null);
         // si el login tenant user pass coincide
-        if (log.User == user && log.Pass == password)
+        if (savedLogin.User == user && savedLogin.Pass == password)
         {
           // mira si la validez de saveLogin está activado
           if (savedLoginTimeValidity != null)
           {
-            TimeSpan ts = DateTime.Now.Subtract(log.Date);
+            TimeSpan ts = DateTime.Now.Subtract(savedLogin.Date);
             // valida fecha del login (no debe estar mas atrás del stock de validez)
             if (ts.CompareTo(savedLoginTimeValidity.Value) == 1)
               return (LoginManager.LoginCheckResult.SavedLoginExpired, null);
-            this.UserLogged = log;
-            return (LoginManager.LoginCheckResult.Ok, log);
+            this.UserLogged = savedLogin;
+            return (LoginManager.LoginCheckResult.Ok, savedLogin);
           }
-          this.UserLogged = log;
-          return (LoginManager.LoginCheckResult.Ok, log);
+          this.UserLogged = savedLogin;
+          return (LoginManager.LoginCheckResult.Ok, savedLogin);
         }
 
-        var validity = log.User.Equals(user)
+        var validity = savedLogin.User.Equals(user)
           ? LoginManager.LoginCheckResult.PassChanged
           : LoginManager.LoginCheckResult.UserChanged;
 
@@ -155,8 +155,8 @@ namespace weldeLix.Services.Login
       {
         try
         {
-          var log = await FileManager.Instance.ReadAsType<U>(LoginFile, true, null);
-          this.UserLogged = log;
+          var savedLogin = await FileManager.Instance.ReadAsType<U>(LoginFile, true, null);
+          this.UserLogged = savedLogin;
         }
         catch (Exception)
         {

@@ -228,7 +228,7 @@ namespace weldeLix.Services.WebRequests
 
             var cleanParameters = new TransformBlock<(IWebRequestData request, MemoryStream stream, RequestErrorType error, Exception exception), (IWebRequestData request, MemoryStream stream)>(CleanParameters, executeDataFlowOption);
             var trySerializeObject = new TransformBlock<(IWebRequestData request, MemoryStream stream), (IWebRequestData request, bool parseOK, MemoryStream stream)>(TryParseData, executeDataFlowOption);
-            var executeDataWithNoError = new ActionBlock<(IWebRequestData request, bool parseOK, MemoryStream stream)>(ProcessErrorParsing, executeDataFlowOption);
+            var parseErrorProcess = new ActionBlock<(IWebRequestData request, bool parseOK, MemoryStream stream)>(ProcessErrorParsing, executeDataFlowOption);
 
             var cloneRequest = new BroadcastBlock<(IWebRequestData request, bool parseOK, MemoryStream stream)>(CloneRequest, executeDataFlowOption);
             var processRequests = new TransformManyBlock<(IWebRequestData request, bool parseOK, MemoryStream stream), IWebRequestData>(UnlockRequests, notParallelDataFlowOption);
@@ -246,7 +246,7 @@ namespace weldeLix.Services.WebRequests
 
             trySerializeObject.LinkTo(cloneRequest, x => x.parseOK);
 
-            trySerializeObject.LinkTo(executeDataWithNoError, x => !x.parseOK);
+            trySerializeObject.LinkTo(parseErrorProcess, x => !x.parseOK);
 
 
             cloneRequest.LinkTo(executeDataOk);
