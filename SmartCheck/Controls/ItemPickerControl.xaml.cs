@@ -61,7 +61,7 @@ namespace SmartCheck.Controls
         private static void OnImageSourcePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ItemPickerControl ucFilter = (ItemPickerControl)bindable;
-            ucFilter.PickerImage.Source = (ImageSource)ImageResourceExtension.GetStreamForResource(newValue.ToString());
+            ucFilter.PickerImage.Source = ImageResourceExtension.GetStreamForResource(newValue.ToString());
         }
 
         public static readonly BindableProperty FilterTapCommandProperty =
@@ -171,7 +171,7 @@ namespace SmartCheck.Controls
             var result = await PickerPopup.ShowPickerList(ListItemsFilter);
             if (result != null)
             {
-                SelectedValueFilter = (VDO_ItemSelectorData)result;
+                SelectedValueFilter = result;
                 if (FilterTapCommand != null)
                 {
                     FilterTapCommand.Execute(FilterTapCommandParameter);

@@ -274,7 +274,7 @@ namespace SmartCheck.Controls
         }
 
         private static string Translate(string key) =>
-            (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            (string)new TranslateExtension { Text = key }.ProvideValue(null);
 
         private static T FromResources<T>(string key) => (T)Application.Current.Resources[key];
 #if SHELLMENUITEMVIEW_OTHER_APP // this copy's constructor and handlers come from another app; the other parts' are built

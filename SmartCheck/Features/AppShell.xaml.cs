@@ -7,7 +7,6 @@ using SmartCheck.Features.DocumentsPopup;
 using SmartCheck.Services.QR_Reader;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using AppSettingsPage = SmartCheck.Common.AppSettings;
 using Tab = Xamarin.Forms.Tab;
 
 namespace SmartCheck.Features
@@ -22,8 +21,8 @@ namespace SmartCheck.Features
             InitializeComponent();
             BindingContext = this;
 
-            imgLogoLateralMenu.Source = ImageResourceExtension.GetStreamForResource(AppSettingsPage.CurrentEnviroment == AppSettingsPage.Enviroment.PRO ? "SmartCheck.Resources.Images.SmartCheck_White.png" :
-                AppSettingsPage.CurrentEnviroment == AppSettingsPage.Enviroment.PRE ? "SmartCheck.Resources.Images.SmartCheck_pre_White.png" : "SmartCheck.Resources.Images.SmartCheck_dev_White.png");
+            imgLogoLateralMenu.Source = ImageResourceExtension.GetStreamForResource(AppSettings.CurrentEnviroment == AppSettings.Enviroment.PRO ? "SmartCheck.Resources.Images.SmartCheck_White.png" :
+                AppSettings.CurrentEnviroment == AppSettings.Enviroment.PRE ? "SmartCheck.Resources.Images.SmartCheck_pre_White.png" : "SmartCheck.Resources.Images.SmartCheck_dev_White.png");
 
             selectedItemSubscription = Shared.Instance.OnSelectedItemCompleted.Subscribe(OnSelectedMenuItem);
 

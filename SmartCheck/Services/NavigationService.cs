@@ -100,7 +100,7 @@ namespace SmartCheck.Services
         TView CreateAndInitializeView<TView, TViewModel>(Action<TViewModel> initialize = null) where TView : XamarinPage where TViewModel : class
         {
             var view = Activator.CreateInstance<TView>();
-            if (initialize != null && (view as BindableObject).BindingContext is TViewModel viewModel)
+            if (initialize != null && view.BindingContext is TViewModel viewModel)
             {
                 initialize(viewModel);
             }

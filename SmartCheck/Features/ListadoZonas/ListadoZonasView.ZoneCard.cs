@@ -5,7 +5,6 @@ using SmartCheck.Behaviors;
 using SmartCheck.Helpers.Extensions;
 using SmartCheck.Services.Animations;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace SmartCheck.Features.ListadoZonas {
 	public partial class ListadoZonasView : BaseContentPage<ListadoZonasViewModel> {
@@ -150,11 +149,11 @@ namespace SmartCheck.Features.ListadoZonas {
 			}
 
 			private static ImageSource CreateImageSource(string resource) {
-				return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = resource }).ProvideValue(null);
+				return (ImageSource)new ImageResourceExtension { Source = resource }.ProvideValue(null);
 			}
 
 			private static string Translate(string key) {
-				return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+				return (string)new TranslateExtension { Text = key }.ProvideValue(null);
 			}
 
 			private static TapAnimCommandBehavior CreateTapBehavior(object source, string commandPath) {
