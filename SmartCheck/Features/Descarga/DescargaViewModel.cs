@@ -102,7 +102,7 @@ namespace SmartCheck.Features.Descarga
         {
             if (System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "es")
             {
-                //69) Traduciones de los inicios de sesión.
+                //Traduciones de los inicios de sesión.
                 ListMessages = new List<string>{
                 "Conectando con el servidor...",
                 "Descargando información...",
@@ -123,7 +123,7 @@ namespace SmartCheck.Features.Descarga
             }
             else if(System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "en")
             {
-                //69) Traduciones de los inicios de sesión.
+                //Traduciones de los inicios de sesión.
                 ListMessages = new List<string>{
                 "Connecting to the server...",
                 "Downloading information...",
@@ -144,7 +144,7 @@ namespace SmartCheck.Features.Descarga
             }
             else if(System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "fr")
             {
-                //69) Traduciones de los inicios de sesión.
+                //Traduciones de los inicios de sesión.
                 ListMessages = new List<string>{
                     "Connexion au serveur...",
                     "Téléchargement des informations...",

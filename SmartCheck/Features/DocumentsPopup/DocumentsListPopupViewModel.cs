@@ -584,7 +584,7 @@ namespace SmartCheck.Features.DocumentsPopup
                 Shared.Instance.ReportItemUidSelected = ReportItemUid;
                 Shared.Instance.FromTemplate = true;
 
-                //NAV_PROD: Contamos si el elemento seleccionado ya tiene alguna acción
+                //Contamos si el elemento seleccionado ya tiene alguna acción
                 var action = await DAO_Action.GetActionByReportItemUid(ReportItemUid);
                 if(action != null)
                     Shared.Instance.VDOActionSelected = action;

@@ -174,7 +174,7 @@ namespace SmartCheck.Features.Login
             checkedOfflineLogin = true;
             var user = _RegexReplaceWhite.Replace(userEntry.Text ?? "", "");
             var password = passEntry.Text ?? "";
-            var savedLoginTimeValidity = TimeSpan.FromDays(15);
+            var savedLoginTimeValidity = TimeSpan.FromDays(LoginValidityDays);
 
             return await CheckLogin(user, password, savedLoginTimeValidity);
         }
