@@ -525,9 +525,7 @@ namespace SmartCheck.Features.Login
 
         private void SetLastUserMail()
         {
-            string lastUser = Preferences.Get("lastUserLogged", "");
-
-            MailUser = lastUser;
+            MailUser = Preferences.Get("lastUserLogged", "");
             _ = LoadLastPassword();
         }
 

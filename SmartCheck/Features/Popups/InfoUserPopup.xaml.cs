@@ -10,8 +10,7 @@ namespace SmartCheck.Features.Popups
     {
         public InfoUserPopup()
         {
-            InfoUserPopupViewModel ModelPage = new InfoUserPopupViewModel();
-            BindingContext = ModelPage;
+            BindingContext = new InfoUserPopupViewModel();
             InitializeComponent();
         }
     }

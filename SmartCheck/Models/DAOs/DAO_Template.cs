@@ -46,8 +46,7 @@ namespace SmartCheck.Models.DAOs
         public static async Task<ItemWithTemplateItemUid> GetFirstTemplateItem(string templateUid)
         {
             string query = $@"SELECT DO_Item.*,   ti.TemplateItemUid,   ti.TemplateItemMandatory as MandatoryData,   DO_Unit.UnitName  FROM (       SELECT *        FROM DO_TemplateItem       WHERE TemplateUid = ? ) ti   INNER JOIN DO_Item on ti.ItemUid = DO_Item.ItemUid   LEFT JOIN DO_Unit ON DO_Item.UnitUid= DO_Unit.UnitUid  WHERE ti.TemplateItemParentUid IS NOT NULL ORDER BY ti.TemplateItemOrder";
-            var q = await GlobalKeys.SyncDatabase.QueryAsync<ItemWithTemplateItemUid>(query, templateUid);
-            return q.FirstOrDefault();
+            return (await GlobalKeys.SyncDatabase.QueryAsync<ItemWithTemplateItemUid>(query, templateUid)).FirstOrDefault();
         }
 
         public static Task<List<DO_Template>> GetTemplateByZoneUid(string zoneuid)
