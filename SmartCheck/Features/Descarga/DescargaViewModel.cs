@@ -255,10 +255,6 @@ namespace SmartCheck.Features.Descarga
                     {
                         ShowErrorNoInternet();
                     }
-                    else if (isDocumentGeneratedOk.Equals("errorDisplay"))
-                    {
-                        ShowErrorDisplay();
-                    }
                     else
                     {
                         ShowErrorDisplay();
@@ -536,10 +532,6 @@ namespace SmartCheck.Features.Descarga
                     else if (isDocumentGeneratedOk.Equals("errorInternet"))
                     {
                         ShowErrorNoInternet();
-                    }
-                    else if (isDocumentGeneratedOk.Equals("errorDisplay"))
-                    {
-                        ShowErrorDisplay();
                     }
                     else
                     {
