@@ -132,7 +132,7 @@ namespace SmartCheck.Tests.WeldeLix
                 done.Add(result);
             }
             // ten run at once: the other two wait in the queue while the connection drops and comes back
-            while (server.Log.Count(entry => entry == ">parent") < 10) await Task.Delay(10);
+            await Task.Run(async () => { while (server.Log.Count(entry => entry == ">parent") < 10) await Task.Delay(10); }).WaitAsync(TimeSpan.FromSeconds(20));
             Connectivity.SetNetworkAccess(NetworkAccess.None);
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             await Task.WhenAll(done);
