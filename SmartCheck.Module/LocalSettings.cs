@@ -213,7 +213,7 @@ namespace SmartCheck
     {
       get
       {
-        return ReadString("Passwords", "Admin", "controls");
+        return ReadString("Passwords", "Admin", null);
       }
       set
       {
@@ -241,7 +241,7 @@ namespace SmartCheck
     {
       get
       {
-        return ReadString("Passwords", "Override", "controls");
+        return ReadString("Passwords", "Override", null);
       }
       set
       {

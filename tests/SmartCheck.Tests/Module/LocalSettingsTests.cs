@@ -42,6 +42,14 @@ namespace ModuleTests
     });
 
     [Fact]
+    public void AFreshStationHasNoBuiltInPasswords() => Keeping(() =>
+    {
+      File.WriteAllText(Path.Combine(LocalSettings.RootFolder, "LocalSettings.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration />");
+      LocalSettings.LoadFromConfig();
+      Assert.Equal((null, null), (LocalSettings.AdminPassword, LocalSettings.OverridePassword));
+    });
+
+    [Fact]
     public void MendedSlips_OverridePasswordHasItsOwnKey_DoublesReadBackInAnyCulture() => Keeping(() =>
     {
       string admin = LocalSettings.AdminPassword;
