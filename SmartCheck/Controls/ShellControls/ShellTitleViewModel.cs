@@ -163,13 +163,6 @@ namespace SmartCheck.Controls.ShellControls
             {
                 if (!Shared.Instance.UpdatingRotation)
                 {
-                    //Se lanza la sincronización manual
-                    await DataSyncManager.Instance.StartManualSync();
-
-                    //Se descargan las plantillas por la zona seleccionada
-                    if (Shared.Instance.ZoneSelected != null)
-                        await DownloadDataByZone.Instance.DownloadTemplatesByZone(Shared.Instance.ZoneSelected.ZoneUid);
-
                     //Se borra la bandera por si se había cancelado
                     isCancellationRequested = false;
 
@@ -178,6 +171,13 @@ namespace SmartCheck.Controls.ShellControls
 
                     //Se actualiza la bandera global
                     Shared.Instance.UpdatingRotation = true;
+
+                    //Se lanza la sincronización manual
+                    await DataSyncManager.Instance.StartManualSync();
+
+                    //Se descargan las plantillas por la zona seleccionada
+                    if (Shared.Instance.ZoneSelected != null)
+                        await DownloadDataByZone.Instance.DownloadTemplatesByZone(Shared.Instance.ZoneSelected.ZoneUid);
                 }
             }
             else

@@ -1,6 +1,8 @@
 // The shell after the download (zones, the four lists of a zone, tabs, flyout menu, QR, user info, logout).
 using System;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using SmartCheck.Common;
@@ -166,6 +168,14 @@ namespace SmartCheck.Tests.App
             await OnMain(() => online.IsToggled = true);
             await WaitUntil(() => GlobalKeys.Online && GlobalKeys.DateLastSync != null, 60, "online after a sync");
             await WaitUntil(() => menu.Descendants().OfType<ShellMenuItem>().Any(i => i.TextItem == GlobalKeys.DateLastSync), what: "last sync date in the menu");
+            var title = (View)Shell.GetTitleView(OnScreen);    // the title's sync icon turns from the tap until the sync ends
+            await WaitUntil(() => weldeLix.Services.Synchronization.DataSyncManager.Instance.SyncStatus == weldeLix.Services.Synchronization.DataSyncManager.SyncProcessStatus.Idle && !Shared.Instance.UpdatingRotation, 60, "the switch's sync ended");
+            var finished = SmartCheck.Services.Syncronization.SyncManagerAppProcces.Instance.OnFinishedSyncObserv.FirstAsync().ToTask();
+            var sync = (View)title.FindByName("imageAnimed");
+            Assert.True(await OnMain(() => { foreach (var tap in sync.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(sync); return ((ShellTitleViewModel)title.BindingContext).Updating; }));
+            await finished.WaitAsync(TimeSpan.FromSeconds(60));
+            await Task.Delay(500);
+            Assert.False(((ShellTitleViewModel)title.BindingContext).Updating);
 
             await Tap(Entry(AppResources.txt_InfoUser));
             await WaitUntil(() => menu.Descendants().OfType<ShellMenuTypeList>().Any(i => i.TextItem == "Inspector" && i.Parent is StackLayout p && p.IsVisible), what: "user panel");
