@@ -37,7 +37,7 @@ namespace SmartCheck.ServerConfigs
         public readonly string GetAllReports = "/api/report";
         public readonly string GetAllReportBinaries = "/api/report_binary";
         public readonly string GetAllReportItems = "/api/report_item";
-        public readonly string GetAllReportItemBinaries = "/api/report_binary";
+        public readonly string GetAllReportItemBinaries = "/api/report_item_binary";
         public readonly string GetAllReportHeaderItems = "/api/report_header_item";
         public readonly string GetAllReportHeaderItemBinaries = "/api/report_header_item_binary";
         public readonly string GetAllActionReportItems = "/api/report_item/GetActionItems";
