@@ -19,7 +19,7 @@ namespace SmartCheck.Features.ListadoCheckList
 
             if (BindingContext is ListadoCheckListViewModel oListadoCheckListViewModel)
             {
-                oListadoCheckListViewModel.ZonaSelected = new VDO_Zone();
+                oListadoCheckListViewModel.ZonaSelected = new VDO_Zone() { ZoneName = nameZone };
             }
         }
 
