@@ -18,6 +18,7 @@ namespace SmartCheck.Features.DocumentsPopup
             ButtonComents.IsVisible = false;
             CollectionPhone.ItemsSource = binaryList;
             CollectionTablet.ItemsSource = binaryList;
+            viewModel.BinaryList = binaryList;
             BindingContext = viewModel;
         }
 
