@@ -22,6 +22,8 @@ using ZXing.Net.Mobile.Forms;
 using SmartCheck.Localization;
 using SmartCheck.Models;
 using SmartCheck.Models.DOs;
+using SmartCheck.Services.Syncronization;
+using weldeLix.Services.Synchronization;
 using Xamarin.Forms;
 using Xunit;
 using static SmartCheck.Tests.App.AppHarness;
@@ -169,8 +171,8 @@ namespace SmartCheck.Tests.App
             await WaitUntil(() => GlobalKeys.Online && GlobalKeys.DateLastSync != null, 60, "online after a sync");
             await WaitUntil(() => menu.Descendants().OfType<ShellMenuItem>().Any(i => i.TextItem == GlobalKeys.DateLastSync), what: "last sync date in the menu");
             var title = (View)Shell.GetTitleView(OnScreen);    // the title's sync icon turns from the tap until the sync ends
-            await WaitUntil(() => weldeLix.Services.Synchronization.DataSyncManager.Instance.SyncStatus == weldeLix.Services.Synchronization.DataSyncManager.SyncProcessStatus.Idle && !Shared.Instance.UpdatingRotation, 60, "the switch's sync ended");
-            var finished = SmartCheck.Services.Syncronization.SyncManagerAppProcces.Instance.OnFinishedSyncObserv.FirstAsync().ToTask();
+            await WaitUntil(() => DataSyncManager.Instance.SyncStatus == DataSyncManager.SyncProcessStatus.Idle && !Shared.Instance.UpdatingRotation, 60, "the switch's sync ended");
+            var finished = SyncManagerAppProcces.Instance.OnFinishedSyncObserv.FirstAsync().ToTask();
             var sync = (View)title.FindByName("imageAnimed");
             Assert.True(await OnMain(() => { foreach (var tap in sync.GestureRecognizers.OfType<TapGestureRecognizer>()) tap.SendTapped(sync); return ((ShellTitleViewModel)title.BindingContext).Updating; }));
             await finished.WaitAsync(TimeSpan.FromSeconds(60));

@@ -9,16 +9,19 @@ namespace ModuleTests
   // LocalSettings writes the station's real file (under CommonApplicationData): each test puts back what it changed.
   public class LocalSettingsTests
   {
+    static string ConfigFile => Path.Combine(LocalSettings.RootFolder, "LocalSettings.config");
+    const string EmptyConfig = "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration />";
+
     static void Keeping(Action test)
     {
-      string file = Path.Combine(LocalSettings.RootFolder, "LocalSettings.config");
+      string file = ConfigFile;
       string saved = File.Exists(file) ? File.ReadAllText(file) : null;
       CultureInfo culture = CultureInfo.CurrentCulture;
       try { test(); }
       finally
       {
         CultureInfo.CurrentCulture = culture;
-        File.WriteAllText(file, saved ?? "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration />");
+        File.WriteAllText(file, saved ?? EmptyConfig);
         LocalSettings.LoadFromConfig();
       }
     }
@@ -44,7 +47,7 @@ namespace ModuleTests
     [Fact]
     public void AFreshStationHasNoBuiltInPasswords() => Keeping(() =>
     {
-      File.WriteAllText(Path.Combine(LocalSettings.RootFolder, "LocalSettings.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration />");
+      File.WriteAllText(ConfigFile, EmptyConfig);
       LocalSettings.LoadFromConfig();
       Assert.Equal((null, null), (LocalSettings.AdminPassword, LocalSettings.OverridePassword));
     });
